@@ -1,0 +1,8 @@
+namespace Domain
+{
+    public enum ApplicationType
+    {
+        EasyLexApp = 0,
+        VisionTimeApp = 1
+    }
+}
