@@ -1,0 +1,10 @@
+// Stand-in for the Android platform (Xamarin.Android, Support and Design libraries): Android.Graphics.Drawables.
+// Only the types and members the app calls; no Android runtime runs behind it.
+#pragma warning disable CS0067, CS0649, CS0169, CS0414, CS1591
+using System;
+using System.Collections.Generic;
+
+namespace Android.Graphics.Drawables
+{
+    public abstract class Drawable : Java.Lang.Object { }
+}

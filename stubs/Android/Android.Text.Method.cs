@@ -1,0 +1,7 @@
+// Stand-in for the Android platform (Xamarin.Android, Support and Design libraries): Android.Text.Method.
+// Only the types and members the app calls; no Android runtime runs behind it.
+#pragma warning disable CS0067, CS0649, CS0169, CS0414, CS1591
+using System;
+using System.Collections.Generic;
+
+namespace Android.Text.Method { internal sealed class __NamespaceOnly { } }
