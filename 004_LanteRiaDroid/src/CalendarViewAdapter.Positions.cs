@@ -1,0 +1,21 @@
+using System;
+
+namespace LanteRia.Droid
+{
+    internal sealed partial class CalendarViewAdapter
+    {
+        /// <summary>
+        /// Sets the month's first date and length, the first weekday of the grid and the number of
+        /// leading cells before day 1.
+        /// </summary>
+        private void ComputePostions()
+        {
+            _firstDateOfMonth = new DateTime( _date.Year, _date.Month, 1 );
+            _daysInMonth = DateTime.DaysInMonth( _date.Year, _date.Month );
+            _dayOfWeek = _firstDayOfTheWeek == FirstDayOfWeekMode.Autodetect
+                ? GetFirstDayOfWeek( _firstDateOfMonth ).DayOfWeek
+                : (DayOfWeek)_firstDayOfTheWeek;
+            _firstDayOfWeekNumber = ( (int)_firstDateOfMonth.DayOfWeek - (int)_dayOfWeek + 7 ) % 7;
+        }
+    }
+}
