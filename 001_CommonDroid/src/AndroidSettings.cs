@@ -1,7 +1,7 @@
 using System;
 using Android.Content;
 using Android.Preferences;
-using Core.AppSettings;
+using static Core.AppSettings;
 using CommonDroid.Utils;
 
 namespace CommonDroid

@@ -10,7 +10,6 @@ using CommonDroid.Activities;
 using CommonDroid.Fragments;
 using CommonDroid.Utils;
 using Core;
-using Core.Mvvm.Filters.Interfaces;
 using Core.Repository;
 using Domain;
 using LanteRia.Droid;
@@ -332,7 +331,7 @@ namespace CommonDroid
         {
             var title = ApplicationUtils.Context.GetString(Resource.String.hint_categories);
             DialogUtils.ShowFragmentDialog(new DialogUtils.CheckBoxListViewDialogFragment<SystemTableEntity>(Activity, AppointmentsFilterManager.Current.AvailableCategory, false, false, true, title, item => item.ToString(),
-                result => AppointmentsFilterManager.Current.AvailableCategory = result.ToList()), Activity);
+                result => AppointmentsFilterManager.Current.AvailableCategory = result.ToList()), Activity, DialogUtils.CategoryFragmentTag);
         }
 
         private void ShowResourcesPopup(object sender, EventArgs e)

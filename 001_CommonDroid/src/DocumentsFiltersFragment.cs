@@ -135,7 +135,7 @@ namespace CommonDroid
 
             var title = ApplicationUtils.Context.GetString(Resource.String.title_resources);
             DialogUtils.ShowFragmentDialog(new DialogUtils.CheckBoxListViewDialogFragment<Domain.Resource>(Activity, RepoManager.DocumentRepo.Filter.AvailableResources, false, false, true, title, item => item.ToString(),
-               result => RepoManager.DocumentRepo.Filter.AvailableResources = result.ToList()), Activity);
+               result => RepoManager.DocumentRepo.Filter.AvailableResources = result.ToList()), Activity, DialogUtils.ResourceFragmentTag);
         }
 
         /// <summary>
@@ -151,7 +151,7 @@ namespace CommonDroid
                 {
                     RepoManager.DocumentRepo.Filter.FolderId = result.ServerId;
                     _lcbFolder.Text = result.Name;
-                }), Activity);
+                }), Activity, DialogUtils.AppointmentFolderChooserFragmentTag);
         }
 
         private static void HandleFindInDocumentChange(object sender, global::Android.Widget.CompoundButton.CheckedChangeEventArgs e)

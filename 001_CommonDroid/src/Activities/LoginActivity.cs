@@ -30,8 +30,8 @@ namespace CommonDroid.Activities
         private ProgressDialog _pd;
         private CheckBox _cbRememberLogin;
         /// <summary>
-        /// One source is shared by every login attempt; after Cancel it stays cancelled, so later
-        /// attempts in this activity receive a cancelled token.
+        /// Shared by the login attempts; replaced after each Cancel, so a later attempt gets a
+        /// fresh token.
         /// </summary>
         private CancellationTokenSource _ctSource = new CancellationTokenSource();
 
@@ -105,9 +105,9 @@ namespace CommonDroid.Activities
                             module = GetString(Resource.String.contacts);
                             break;
                         default:
-                            // Any sync module added without a case here crashes the app from the
-                            // UI thread.
-                            throw new Exception("Should never happen");
+                            // Modules without a label here, such as the system tables, leave the
+                            // text as it is.
+                            return;
                     }
                     _pd.SetMessage(synchingString + " " + module.ToLower());
                 });
@@ -289,6 +289,11 @@ namespace CommonDroid.Activities
                     string toastMessage = string.Format(GetString(Resource.String.limitOfLogins), CoreContext.Current.MaxAllowedLogins);
                     ToastUtils.ShowShort(toastMessage);
                     break;
+
+                default:
+                    _pd.Dismiss();
+                    ToastUtils.ShowShort(Resource.String.error);
+                    break;
             }
         }
 
@@ -307,6 +312,7 @@ namespace CommonDroid.Activities
             }
 
             _ctSource.Cancel();
+            _ctSource = new CancellationTokenSource();
         }
 
 

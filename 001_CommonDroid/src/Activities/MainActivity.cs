@@ -117,6 +117,18 @@ namespace CommonDroid.Activities
 
 		}
 
+        /// <summary>
+        /// Back closes the navigation drawer, then goes back inside the shown section (details,
+        /// editors, the filter drawer), and only then leaves the activity.
+        /// </summary>
+        public override void OnBackPressed()
+        {
+            if (DrawerLayoutUtils.IsOpen(_drawerLayout, (int)GravityFlags.Start))
+                DrawerLayoutUtils.Close(_drawerLayout, (int)GravityFlags.Start);
+            else if (CurrentFragment?.OnKeyUp(Keycode.Back, null) != true)
+                base.OnBackPressed();
+        }
+
         void NavigationView_NavigationItemSelected(object sender, NavigationView.NavigationItemSelectedEventArgs e)
         {
 			var item = e.MenuItem;

@@ -12,18 +12,14 @@ using Android.Widget;
 using Android.Support.V7.App;
 using CommonDroid.Utils;
 using Core;
-using Core.ExtensionMethods;
 using Core.Extensions;
 using Core.Utils;
-using CommonDroid.Services;
-using Core.Services;
 using CommonDroid.Extensions;
 using static Android.Preferences.Preference;
 using Android.Content;
 using Android.App.Job;
 using Domain;
 using Core.Exceptions;
-using Core.Logging;
 
 namespace CommonDroid.Activities
 {
@@ -168,7 +164,7 @@ namespace CommonDroid.Activities
                                             // then logged out, so the next login uses the new
                                             // values.
                                             AppSettings.Instance.StoreFlag(result, _appSettings);
-                                            UIUtils.Logout(this.Activity);
+                                            UIUtils.Logout(this.Activity, true);
                                         },
                                         () =>
                                         {

@@ -17,6 +17,7 @@ namespace CommonDroid.Fragments
     using Core.Utils;
     using Domain;
     using Toolbar = Android.Support.V7.Widget.Toolbar;
+    using Resource = CommonDroid.Resource;
 
     public sealed class AppointmentDetailsFragment : BaseFragment<AppointmentDetailsFragment.IParent>
     {
@@ -484,7 +485,7 @@ namespace CommonDroid.Fragments
                 _lyDynamicContent.AddView(new SectionHeaderView(Activity, Activity.GetString(Resource.String.ContactAndPerson)));
             }
 
-            var contactName = _appointment.ContactName();
+            var contactName = _appointment.ContactName;
             if(contactName != null)
             {
                 _lyDynamicContent.AddView(new DetailsItemSectionView(Activity, Activity.GetString(Resource.String.Contact), contactName));
@@ -499,7 +500,7 @@ namespace CommonDroid.Fragments
                 _lyDynamicContent.AddView(new SeparatorView(Activity));
             }
 
-            var personName = _appointment.PersonName();
+            var personName = _appointment.PersonName;
             if(personName != null)
             {
                 _lyDynamicContent.AddView(new DetailsItemSectionView(Activity, Activity.GetString(Resource.String.Person), personName));

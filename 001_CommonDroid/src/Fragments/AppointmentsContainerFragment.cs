@@ -9,8 +9,6 @@ using Android.Support.V4.Widget;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using CommonDroid.Fragments.Containers;
-using CommonDroid.Fragments.Detail.Appointments;
 using CommonDroid.Utils;
 using Core;
 using Core.Extensions;
@@ -227,7 +225,7 @@ namespace CommonDroid.Fragments
         {
             ChildFragmentManager.PopBackStack();
             var listFragment = (AppointmentsListFragment)ChildFragmentManager.FindFragmentByTag(ListKey);
-            listFragment.OnCrudAppointmentEvent(appointment, CrudEnum.DeletedOperation);
+            listFragment.OnCrudAppointmentEvent(appointment, CrudEnum.Delete);
 
             // On two-pane layouts the pane is refilled with the list's new first appointment; when
             // the list is now empty the deleted appointment's details stay visible.
@@ -285,7 +283,7 @@ namespace CommonDroid.Fragments
             var transaction = ChildFragmentManager.BeginTransaction();
 
             // The costs screen gets editing rights from the appointment's update permission.
-            var fragment = CostsListFragment.NewInstance(appointment.Id, PermissionsHelper.CanUpdate(appointment));
+            var fragment = CostsListFragment.NewInstance(appointment.Id, PermissionsHelper.CanUpdate(appointment), true, false);
 
             if (_detailsContainer != null)
             {
@@ -321,7 +319,7 @@ namespace CommonDroid.Fragments
             // appointment.
             ChildFragmentManager.PopBackStack();
             var listFragment = (AppointmentsListFragment)ChildFragmentManager.FindFragmentByTag(ListKey);
-            listFragment.OnCrudAppointmentEvent(appointment, CrudEnum.UpdateOperation);
+            listFragment.OnCrudAppointmentEvent(appointment, CrudEnum.Update);
 
             if (_detailsContainer != null)
             {
@@ -350,7 +348,7 @@ namespace CommonDroid.Fragments
         {
             ChildFragmentManager.PopBackStack();
             var listFragment = (AppointmentsListFragment)ChildFragmentManager.FindFragmentByTag(ListKey);
-            listFragment.OnCrudAppointmentEvent(appointment, CrudEnum.CreatedOperation);
+            listFragment.OnCrudAppointmentEvent(appointment, CrudEnum.Create);
             if (_detailsContainer != null)
             {
                 var transaction = ChildFragmentManager.BeginTransaction();

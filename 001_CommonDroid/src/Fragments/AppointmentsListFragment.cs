@@ -15,7 +15,6 @@ using Android.Widget;
 using CommonDroid.Adapters;
 using CommonDroid.Utils;
 using CommonDroid.Extensions;
-using CommonDroid.Converters;
 
 using Core;
 using Core.Extensions;
@@ -23,8 +22,6 @@ using Core.Repository;
 using Core.Utils;
 
 using Domain;
-using Domain.ApiClasses;
-using Domain.Enums;
 
 using Toolbar = Android.Support.V7.Widget.Toolbar;
 using SearchView = Android.Support.V7.Widget.SearchView;
@@ -96,7 +93,7 @@ namespace CommonDroid.Fragments {
             {
                 // Both refresh layouts trigger the same appointment sync, so a pull works whether
                 // the list or the empty-state view is showing.
-                UIUtils.Swipe_RefreshListener(sender: sender, syncModule: SyncModuleEnum.Appointment, afterSyncDataCode: async () =>
+                UIUtils.Swipe_RefreshListener(sender: sender, syncModule: SyncModuleEnum.Appointments, afterSyncDataCode: async () =>
                 {
                     await SyncEnd();
                 });
@@ -105,7 +102,7 @@ namespace CommonDroid.Fragments {
             swipeRefreshLayout.SetColorSchemeColors(Color.DarkGreen, Color.DarkRed, Color.DarkBlue);
             swipeRefreshLayout.Refresh += (sender, e) =>
             {
-                UIUtils.Swipe_RefreshListener(sender: sender, syncModule: SyncModuleEnum.Appointment, afterSyncDataCode: async () =>
+                UIUtils.Swipe_RefreshListener(sender: sender, syncModule: SyncModuleEnum.Appointments, afterSyncDataCode: async () =>
                 {
                     await SyncEnd();
                 });
@@ -123,9 +120,9 @@ namespace CommonDroid.Fragments {
                 // view is created again.
                 CoreContext.Current.ShowAppointmentCostsAlert = false;
 
-                DialogUtils.ShowDialog(Context: Activity, Title: Resource.String.appointment_costs_title, MessageRes: null,
-                    IsCancelable: true, PositiveButtonTextRes: Resource.String.accept, NegativeButtonTextRes: null,
-                    PositiveButtonAction: () => { /* NOTHING TO DO */ }, NegativeButtonAction: null);
+                DialogUtils.ShowDialog(Activity, null, Resource.String.appointment_costs_title,
+                    true, Resource.String.accept, null,
+                    () => { /* NOTHING TO DO */ }, null);
             }
 
             return root;

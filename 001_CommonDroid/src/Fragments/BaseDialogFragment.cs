@@ -25,4 +25,35 @@ namespace CommonDroid.Fragments
         }
 
     }
+
+    /// <summary>
+    /// A support dialog fragment with BaseFragment's loading, failure, success and no-results
+    /// views.
+    /// </summary>
+    public abstract class BaseDialogFragment : DialogFragment
+    {
+        private readonly UiStates _uiStates = new UiStates();
+
+        protected void InitStates(View rootView, int? loadingViewId, int? failureViewId, int? successFulViewId, int? noResultsViewId = null)
+        {
+            _uiStates.Init(rootView, loadingViewId, failureViewId, successFulViewId, noResultsViewId);
+        }
+
+        public UiState UiState
+        {
+            get => _uiStates.UiState;
+            set => _uiStates.UiState = value;
+        }
+
+        /// <summary>
+        /// BaseFragment's state switch, used as a plain object and never attached.
+        /// </summary>
+        private sealed class UiStates : BaseFragment
+        {
+            public void Init(View rootView, int? loadingViewId, int? failureViewId, int? successFulViewId, int? noResultsViewId)
+            {
+                InitStates(rootView, loadingViewId, failureViewId, successFulViewId, noResultsViewId);
+            }
+        }
+    }
 }

@@ -28,7 +28,7 @@ namespace CommonDroid.Fragments
         /// <summary>
         /// Pass null for any state the layout lacks, but setting UiState to that state then throws.
         /// </summary>
-        protected void InitStates(View rootView, int? loadingViewId, int? failureViewId, int? successFulViewId, int? noResultsViewId)
+        protected void InitStates(View rootView, int? loadingViewId, int? failureViewId, int? successFulViewId, int? noResultsViewId = null)
         {
             _loadingView = loadingViewId.HasValue ? rootView.FindViewById(loadingViewId.Value) : null;
             _failureView = failureViewId.HasValue ? rootView.FindViewById(failureViewId.Value) : null;

@@ -189,7 +189,7 @@ namespace CommonDroid.Fragments
 			{
 				await Parent.CaseService.ApplyActivitiesFilters();
 				_adapter.NotifyDataSetChanged();
-				UiState = _adapter.Count > 0 ? UiState.Success : UiState.Empty;
+				UiState = _adapter.Count > 0 ? UiState.Success : UiState.NoResults;
 			}
 			catch
 			{

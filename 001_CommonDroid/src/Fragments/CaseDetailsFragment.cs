@@ -13,7 +13,6 @@ using Core;
 using Core.Repository;
 
 using Domain;
-using Domain.Enums;
 
 using Toolbar = Android.Support.V7.Widget.Toolbar;
 
@@ -283,7 +282,7 @@ namespace CommonDroid.Fragments
                     break;
                 case Resource.Id.nav_documents:
                     // Main docs tab
-                    fragment = DocumentsContainerFragment.NewInstance(showMenu:false, showAddButton:false, showBackButton:false, DataSplitCode: Resource.Layout.case_details_documents_fragment);
+                    fragment = DocumentsContainerFragment.NewInstance(false, false, false, Resource.Layout.case_details_documents_fragment);
                     break;
             }
 

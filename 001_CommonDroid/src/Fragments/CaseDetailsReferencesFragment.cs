@@ -55,7 +55,7 @@ namespace CommonDroid.Fragments
 			{
 				var adapter = new CaseReferentItemAdapter(Activity, Parent.CaseService.CaseReferents);
 				_listView.Adapter = adapter;
-				UiState = Parent.CaseService.CaseReferents.IsNullOrEmpty() ? UiState.Empty : UiState.Success;
+				UiState = Parent.CaseService.CaseReferents.IsNullOrEmpty() ? UiState.NoResults : UiState.Success;
 			}
 			catch
 			{

@@ -7,7 +7,6 @@ using Android.Views;
 using Android.Widget;
 using CommonDroid.Adapters;
 using CommonDroid.Extensions;
-using Core.Constants;
 using CommonDroid.Utils;
 using Core;
 using Core.Utils;
@@ -18,10 +17,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Android.App;
-using Core.Services;
-using DialogUtils = CommonDroid.Dialogs.DialogUtils;
 using System.Threading;
-using Core.Queries.By_Basic;
 
 namespace CommonDroid.Fragments
 {

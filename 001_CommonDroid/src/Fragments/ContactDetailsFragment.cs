@@ -101,7 +101,7 @@ namespace CommonDroid.Fragments
 			// A long press on the content area copies the contact's display string, the same text
 			// used for the toolbar title and name label.
 			_lyDetailsContent.LongClick += (sender, e) => {
-				var menuDialogBox = new DialogUtils.ContextualMenu(Activity, contextualMenuTitle: _contact.ToString(), contextualMenuBodyButtons: new List<string>(){ GetString(Resource.String.menu_copy_to_clipboard) }, withCancelButton: false, click: (int itemClicked) => {
+				var menuDialogBox = new DialogUtils.ContextualMenu(Activity, _contact.ToString(), new List<string>(){ GetString(Resource.String.menu_copy_to_clipboard) }, false, (int itemClicked) => {
 					switch (itemClicked)
 					{
 					case 0:
@@ -229,7 +229,7 @@ namespace CommonDroid.Fragments
 					item.Click += delegate { Parent.OnLinkedContactClick(rc.Key); };
 
 					item.LongClick += (sender, e) => {
-						var menuDialogBox = new DialogUtils.ContextualMenu(Activity, contextualMenuTitle: name, contextualMenuBodyButtons: new List<string>(){ GetString(Resource.String.menu_copy_to_clipboard) }, withCancelButton: false, click: (int itemClicked) => {
+						var menuDialogBox = new DialogUtils.ContextualMenu(Activity, name, new List<string>(){ GetString(Resource.String.menu_copy_to_clipboard) }, false, (int itemClicked) => {
 							switch (itemClicked)
 							{
 							case 0:
@@ -342,7 +342,7 @@ namespace CommonDroid.Fragments
                 var item = new DetailsItemSectionView(Activity, address.Description, addressDescription, address.Preferential, action);
 
 				item.LongClick += (sender, e) => {
-					var menuDialogBox = new DialogUtils.ContextualMenu(Activity, contextualMenuTitle: addressDescription, contextualMenuBodyButtons: new List<string>(){ GetString(Resource.String.menu_copy_to_clipboard) }, withCancelButton: false, click: (int itemClicked) => {
+					var menuDialogBox = new DialogUtils.ContextualMenu(Activity, addressDescription, new List<string>(){ GetString(Resource.String.menu_copy_to_clipboard) }, false, (int itemClicked) => {
 						switch (itemClicked)
 						{
 						case 0:

@@ -310,7 +310,7 @@ namespace CommonDroid.Fragments
                 values.Add(new KeyValuePair<Contact, bool>(c, check));
             });
 
-            DialogUtils.ShowFragmentDialog(new DialogUtils.CheckBoxListViewDialogFragment<Contact>(Activity, values, isMultiSelect: false, initializeSelectAllButton: true, initializeNullableButton: true, title: GetString(Resource.String.select_contact), itemNameSelector: d => d.ToString(), callback: result =>
+            DialogUtils.ShowFragmentDialog(new DialogUtils.CheckBoxListViewDialogFragment<Contact>(Activity, values, false, true, true, GetString(Resource.String.select_contact), d => d.ToString(), result =>
 			{
 				// Only checked entries are kept, and a contact already in the box is not added
 				// twice. Unchecking an entry in the dialog does not remove it.
@@ -413,7 +413,7 @@ namespace CommonDroid.Fragments
 			// enough.
 			if (string.IsNullOrWhiteSpace(_edtLastname.Text) && string.IsNullOrWhiteSpace(name))
 			{
-                DialogUtils.ShowDialog(Activity, Resource.String.dlgSedeInfo_title_error, Resource.String.contact_name_empty);
+                DialogUtils.ShowDialog(Activity, Resource.String.contact_name_empty, Resource.String.dlgSedeInfo_title_error, true, Resource.String.dialogOk);
 				return false;
 			}
             else

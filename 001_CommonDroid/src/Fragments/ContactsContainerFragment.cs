@@ -6,7 +6,6 @@ using Android.Runtime;
 using Android.Support.V4.App;
 using Android.Util;
 using Android.Views;
-using CommonDroid.Fragments.Detail.Contacts;
 using CommonDroid.Utils;
 using Core;
 using Domain;
@@ -151,7 +150,7 @@ namespace CommonDroid.Fragments
         {
             ChildFragmentManager.PopBackStack();
             var listFragment = (ContactsListFragment)ChildFragmentManager.FindFragmentByTag(ListKey);
-            listFragment.OnCrudContactsEvent(contact, CrudEnum.CreatedOperation);
+            listFragment.OnCrudContactsEvent(contact, CrudEnum.Create);
             listFragment.ScrollListToContact(contact);
             if (_detailsContainer != null)
             {
@@ -172,7 +171,7 @@ namespace CommonDroid.Fragments
         {
             ChildFragmentManager.PopBackStack();
             var listFragment = (ContactsListFragment)ChildFragmentManager.FindFragmentByTag(ListKey);
-            listFragment.OnCrudContactsEvent(contact, CrudEnum.UpdateOperation);
+            listFragment.OnCrudContactsEvent(contact, CrudEnum.Update);
             listFragment.ScrollListToContact(contact);
             ContactDetailsFragment detailsFragment;
             if (_detailsContainer != null)

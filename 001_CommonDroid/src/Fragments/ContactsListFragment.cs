@@ -17,7 +17,6 @@ using Core.Repository;
 using Core.Extensions;
 
 using Domain;
-using Domain.Enums;
 
 using CommonDroid.Adapters;
 using CommonDroid.Utils;

@@ -154,7 +154,7 @@ namespace CommonDroid.Fragments
 				_costsAdapter.SetItemsAndRefresh(costs);
 				// An empty result shows the empty view, which is itself pull to refresh, so the
 				// user can still sync.
-				UiState = costs.Count > 0 ? UiState.Success : UiState.Empty;
+				UiState = costs.Count > 0 ? UiState.Success : UiState.NoResults;
 			}
 			catch
 			{

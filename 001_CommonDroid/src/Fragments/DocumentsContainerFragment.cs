@@ -7,8 +7,6 @@ using Android.Support.V4.View;
 using Android.Support.V4.Widget;
 using Android.Util;
 using Android.Views;
-using CommonDroid.Fragments.Detail.Contacts;
-using CommonDroid.Fragments.Detail.Documents;
 using CommonDroid.Utils;
 using Core.Repository;
 using Domain;

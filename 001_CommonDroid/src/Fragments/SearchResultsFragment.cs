@@ -6,18 +6,14 @@ using CommonDroid.Adapters;
 using CommonDroid.Extensions;
 using CommonDroid.Utils;
 using static Android.Widget.AbsListView;
-using Core.Data.Services;
 using Core.Exceptions;
 using Core.Extensions;
 using Core.Utils;
-using Core.Logging;
 using Activity = Android.Support.V4.App.FragmentActivity;
 using Java.Lang;
 using Android.Content;
 using Android.Support.Design.Widget;
 using Android.App.Job;
-using CommonDroid.Services;
-using Core.Services;
 
 namespace CommonDroid.Fragments
 {

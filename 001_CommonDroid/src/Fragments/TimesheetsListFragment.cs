@@ -121,7 +121,7 @@ namespace CommonDroid.Fragments
                 _lblTotalHours.Text = GetString(Resource.String.timesheet_list_total) + ": " + _service.GetTotalWorkedHours();
                 _timesheetAdapter.SetItemsAndRefresh(list);
                 // A null or empty list shows the message state instead of the list.
-                UiState = list.IsNullOrEmpty() ? UiState.Message : UiState.Content;
+                UiState = list.IsNullOrEmpty() ? UiState.NoResults : UiState.Success;
             }
             catch
             {

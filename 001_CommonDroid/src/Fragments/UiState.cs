@@ -8,14 +8,11 @@ using CommonDroid.Adapters;
 using CommonDroid.Extensions;
 using CommonDroid.Utils;
 using Core.Extensions;
-using Core.Services;
 using Java.Lang;
 using static Android.Widget.AbsListView;
 using Android.Content;
-using Core.Api;
 using CommonDroid.Activities;
 using Core.Utils;
-using Core.Logging;
 using Android.Support.V4.Content;
 
 namespace CommonDroid.Fragments

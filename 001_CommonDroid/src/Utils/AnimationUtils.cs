@@ -11,7 +11,7 @@ namespace CommonDroid.Utils
         /// Grows the view vertically from zero height. The pivot is the top edge, since this
         /// ScaleAnimation constructor pivots at 0,0.
         /// </summary>
-        public static ScaleAnimation Expand(View v, int durationInMillis = 400)
+        public static ScaleAnimation Expand(this View v, int durationInMillis = 400)
         {
             // Made visible first, so a view that is Gone, such as one collapsed earlier, can be
             // drawn.

@@ -14,22 +14,22 @@ namespace CommonDroid.Utils
 				drawerLayout.CloseDrawer(gravity);
 		}
 
-		public static bool IsOpen(DrawerLayout drawerLayout, int gravity)
+		public static bool IsOpen(this DrawerLayout drawerLayout, int gravity)
 		{
 			return drawerLayout.IsDrawerOpen(gravity);
 		}
 
-		public static void Close(DrawerLayout drawerLayout, int gravity)
+		public static void Close(this DrawerLayout drawerLayout, int gravity)
 		{
 			drawerLayout.CloseDrawer(gravity);
 		}
 
-		public static void Open(DrawerLayout drawerLayout, int gravity)
+		public static void Open(this DrawerLayout drawerLayout, int gravity)
 		{
 			drawerLayout.OpenDrawer(gravity);
 		}
 
-		public static void Toggle(DrawerLayout drawerLayout, int gravity)
+		public static void Toggle(this DrawerLayout drawerLayout, int gravity)
 		{
 		    if (!IsOpen(drawerLayout, gravity))
 		        Open(drawerLayout, gravity);

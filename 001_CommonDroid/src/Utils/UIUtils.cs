@@ -74,9 +74,9 @@ namespace CommonDroid.Utils
         /// ctx must be an Activity, because the permission request casts it. Without permission,
         /// this only asks for it and returns. The caller has to call again once it is granted.
         /// </summary>
-        public static void DownloadDocument(Context ctx, Document document)
+        public static void DownloadDocument(this Context ctx, Document document)
         {
-            if(ContextCompat.CheckSelfPermission(ctx, Android.Manifest.Permission.WriteExternalStorage) != Permission.Granted)
+            if(ContextCompat.CheckSelfPermission(ctx, Android.Manifest.Permission.WriteExternalStorage) != Android.Content.PM.Permission.Granted)
             {
                 Toast.MakeText(ctx, Resource.String.validationStoragePermission, ToastLength.Long).Show();
                 ActivityCompat.RequestPermissions((Activity)ctx, new[] { Android.Manifest.Permission.WriteExternalStorage }, 0);
@@ -130,7 +130,7 @@ namespace CommonDroid.Utils
         /// sender must be the SwipeRefreshLayout. Any result other than the two error values counts
         /// as success. The spinner is stopped after every outcome.
         /// </summary>
-        public static async void Swipe_RefreshListener(object sender, SyncModuleEnum syncModule, Action onSuccess, Action onError = null)
+        public static async void Swipe_RefreshListener(object sender, SyncModuleEnum syncModule, Action afterSyncDataCode, Action onError = null)
         {
             var widget = (SwipeRefreshLayout)sender;
 
@@ -147,7 +147,7 @@ namespace CommonDroid.Utils
             }
             else
             {
-                onSuccess();
+                afterSyncDataCode();
             }
 
             widget.Refreshing = false;

@@ -5,16 +5,10 @@ using Android.Views;
 using Android.Widget;
 using CommonDroid.Activities;
 using CommonDroid.Utils;
-using Core.Data.Extensions;
-using Core.Data.QueryModels;
 using Core.Extensions;
 using Core.Utils;
-using Core.ViewModels.Common;
 using Domain;
-using Domain.Enums;
 using static Java.Lang.Character;
-using Core.Services;
-using CommonDroid.Services;
 
 namespace CommonDroid.Views
 {

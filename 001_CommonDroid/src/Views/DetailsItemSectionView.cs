@@ -20,7 +20,7 @@ namespace CommonDroid.Views
         /// <summary>
         /// The fields are set before InflateView because it reads them.
         /// </summary>
-        public DetailsItemSectionView(Context ctx, string description, string value, bool showAsFavorite, DallaTecIntentActions action = DallaTecIntentActions.Nothing) : base(ctx)
+        public DetailsItemSectionView(Context ctx, string description, string value, bool showAsFavorite = false, DallaTecIntentActions action = DallaTecIntentActions.Nothing) : base(ctx)
         {
             _showAsFavorite = showAsFavorite;
             _description = description;
