@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
 using Core.Common;
+using Core.Repository;
 using Domain;
 
 namespace Core
@@ -62,8 +65,8 @@ namespace Core
             {
                 // HasFlag throws if a permission is null-boxed; with the defaults of int.MaxValue
                 // every flag is set.
-                return ContactsModulePermission.HasFlag(Permission.Sync) || AppointmentsModulePermission.HasFlag(Permission.Sync)
-                    || DocumentsModulePermission.HasFlag(Permission.Sync) || CasesModulePermission.HasFlag(Permission.Sync);
+                return ContactsModulePermission.HasFlag(Permission.Access) || AppointmentsModulePermission.HasFlag(Permission.Access)
+                    || DocumentsModulePermission.HasFlag(Permission.Access) || CasesModulePermission.HasFlag(Permission.Access);
             }
         }
 
@@ -112,7 +115,7 @@ namespace Core
             Registry.Store(AppSettingsKey, this);
         }
 
-        public void Reset(bool saveChanges = false)
+        public void Reset(bool saveChanges = false, bool resetDatabaseId = true)
         {
             // The initial sync window starts on the first day of the month two months back; in May
             // it is 1 March.
@@ -120,12 +123,13 @@ namespace Core
             InitialSyncDate = new DateTime(date.Year, date.Month, 1);
             RememberLogin = false;
             ServerAddress = string.Empty;
-            DatabaseId = DefaultDatabaseId;
+            if (resetDatabaseId)
+                DatabaseId = DefaultDatabaseId;
 
             ContactSyncEnabled = false;
             ContactSyncDate = DateTime.MinValue;
             ContactIndexKeys = String.Empty;
-            ContactSyncType = ContactSyncType.Referenced;
+            ContactSyncType = ContactSyncType.Server;
 
             AppointmentSyncEnabled = true;
             AppointmentSyncDate = DateTime.MinValue;
@@ -138,10 +142,113 @@ namespace Core
             DocumentsModulePermission =
             CasesModulePermission = (Permission)int.MaxValue;
 
-            AuthType = AuthType.Standard;
+            AuthType = AuthType.TCA;
 
             if (saveChanges)
                 Save();
+        }
+
+        /// <summary>
+        /// A server address and a database, where "-1" means none is chosen yet.
+        /// </summary>
+        public bool HasServerSettings()
+        {
+            return !string.IsNullOrWhiteSpace(ServerAddress) && !string.IsNullOrWhiteSpace(DatabaseId) && DatabaseId != "-1";
+        }
+
+        /// <summary>
+        /// Every stored resource, each paired with whether its appointments are synced. With
+        /// refreshList the pairs flag the resources waiting for their first pull, otherwise the
+        /// enabled ones and the signed-in user, whose appointments are always synced. The list
+        /// shown to the user (showResourceCode) leaves the user out.
+        /// </summary>
+        public async Task<List<KeyValuePair<Resource, bool>>> GetSyncResources(bool refreshList, bool showResourceCode)
+        {
+            var userId = CoreContext.Current.CurrentUser?.ServerId;
+            var selected = refreshList ? AppointmentPendingResources : AppointmentEnabledResources;
+
+            return (await RepoManager.ResourceRepo.GetAllAsync())
+                .Where(r => !showResourceCode || r.ServerId != userId)
+                .Select(r => new KeyValuePair<Resource, bool>(r, selected.Contains(r.ServerId) || (!refreshList && r.ServerId == userId)))
+                .ToList();
+        }
+
+        /// <summary>
+        /// Compares the edited copy with these settings and tells what its changes require. An
+        /// edit that requires nothing is stored at once; for the others StoreFlag stores it.
+        /// </summary>
+        public AppSettingsValidationError Validate(AppSettings edited)
+        {
+            var serverChanged = edited.ServerAddress != ServerAddress || edited.DatabaseId != DatabaseId;
+            if (serverChanged && !IsValidServerAddress(edited.ServerAddress))
+                return AppSettingsValidationError.Address;
+
+            var contactsChanged = edited.ContactSyncType != ContactSyncType;
+            var resourcesChanged = !new HashSet<int>(edited.AppointmentPendingResources).SetEquals(AppointmentPendingResources);
+
+            var result = AppSettingsValidationError.None;
+            if (serverChanged || (contactsChanged && resourcesChanged))
+                result = AppSettingsValidationError.CompleteSyncRequired;
+            else if (contactsChanged)
+                result = AppSettingsValidationError.ContactsSyncRequired;
+            else if (resourcesChanged)
+                result = AppSettingsValidationError.AppointmentsSyncRequired;
+            else if (edited.ContactIndexKeys != ContactIndexKeys)
+                result = AppSettingsValidationError.IndexesRequired;
+
+            if (result == AppSettingsValidationError.None)
+            {
+                CopyEditableValues(edited);
+                Save();
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Stores the edited copy and the flag that makes the next sync do what the edit
+        /// requires. Resources that stay chosen stay enabled, newly chosen ones wait for their
+        /// first pull, and the others are dropped with their appointments at that sync.
+        /// </summary>
+        public void StoreFlag(AppSettingsValidationError flag, AppSettings edited)
+        {
+            CopyEditableValues(edited);
+            if (flag == AppSettingsValidationError.AppointmentsSyncRequired)
+            {
+                var chosen = edited.AppointmentPendingResources;
+                AppointmentPendingResources = chosen.Except(AppointmentEnabledResources).ToList();
+                AppointmentEnabledResources = AppointmentEnabledResources.Intersect(chosen).ToList();
+            }
+            Save();
+            Registry.Store(SettingsFlagKey, flag);
+            Refresh();
+        }
+
+        private void CopyEditableValues(AppSettings edited)
+        {
+            InitialSyncDate = edited.InitialSyncDate;
+            RememberLogin = edited.RememberLogin;
+            ServerAddress = edited.ServerAddress;
+            DatabaseId = edited.DatabaseId;
+            ContactSyncEnabled = edited.ContactSyncEnabled;
+            ContactIndexKeys = edited.ContactIndexKeys;
+            ContactSyncType = edited.ContactSyncType;
+            AppointmentSyncEnabled = edited.AppointmentSyncEnabled;
+        }
+
+        /// <summary>
+        /// The address as CoreContext.CompleteServerUrl completes it must be an absolute http or
+        /// https URL with a host.
+        /// </summary>
+        private static bool IsValidServerAddress(string address)
+        {
+            if (string.IsNullOrWhiteSpace(address) || address.Trim().Contains(" "))
+                return false;
+
+            var text = address.Trim();
+            if (!text.StartsWith("http://", StringComparison.OrdinalIgnoreCase) && !text.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
+                text = "https://" + text;
+
+            return Uri.TryCreate(text, UriKind.Absolute, out var uri) && !string.IsNullOrEmpty(uri.Host);
         }
 
         /// <summary>

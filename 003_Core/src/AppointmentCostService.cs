@@ -5,7 +5,6 @@ using Core.Common;
 using Core.Repository;
 using Domain;
 using Core.Utils;
-using Core.Domain;
 
 namespace Core
 {

@@ -1,4 +1,5 @@
 using Core.Source.Services.EventQueue;
+using Core.Source.Services.EventQueue.PendingOperations;
 using Core.Source.Utils;
 using Domain;
 using System;
@@ -54,20 +55,20 @@ namespace Core
             }
             catch (Exception e)
             {
-                ThrowIfNotNewtorkException(e, appointment);
+                await ThrowIfNotNewtorkException(e, appointment);
             }
         }
 
         /// <summary>
         /// Network errors are swallowed and queued for a later retry; any other error is rethrown.
         /// </summary>
-        private void ThrowIfNotNewtorkException(Exception exception, Domain.Appointment appointment)
+        private async Task ThrowIfNotNewtorkException(Exception exception, Domain.Appointment appointment)
         {
             if (!ExceptionUtils.IsNetworkRelatedException(exception))
             {
                 throw exception;
             }
-            EventQueue.Current.Enqueue(null, null);
+            await EventQueue.Current.Enqueue(PendingOperationType.MarkAppointmentAsDone, appointment);
         }
     }
 }

@@ -115,7 +115,7 @@ namespace Core
                             resourceIds.Contains(resource.ServerId)));
             }
 
-            var categories = await RepoManager.SystemTableRepo.GetAll(SystemTableEntityType.AppointmentCategory);
+            var categories = await RepoManager.SystemTableRepo.GetAll(SystemTableEntityType.Category);
 
             if (categories != null)
             {
@@ -127,8 +127,8 @@ namespace Core
             Current.From = DateTime.Now;
             Current.To = DateTime.Now.AddDays(7);
 
-            Current.AvailableTypes = new List<AppointmentType> { AppointmentType.Hearing, AppointmentType.Notification, 
-                AppointmentType.Performance, AppointmentType.Meeting, AppointmentType.Vacation };
+            Current.AvailableTypes = new List<AppointmentType> { AppointmentType.Hearing, AppointmentType.Canceled, 
+                AppointmentType.Todo, AppointmentType.Appointment, AppointmentType.Absence };
             Current.OnlyNextEvents = false;
             Current.ExcludeDone = false;
             Current.OnlyMineHearings = false;
@@ -237,8 +237,8 @@ namespace Core
 
             // This line dereferences AvailableTypes without the null check above, so
             // AvailableTypes must be set here.
-            if (AvailableTypes.Contains(AppointmentType.Performance) && this.ExcludeDone)
-                queryableList = queryableList.Where(app => app.Type != AppointmentType.Performance || !app.Done).ToList();
+            if (AvailableTypes.Contains(AppointmentType.Todo) && this.ExcludeDone)
+                queryableList = queryableList.Where(app => app.Type != AppointmentType.Todo || !app.Done).ToList();
 
             // An appointment with no ResourceAppointments is always dropped, and with no resource
             // selected every appointment is dropped.
@@ -361,17 +361,17 @@ namespace Core
             {
                 foreach (var typeGroup in appointmentGroup.GroupBy(a => a.Type))
                 {
-                    if (typeGroup.Key == AppointmentType.Performance)
+                    if (typeGroup.Key == AppointmentType.Todo)
                         subList.AddRange(typeGroup.OrderByDescending(a => a.NotificationDayCounter()).ThenBy(a => a.StartHour).ToList());
                     else
                         subList.AddRange(typeGroup.OrderBy(a => a.StartHour.TimeToString()).ToList());
                 }
 
                 ordenedList.AddRange(subList
-                    .Where(app => app.Type == AppointmentType.Hearing || app.Type == AppointmentType.Vacation).ToList());
-                ordenedList.AddRange(subList.Where(app => app.Type == AppointmentType.Notification).ToList());
-                ordenedList.AddRange(subList.Where(app => app.Type == AppointmentType.Meeting).ToList());
-                ordenedList.AddRange(subList.Where(app => app.Type == AppointmentType.Performance).ToList());
+                    .Where(app => app.Type == AppointmentType.Hearing || app.Type == AppointmentType.Absence).ToList());
+                ordenedList.AddRange(subList.Where(app => app.Type == AppointmentType.Canceled).ToList());
+                ordenedList.AddRange(subList.Where(app => app.Type == AppointmentType.Appointment).ToList());
+                ordenedList.AddRange(subList.Where(app => app.Type == AppointmentType.Todo).ToList());
 
                 subList.Clear();
             }

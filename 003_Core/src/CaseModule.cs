@@ -1,5 +1,4 @@
 using AutoMapper;
-using Core.Domain;
 using Core.SAL;
 using Core.SAL.DTO;
 using Domain;
@@ -75,7 +74,7 @@ namespace Core
             int currentUserId = CoreContext.Current.CurrentUser.ServerId;
             // No route is given because the action names another module, set explicitly on the
             // next line.
-            List<KeyValuePair<string, string>> parameters = BuildCommonParameters(route : null);
+            List<KeyValuePair<string, string>> parameters = BuildCommonParameters(action : null);
             parameters.Add(new KeyValuePair<string, string>("action", "users/detail"));
             parameters.Add(new KeyValuePair<string, string>("contactid", referent.ContactServerId.ToString()));
 
@@ -91,7 +90,7 @@ namespace Core
         public async Task<Domain.Appointment> GetAppointmentAsync(int appointmentServerId)
         {
             int currentUserId = CoreContext.Current.CurrentUser.ServerId;
-            List<KeyValuePair<string, string>> parameters = BuildCommonParameters(route : null);
+            List<KeyValuePair<string, string>> parameters = BuildCommonParameters(action : null);
             parameters.Add(new KeyValuePair<string, string>("action", "appointments/detail"));
             parameters.Add(new KeyValuePair<string, string>("appointmentid", appointmentServerId.ToString()));
 

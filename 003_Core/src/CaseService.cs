@@ -98,7 +98,7 @@ namespace Core
 
             var categories = new List<Pair<string, string>>();
             // ToDictionary throws if two categories share an acronym.
-            var allCategories = (await RepoManager.SystemTableRepo.GetAll(SystemTableEntityType.ActivityCategory)).ToDictionary(v => v.Acronym, v => v.Description);
+            var allCategories = (await RepoManager.SystemTableRepo.GetAll(SystemTableEntityType.Category)).ToDictionary(v => v.Acronym, v => v.Description);
 
             foreach (var availableCategoryCode in availableCategoriesCodes)
             {

@@ -1,5 +1,4 @@
 using AutoMapper;
-using Core.Domain;
 using Core.SAL;
 using Core.SAL.DTO;
 using Domain;

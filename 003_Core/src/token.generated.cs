@@ -6,14 +6,12 @@ using System.Threading.Tasks;
 using AutoMapper;
 using Core.Common;
 using Core.Helpers;
-using Core.Manager;
 using Core.Repository;
 using Core.Repository.CustomRepository;
 using Core.SAL;
 using Core.SAL.DTO;
 using Core.SAL.SyncModules;
 using Core.Source.Common;
-using Core.Source.Manager;
 using Core.Source.Repository.CustomRepository;
 using Core.Source.Services.EventQueue.PendingOperations;
 using Core.Utils;
@@ -32,6 +30,10 @@ namespace Core
         private static CoreContext? _instance;
         public event Action? OnSessionExpired;
         public ApplicationType ApplicationType { get; private set; }
+        /// <summary>
+        /// The limit the server named when it last refused a login for too many of them.
+        /// </summary>
+        public int MaxAllowedLogins { get; internal set; }
         public string DeviceIdentifier { get; private set; } = null!;
         internal string DbFolderPath { get; private set; } = null!;
         public static CoreContext Current
@@ -374,10 +376,10 @@ namespace Core
         {
             this._expr = expr;
         }
-        public bool Equals(T x, T y)
+        public bool Equals(T? x, T? y)
         {
-            object? obj = _expr(x);
-            object? value = _expr(y);
+            object? obj = _expr(x!);
+            object? value = _expr(y!);
             if (obj != null && obj.Equals(value))
             {
                 return true;
@@ -397,7 +399,7 @@ namespace Core
         }
         public static bool CanCreateAppointments()
         {
-            return AppSettings.Instance.AppointmentsModulePermission.HasFlag(Permission.Create);
+            return AppSettings.Instance.AppointmentsModulePermission.HasFlag(Permission.Insert);
         }
         public static bool CanUpdate(Domain.Appointment appointment)
         {
@@ -435,7 +437,7 @@ namespace Core
             List<Resource> list = new List<Resource>();
             foreach (Resource resource in resources)
             {
-                if (!resource.AppointmentsPermissionFlags.HasFlag(Permission.Create) || !resource.AppointmentsPermissionFlags.HasFlag(Permission.Delete))
+                if (!resource.AppointmentsPermissionFlags.HasFlag(Permission.Insert) || !resource.AppointmentsPermissionFlags.HasFlag(Permission.Delete))
                 {
                     list.Add(resource);
                 }
@@ -447,21 +449,21 @@ namespace Core
         }
         public static bool CanAccessAppointments()
         {
-            return AppSettings.Instance.AppointmentsModulePermission.HasFlag(Permission.AccessModule);
+            return AppSettings.Instance.AppointmentsModulePermission.HasFlag(Permission.Access);
         }
         public static bool CanAccessContacts()
         {
-            return AppSettings.Instance.ContactsModulePermission.HasFlag(Permission.AccessModule);
+            return AppSettings.Instance.ContactsModulePermission.HasFlag(Permission.Access);
         }
         public static bool CanCreateContacts()
         {
-            if (AppSettings.Instance.ContactsModulePermission.HasFlag(Permission.Create))
+            if (AppSettings.Instance.ContactsModulePermission.HasFlag(Permission.Insert))
             {
-                return CoreContext.Current.CurrentUser!.ContactsPermissionFlags.HasFlag(Permission.Create);
+                return CoreContext.Current.CurrentUser!.ContactsPermissionFlags.HasFlag(Permission.Insert);
             }
             return false;
         }
-        public static bool CanReadContactDetails(Contact? contact)
+        public static bool CanReadContactDetails(this Contact? contact)
         {
             if (contact != null)
             {
@@ -469,13 +471,13 @@ namespace Core
             }
             return false;
         }
-        public static bool CanUpdate(Contact contact)
+        public static bool CanUpdate(this Contact contact)
         {
             return contact.Editable;
         }
         public static bool CanAccessDocuments()
         {
-            return AppSettings.Instance.DocumentsModulePermission.HasFlag(Permission.AccessModule);
+            return AppSettings.Instance.DocumentsModulePermission.HasFlag(Permission.Access);
         }
         public static bool CanReadCases(Resource resource)
         {
@@ -487,7 +489,7 @@ namespace Core
         }
         public static bool CanAccessCases()
         {
-            return AppSettings.Instance.CasesModulePermission.HasFlag(Permission.AccessModule);
+            return AppSettings.Instance.CasesModulePermission.HasFlag(Permission.Access);
         }
         public static bool CanAccessTimeSheets()
         {

@@ -6,7 +6,6 @@ namespace Core.Repository
     using SAL.DTO;
     using AutoMapper;
     using Domain;
-    using setting;
     using SQLite;
     using System;
     using System.Collections.Generic;
@@ -18,7 +17,13 @@ namespace Core.Repository
         where TEntity : class, ISyncEntity, new()
     {
         private const int Timeout = 10;
-        private readonly string _serverUrl = CoreContext.Current.CompleteServerUrl;
+        private static string ServerUrl => CoreContext.Current.CompleteServerUrl;
+
+        /// <summary>
+        /// First part of the server action of an instant add, update or delete.
+        /// </summary>
+        protected virtual string EntityName => typeof(TEntity).Name.ToLowerInvariant() + "s";
+
         #region Base Methods(local only)
 
         /// <summary>
@@ -40,7 +45,7 @@ namespace Core.Repository
         public override int Add(SQLiteConnection connection, IEnumerable<TEntity> entities, bool localChanges = true)
         {
             // The whole batch takes the state computed from its first item, so a mixed batch is
-            // stamped uniformly; an empty batch yields Meta and the loop does nothing.
+            // stamped uniformly; an empty batch yields Synced and the loop does nothing.
             var state = SyncStateForEntity(entities.FirstOrDefault(), CrudEnum.Create, localChanges);
             foreach (var entity in entities)
             {
@@ -62,7 +67,7 @@ namespace Core.Repository
             {
                 entity.State = SyncStateForEntity(entity, CrudEnum.Delete, localChanges);
                 // Update runs with localChanges true, but SyncStateForEntity keeps Deleted because
-                // only Meta is promoted to Changed on update.
+                // only Synced is promoted to Modified on update.
                 return this.Update(connection, entity);
             }
 
@@ -197,20 +202,20 @@ namespace Core.Repository
 
         #region Private Methods
         /// <summary>
-        /// Rules: a server-side write (localChanges false) keeps FullSync and otherwise resets to
-        /// Meta; a local create gives Created, a local delete gives Deleted, and a local update
-        /// turns Meta into Changed while leaving Created, Changed or Deleted as they were.
+        /// Rules: a server-side write (localChanges false) keeps Pending and otherwise resets to
+        /// Synced; a local create gives Created, a local delete gives Deleted, and a local update
+        /// turns Synced into Modified while leaving Created, Modified or Deleted as they were.
         /// </summary>
         private SyncState SyncStateForEntity(ISyncEntity entity, CrudEnum operation, bool localChanges)
         {
             // The null check matters here because the batch Add passes FirstOrDefault, which is
             // null for an empty sequence.
-            if (!localChanges && entity != null && entity.State == SyncState.FullSync)
+            if (!localChanges && entity != null && entity.State == SyncState.Pending)
             {
                 return entity.State;
             }
 
-            SyncState state = SyncState.Meta;
+            SyncState state = SyncState.Synced;
             if (localChanges)
             {
                 switch (operation)
@@ -222,7 +227,7 @@ namespace Core.Repository
                         // Keeping Created on update ensures a record not yet on the server is
                         // still inserted, not updated, at sync time.
                         state = entity.State;
-                        state = entity.State == SyncState.Meta ? SyncState.Changed : state;
+                        state = entity.State == SyncState.Synced ? SyncState.Modified : state;
                         break;
                     case CrudEnum.Delete:
                         state = SyncState.Deleted;
@@ -262,7 +267,7 @@ namespace Core.Repository
         /// <summary>
         /// Pushes one new record to the server and then refreshes the local copy from the response
         /// inside a transaction. Returns false on null input or any failure, and true without a
-        /// call when the record is Meta, that is already in step with the server.
+        /// call when the record is Synced, that is already in step with the server.
         /// </summary>
         public async Task<bool> InstantAddAsync(TEntity entity)
         {
@@ -271,7 +276,7 @@ namespace Core.Repository
                 return false;
             }
 
-            if (entity.State == SyncState.Meta)
+            if (entity.State == SyncState.Synced)
             {
                 return true;
             }
@@ -283,7 +288,7 @@ namespace Core.Repository
                 // for server ids, does not alter the caller's entity.
                 var clonedEntity = JsonConvert.DeserializeObject<TEntity>(JsonConvert.SerializeObject(entity));
                 await this.PrepareEntityForInstantSyncAsync(clonedEntity);
-                var crudResponse = await ServiceUtils.PostAsync<CRUDResponseDto<TEntityDto>>(_serverUrl,
+                var crudResponse = await ServiceUtils.PostAsync<CRUDResponseDto<TEntityDto>>(ServerUrl,
                             ConfigureParameters(clonedEntity, "insert"), Timeout);
 
                 // If the post throws, this block never runs, so the local row keeps its pending
@@ -311,7 +316,7 @@ namespace Core.Repository
                 return false;
             }
 
-            if (entity.State == SyncState.Meta)
+            if (entity.State == SyncState.Synced)
             {
                 return true;
             }
@@ -327,7 +332,7 @@ namespace Core.Repository
                     clonedEntity.ModifiedDate = AppSettings.Instance.AppointmentSyncDate;
                 }
 
-                var crudResponse = await ServiceUtils.PostAsync<CRUDResponseDto<TEntityDto>>(_serverUrl,
+                var crudResponse = await ServiceUtils.PostAsync<CRUDResponseDto<TEntityDto>>(ServerUrl,
                         ConfigureParameters(clonedEntity, "update"), Timeout);
                 await ConnectionManager.Current.RunInTransactionAsync(connection =>
                 {
@@ -370,7 +375,7 @@ namespace Core.Repository
                     entity.ModifiedDate = AppSettings.Instance.AppointmentSyncDate;
                 }
 
-                await ServiceUtils.PostAsync<CRUDResponseDto<TEntityDto>>(_serverUrl,
+                await ServiceUtils.PostAsync<CRUDResponseDto<TEntityDto>>(ServerUrl,
                         ConfigureParameters(entity, "delete"), Timeout);
                 await ConnectionManager.Current.RunInTransactionAsync(connection =>
                 {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Core.Common;
-using Core.Domain;
+using Domain;
 using Core.Repository;
 using SQLite;
 

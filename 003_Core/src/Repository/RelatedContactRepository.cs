@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Core.Domain;
+using Domain;
 using Core.SAL.DTO;
 using SQLite;
 
@@ -10,12 +10,12 @@ namespace Core.Repository
     internal class RelatedContactRepository : BaseSyncRepository<RelatedContact, LinkRelationDto>, IRelatedContactRepository
     {
         /// <summary>
-        /// Returns at most pageSize contacts still in the Updating state, i.e. the next batch
-        /// waiting to be sent.
+        /// Returns at most pageSize contacts whose references are still pending, i.e. the next batch
+        /// waiting to be resolved.
         /// </summary>
         public List<RelatedContact> GetPendingRelatedContactsPage(SQLiteConnection connection, int pageSize)
         {
-            return Query(connection, rc => rc.State == ItemState.Updating, true).Take(pageSize).ToList();
+            return Query(connection, rc => rc.State == SyncState.Pending, true).Take(pageSize).ToList();
         }
     }
 }

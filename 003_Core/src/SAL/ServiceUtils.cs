@@ -8,7 +8,6 @@ using System.Net.Http.Headers;
 using System.Text;
 using System;
 using System.Globalization;
-using Core.ExtensionMethods;
 using Core.SAL.DTO;
 
 namespace Core.SAL

@@ -6,7 +6,6 @@ using AutoMapper;
 using Core.Repository;
 using Newtonsoft.Json;
 using System.Linq;
-using Core.ExtensionMethods;
 using Core.SAL.DTO;
 using Core.SAL.SyncModules;
 using Core.Source.Services.EventQueue;
@@ -257,7 +256,7 @@ namespace Core.SAL
                     }
                     // The flag that forced a full or partial resync is cleared only inside a
                     // committed sync.
-                    CoreContext.Current.Registry.Store("app_settings_flag_key",
+                    CoreContext.Current.Registry.Store(AppSettings.SettingsFlagKey,
                         AppSettingsValidationError.None);
                     // Run again because freshly pulled contacts may carry references that need the
                     // same correction.
@@ -293,7 +292,7 @@ namespace Core.SAL
             var hasToSync = forceSync || modulesToSync != 0;
             var forceContactsSync = false;
 
-            var syncFlag = CoreContext.Current.Registry.Read("app_settings_flag_key",
+            var syncFlag = CoreContext.Current.Registry.Read(AppSettings.SettingsFlagKey,
                 AppSettingsValidationError.None);
             // Any flag other than None or IndexesRequired forces a sync; the local data matching
             // the flag is wiped first so it is pulled again in full.
@@ -418,6 +417,10 @@ namespace Core.SAL
                     // The server's error cause is cast straight to a LoginResultEnum, including
                     // the NoAvailableModules thrown by Login.
                     loginResult = (LoginResultEnum)exception.BadRequestResponse.Parse();
+                    if (loginResult == LoginResultEnum.LimitOfAccessReached && int.TryParse(exception.BadRequestResponse.Message, out var maxAllowedLogins))
+                    {
+                        CoreContext.Current.MaxAllowedLogins = maxAllowedLogins;
+                    }
                 }
                 catch (Exception exception)
                 {

@@ -4,12 +4,12 @@ namespace Core.Utils
 {
 	public static class DateTimeUtils
 	{
-		public static string TimeToString(DateTime dt)
+		public static string TimeToString(this DateTime dt)
 		{
 			return dt.ToString("HH:mm");
 		}
 
-		public static string DateToString(DateTime dt)
+		public static string DateToString(this DateTime dt)
 		{
 			return dt.ToString("dddd, dd MMMM yyyy");
 		}
@@ -18,7 +18,7 @@ namespace Core.Utils
 		/// Converts to UTC first, so local times of any zone map to the same instant; the Unix
 		/// epoch itself gives 0.
 		/// </summary>
-		public static long GetMilliseconddsSince1970(DateTime dt)
+		public static long GetMilliseconddsSince1970(this DateTime dt)
 		{
 			return (long)dt.ToUniversalTime().Subtract(new System.DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
 		}

@@ -5,8 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Core.Services;
-using Core.Services.CrmPlannerManager;
 using SQLite;
 
 namespace Core.Repository.CustomRepository

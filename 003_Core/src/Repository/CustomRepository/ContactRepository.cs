@@ -1,6 +1,5 @@
 using Core.SAL;
 using Core.SAL.DTO;
-using Crosscutting.Tracking;
 using Domain;
 using SQLite;
 using System;
@@ -225,12 +224,12 @@ namespace Core.Repository.CustomRepository
         public List<ContactIdMap> GetContactsIdMap(SQLiteConnection connection) => connection.Query<ContactIdMap>("SELECT Id, ServerId FROM Contact");
 
         /// <summary>
-        /// Returns at most pageSize contacts still in the New state, so creation can be uploaded in
-        /// batches.
+        /// Returns at most pageSize contacts whose references are still pending, so they can be
+        /// resolved in batches.
         /// </summary>
         public List<Contact> GetPendingContactsPage(SQLiteConnection connection, int pageSize)
         {
-            return Query(connection, c => c.State == DomainObjectState.New, true)
+            return Query(connection, c => c.State == SyncState.Pending, true)
                 .Take(pageSize).ToList();
         }
 

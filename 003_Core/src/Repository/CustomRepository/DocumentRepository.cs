@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using static Core.SAL.SyncManager;
 using System.Threading.Tasks;
 using AutoMapper;
-using Crosscutting.Tracking;
 
 namespace Core.Repository.CustomRepository
 {

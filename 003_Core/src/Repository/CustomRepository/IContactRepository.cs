@@ -10,17 +10,6 @@ using SQLite;
 namespace Core.Repository.CustomRepository
 {
     /// <summary>
-    /// Value type, so an unset id reads as zero rather than null.
-    /// </summary>
-    public struct ContactIdMap
-    {
-        public int ContactId { get; set; }
-        public int PhoneId { get; set; }
-        public int AddressId { get; set; }
-        public int EmailId { get; set; }
-    }
-
-    /// <summary>
     /// Contacts are stored locally and can also sync immediately with the server.
     /// </summary>
     public interface IContactRepository : IRepository<Contact>, IInstantSyncRepository<Contact, ContactDto>

@@ -1,5 +1,3 @@
-using Core.Controls.Filter;
-using Core.ExtensionMethods;
 using Core.Helpers;
 using Core.SAL;
 using static Core.SAL.SyncManager;
@@ -59,7 +57,7 @@ namespace Core.Repository.CustomRepository
                 catch (ServiceUtils.BadRequestException e)
                 {
                     // A bad-request response is turned into the login result the server reported.
-                    return e.BadRequestResponse.Parse();
+                    return (LoginResultEnum)e.BadRequestResponse.Parse();
                 }
                 catch (Exception)
                 {
@@ -130,7 +128,7 @@ namespace Core.Repository.CustomRepository
                 }
             }
 
-            Core.Helpers.PermissionsHelper.FilterSelectableResources(result);
+            PermissionsHelper.FilterSelectableResources(result);
             return result;
         }
     }

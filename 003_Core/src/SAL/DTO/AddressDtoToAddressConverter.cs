@@ -19,7 +19,7 @@ namespace Core.SAL.DTO
             destination.AddressType = ConvertAddressType(source);
             // Physical addresses keep their text in Descrizione and every other kind in
             // NotaTelefono; the reverse converter splits it the same way.
-            destination.Description = destination.AddressType == AddressType.Physical ? source.Descrizione : source.NotaTelefono;
+            destination.Description = destination.AddressType == AddressType.Address ? source.Descrizione : source.NotaTelefono;
             destination.PhoneNumber = source.Telefono;
             destination.Street = source.Indirizzo;
             destination.City = source.Citta;
@@ -68,7 +68,7 @@ namespace Core.SAL.DTO
         /// </summary>
         private AddressType ConvertAddressType(AddressDto source)
         {
-            var type = AddressType.Physical;
+            var type = AddressType.Address;
             if(source.TipoRecapito1 == "T")
             {
                 type = AddressType.Phone;
@@ -90,7 +90,7 @@ namespace Core.SAL.DTO
                     break;
 
                     case "W":
-                        type = AddressType.Web;
+                        type = AddressType.WebSite;
                     break;
                 }
             }

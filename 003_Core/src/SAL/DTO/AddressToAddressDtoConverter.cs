@@ -16,8 +16,8 @@ namespace Core.SAL.DTO
             destination.Id = source.ServerId;
             destination.IdAnagrafica = source.ContactId;
             // The unused one of the two description fields is sent as an empty string, not null.
-            destination.Descrizione = source.AddressType == AddressType.Physical ? source.Description : string.Empty;
-            destination.NotaTelefono = source.AddressType != AddressType.Physical ? source.Description : string.Empty;
+            destination.Descrizione = source.AddressType == AddressType.Address ? source.Description : string.Empty;
+            destination.NotaTelefono = source.AddressType != AddressType.Address ? source.Description : string.Empty;
             destination.Telefono = source.PhoneNumber;
             destination.Indirizzo = source.Street;
             destination.Citta = source.City;
@@ -66,7 +66,7 @@ namespace Core.SAL.DTO
         private string ConvertAddressFamily(Address source)
         {
             string type = "I";
-            if (source.AddressType != AddressType.Physical)
+            if (source.AddressType != AddressType.Address)
                 type = "T";
             return type;
         }
@@ -94,7 +94,7 @@ namespace Core.SAL.DTO
                 type = "S";
                 break;
 
-                case AddressType.Web:
+                case AddressType.WebSite:
                 type = "W";
                 break;
                 case AddressType.Phone:

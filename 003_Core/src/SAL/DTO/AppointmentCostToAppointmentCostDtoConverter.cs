@@ -1,5 +1,5 @@
 using AutoMapper;
-using Core.Domain;
+using Domain;
 using Core.SAL.DTO;
 
 namespace Core.SAL.DTO

@@ -88,21 +88,21 @@ namespace Core.SAL.DTO
 
         /// <summary>
         /// Tests are substring checks and their order matters: "AU" before "S", so any code with an
-        /// S that is not "AU" is a sitting. The outgoing "AA" and any unmatched code read as Plain.
+        /// S that is not "AU" is a to-do. The outgoing "AA" and any unmatched code read as Appointment.
         /// </summary>
         private static AppointmentType ConvertTypeEnum(AppointmentDto source)
         {
-            var type = AppointmentType.Plain;
+            var type = AppointmentType.Appointment;
             if (!string.IsNullOrEmpty(source.Tipo))
             {
                 if (source.Tipo.Contains("AU"))
                     type = AppointmentType.Hearing;
                 else if (source.Tipo.Contains("S"))
-                    type = AppointmentType.Sitting;
+                    type = AppointmentType.Todo;
                 else if (source.Tipo.Contains("AN"))
-                    type = AppointmentType.Project;
+                    type = AppointmentType.Canceled;
                 else if (source.Tipo.Contains("AX"))
-                    type = AppointmentType.WorksManagement;
+                    type = AppointmentType.Absence;
             }
 
             return type;

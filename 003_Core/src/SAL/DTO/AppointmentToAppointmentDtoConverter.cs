@@ -62,21 +62,21 @@ namespace Core.SAL.DTO
                     type = "AU";
                 break;
 
-                case AppointmentType.Sitting:
-                    // Sittings go out as "SS"; on import any code containing "S" reads as a
-                    // sitting.
+                case AppointmentType.Todo:
+                    // To-dos go out as "SS"; on import any code containing "S" reads as a
+                    // to-do.
                     type = "SS";
                 break;
 
-                case AppointmentType.Project:
+                case AppointmentType.Canceled:
                     type = "AN";
                 break;
 
-                case AppointmentType.Plain:
+                case AppointmentType.Appointment:
                     type = "AA";
                 break;
 
-                case AppointmentType.WorksManagement:
+                case AppointmentType.Absence:
                     type = "AX";
                 break;
             }

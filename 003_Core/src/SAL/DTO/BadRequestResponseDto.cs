@@ -10,5 +10,17 @@ namespace Core.SAL.DTO
         public const string Prefix = "XS_";
         public string Cause { get; set; }
         public string Message { get; set; }
+
+        /// <summary>
+        /// The code in Cause, with or without the prefix; LoginResultEnum.Error when there is none.
+        /// </summary>
+        public int Parse()
+        {
+            var cause = Cause ?? string.Empty;
+            if (cause.StartsWith(Prefix, System.StringComparison.Ordinal))
+                cause = cause.Substring(Prefix.Length);
+
+            return int.TryParse(cause, out var code) ? code : (int)LoginResultEnum.Error;
+        }
     }
 }

@@ -7,7 +7,7 @@ namespace Core.SAL.DTO
         /// <summary>
         /// Maps the app's sync state to the server code: 0 unchanged, 1 new, 2 modified, 3 deleted.
         /// </summary>
-        public static int ConvertState(ISyncEntity source)
+        public static int ConvertState(this ISyncEntity source)
         {
             int state = 0; //unchanged
 

@@ -56,7 +56,7 @@ namespace Core.SAL.DTO
                     {
                         Id = linkRelationDto.Id,
                         Name = linkRelationDto.DescrizioneLink,
-                        Role = CaseReferentRole.Risorsa,
+                        Role = CaseReferentRole.InternalResource,
                         Description = linkRelationDto.TipoCollegamento
                     });
                 }
@@ -72,7 +72,7 @@ namespace Core.SAL.DTO
                         ContactServerId =  referentDto.IdAnagrafica,
                         Name = referentDto.NomeSoggetto,
                         Description = ComposeReferentDescription(referentDto),
-                        Role = referentDto.Cp == 0 ? CaseReferentRole.Avversario : CaseReferentRole.Anagrafica
+                        Role = referentDto.Cp == 0 ? CaseReferentRole.CounterPart : CaseReferentRole.Part
                     });
                 }
             }

@@ -1,5 +1,5 @@
 using AutoMapper;
-using Core.Domain;
+using Domain;
 
 namespace Core.SAL.DTO
 {

@@ -25,7 +25,7 @@ namespace Core.SAL.DTO
             int state = 0;
             switch (source.State)
             {
-                case SyncState.Inserted:
+                case SyncState.Created:
                     state = 1;
                     // A record marked Inserted that already has a server id is sent as an update.
                     if (source.ServerId != 0)
@@ -33,7 +33,7 @@ namespace Core.SAL.DTO
                         state = 2;
                     }
                     break;
-                case SyncState.Updated:
+                case SyncState.Modified:
                     state = 2;
                     break;
                 case SyncState.Deleted:

@@ -18,30 +18,30 @@ namespace Core.SAL.DTO
         }
 
         /// <summary>
-        /// Unknown table ids fall back to MatterT1.
+        /// Unknown table ids fall back to Category.
         /// </summary>
         private SystemTableEntityType ConvertType(SystemTableEntityDto source)
         {
-            var type = SystemTableEntityType.MatterT1;
+            var type = SystemTableEntityType.Category;
             switch (source.TableId)
             {
                 case 1:
-                    type = SystemTableEntityType.MatterT1;
+                    type = SystemTableEntityType.Category;
                     break;
                 case 4:
-                    type = SystemTableEntityType.MatterT4;
+                    type = SystemTableEntityType.Place;
                     break;
                 case 102:
-                    type = SystemTableEntityType.MatterT102;
+                    type = SystemTableEntityType.LinkedContact;
                     break;
                 case 104:
-                    type = SystemTableEntityType.MatterT104;
+                    type = SystemTableEntityType.Address;
                     break;
                 case 402:
-                    type = SystemTableEntityType.MatterT402;
+                    type = SystemTableEntityType.DocumentCategory;
                     break;
                 case 404:
-                    type = SystemTableEntityType.MatterT404;
+                    type = SystemTableEntityType.DocumentStatus;
                     break;
             }
             return type;

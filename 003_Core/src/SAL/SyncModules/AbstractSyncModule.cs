@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using AutoMapper;
-using Core.ExtensionMethods;
 using Core.Source.Services.EventQueue;
 using Core.Utils;
 using SQLite;

@@ -1,9 +1,6 @@
 using AutoMapper;
-using Core.ExtensionMethods;
 using Core.Repository;
 using Core.SAL.DTO;
-using Core.SAL.Exceptions;
-using Core.SAL.Processors;
 using Core.Utils;
 using Domain;
 using Newtonsoft.Json;
@@ -39,8 +36,8 @@ namespace Core.SAL.SyncModules
         protected override Task DeleteExistingEntities(SQLiteConnection connection)
         {
             // Resource links are cleared too so none are left pointing at removed appointments.
-            RepoManager.AppointmentRepo.DeleteAll(connection, fireEvent: true);
-            RepoManager.ResourceAppointmentRepo.DeleteAll(connection, fireEvent: true);
+            RepoManager.AppointmentRepo.DeleteAll(connection, localChanges: true);
+            RepoManager.ResourceAppointmentRepo.DeleteAll(connection, localChanges: true);
             return Task.CompletedTask;
         }
 
@@ -61,10 +58,10 @@ namespace Core.SAL.SyncModules
 
                 foreach (var appointment in appointmentsToSync)
                 {
-                    var fullSyncApp = await RepoManager.AppointmentRepo.FillAppointmentInfo(appointment, skipForeign: false);
+                    var fullSyncApp = await RepoManager.AppointmentRepo.FillAppointmentInfo(appointment, localChanges: false);
                     // New rows that already carry a ServerId are skipped and are not sent as
                     // additions again.
-                    if (fullSyncApp.State == SyncState.New && fullSyncApp.ServerId != 0)
+                    if (fullSyncApp.State == SyncState.Created && fullSyncApp.ServerId != 0)
                     {
                         continue;
                     }
@@ -79,7 +76,7 @@ namespace Core.SAL.SyncModules
 
                     switch (fullSyncApp.State)
                     {
-                        case SyncState.New:
+                        case SyncState.Created:
                             appointmentsToAdd.Add(appointmentDto);
                             break;
 
@@ -296,7 +293,7 @@ namespace Core.SAL.SyncModules
         {
             // Runs after the download. Locally deleted rows are marked Synced; rows still New are
             // removed. Both are taken to be covered by the server's response by now.
-            var syncedApps = RepoManager.AppointmentRepo.Where(connection, a => a.State == SyncState.New || a.State == SyncState.Deleted);
+            var syncedApps = RepoManager.AppointmentRepo.Where(connection, a => a.State == SyncState.Created || a.State == SyncState.Deleted);
 
             if (syncedApps.Count > 0)
             {
@@ -307,7 +304,7 @@ namespace Core.SAL.SyncModules
                 }
                 RepoManager.AppointmentRepo.Update(connection, deletedApps);
 
-                var newApps = syncedApps.Where(a => a.State == SyncState.New).ToList();
+                var newApps = syncedApps.Where(a => a.State == SyncState.Created).ToList();
                 RepoManager.AppointmentRepo.Delete(connection, newApps);
             }
             return Task.CompletedTask;

@@ -8,8 +8,8 @@ using System.Collections.Generic;
 namespace Core.SAL.SyncModules
 {
     /// <summary>
-    /// Second pass after contact sync: turns server contact ids left in PendingReferences rows into
-    /// local ids and marks the rows Synchronized.
+    /// Second pass after contact sync: turns server contact ids left in Pending rows into
+    /// local ids and marks the rows Synced.
     /// </summary>
     public class ContactReferenceSyncModule
     {
@@ -24,7 +24,7 @@ namespace Core.SAL.SyncModules
             List<Contact> contacts;
             do
             {
-                // Each page holds at most 500 pending rows; marking them Synchronized removes them
+                // Each page holds at most 500 pending rows; marking them Synced removes them
                 // from the next query, so the loop advances without an offset.
                 contacts = RepoManager.ContactRepo.GetPendingContactsPage(connection, 500);
                 if (contacts == null || !contacts.Any())
@@ -41,7 +41,7 @@ namespace Core.SAL.SyncModules
                 foreach (var contact in contacts)
                 {
                     contact.PreferentialContactId = ServerToLocal(contact.PreferentialContactId);
-                    contact.State = SyncState.Synchronized;
+                    contact.State = SyncState.Synced;
                 }
 
                 RepoManager.ContactRepo.Update(connection, contacts, false);
@@ -73,7 +73,7 @@ namespace Core.SAL.SyncModules
                     // Only RelatedContactId holds a server id here; ParentId was set to the local
                     // id when the row was stored.
                     relatedContact.RelatedContactId = ServerToLocal(relatedContact.RelatedContactId);
-                    relatedContact.State = SyncState.Synchronized;
+                    relatedContact.State = SyncState.Synced;
                 }
 
                 RepoManager.RelatedContactRepo.Update(connection, relatedContacts, false);

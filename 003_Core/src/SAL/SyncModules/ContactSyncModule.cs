@@ -14,7 +14,7 @@ namespace Core.SAL.SyncModules
 {
     /// <summary>
     /// Syncs contacts with their addresses and related contacts; server changes are stored as
-    /// PendingReferences so contact ids can be remapped in a later pass.
+    /// Pending so contact ids can be remapped in a later pass.
     /// </summary>
     internal class ContactSyncModule : AbstractSyncModule<ContactDto, Contact>
     {
@@ -25,7 +25,7 @@ namespace Core.SAL.SyncModules
         protected override DateTime ModuleLastSyncDate(AppSettings settings)
         {
             //if is an incomplete sincronization
-            var valError = CoreContext.Current.Registry.Read("app_settings_flag_key", AppSettingsValidationError.None);
+            var valError = CoreContext.Current.Registry.Read(AppSettings.SettingsFlagKey, AppSettingsValidationError.None);
             // An incomplete earlier sync forces a full download by reporting the minimum date as
             // the last sync date.
             if(valError == AppSettingsValidationError.ContactsSyncRequired || valError == AppSettingsValidationError.CompleteSyncRequired)
@@ -47,7 +47,7 @@ namespace Core.SAL.SyncModules
             {
                 // Local changes are collected only on the first call, so each pending contact is
                 // sent once per sync.
-                var pendingEntities = RepoManager.ContactRepo.Where(connection, c => c.State != SyncState.Synchronized, false);
+                var pendingEntities = RepoManager.ContactRepo.Where(connection, c => c.State != SyncState.Synced, false);
 
                 var contactsToAdd = new List<ContactDto>();
                 var contactsToUpdate = new List<ContactDto>();
@@ -63,7 +63,7 @@ namespace Core.SAL.SyncModules
 
                     // A contact marked Added that already has a server id is skipped rather than
                     // sent again as new.
-                    if (dContact.State == SyncState.Added && dContact.ServerId != 0)
+                    if (dContact.State == SyncState.Created && dContact.ServerId != 0)
                         continue;
 
                     foreach (var par in dContact.RelatedContacts)
@@ -81,7 +81,7 @@ namespace Core.SAL.SyncModules
                     // contact out of all three lists.
                     switch (p.State)
                     {
-                        case SyncState.Added:
+                        case SyncState.Created:
                             contactsToAdd.Add(contactDto);
                             break;
                         case SyncState.Modified:
@@ -117,7 +117,7 @@ namespace Core.SAL.SyncModules
                 parameters.Add(new KeyValuePair<string, string>("fromSyncDate", AppSettings.Instance.InitialSyncDate.ToString("s")));
             }
             parameters.Add(new KeyValuePair<string, string>("syncType", ((int)settings.ContactSyncType).ToString()));
-            if (settings.ContactSyncType == ContactSyncType.Indexed)
+            if (settings.ContactSyncType == ContactSyncType.Native)
             {
                 parameters.Add(new KeyValuePair<string, string>("searchKeys", settings.ContactIndexKeys));
             }
@@ -148,7 +148,7 @@ namespace Core.SAL.SyncModules
             {
                 // Insertion happens before addresses and related contacts are attached because
                 // their ContactId and ParentId need the local Id assigned by the insert.
-                contact.State = SyncState.PendingReferences;
+                contact.State = SyncState.Pending;
             }
 
             RepoManager.ContactRepo.Add(connection, newEntities, false);
@@ -166,8 +166,8 @@ namespace Core.SAL.SyncModules
                 {
                     rc.ParentId = contact.Id;
                     // RelatedContactId still holds a server id here; ContactReferenceSyncModule
-                    // converts it and clears PendingReferences.
-                    rc.State = SyncState.PendingReferences;
+                    // converts it and clears Pending.
+                    rc.State = SyncState.Pending;
                 }
 
                 addresses.AddRange(contact.Addresses);
@@ -245,7 +245,7 @@ namespace Core.SAL.SyncModules
                         foreach (var modifiedRelatedContact in modifiedContact.RelatedContacts)
                         {
                             modifiedRelatedContact.ParentId = localContact.Id;
-                            modifiedRelatedContact.State = SyncState.PendingReferences;
+                            modifiedRelatedContact.State = SyncState.Pending;
                             // For an existing link only Description is copied; other fields of the
                             // local row are kept.
                             localRc = localRelatedContacts.SingleOrDefault(rc => rc.ServerId == modifiedRelatedContact.ServerId);
@@ -253,7 +253,7 @@ namespace Core.SAL.SyncModules
                             if (localRc != null)
                             {
                                 localRc.Description = modifiedRelatedContact.Description;
-                                localRc.State = SyncState.PendingReferences;
+                                localRc.State = SyncState.Pending;
                                 relatedContactsToUpdate.Add(localRc);
                             }
                             else
@@ -264,7 +264,7 @@ namespace Core.SAL.SyncModules
                         var allIds = modifiedContact.RelatedContacts.Select(a => a.ServerId).ToList();
                         relatedContactsToDelete.AddRange(localRelatedContacts.Where(a => !allIds.Contains(a.ServerId)).ToList());
                     }
-                    localContact.State = SyncState.PendingReferences;
+                    localContact.State = SyncState.Pending;
                     contactsToUpdate.Add(Contact.Clone(modifiedContact, localContact, false));
                 }
                 else
@@ -308,7 +308,7 @@ namespace Core.SAL.SyncModules
         {
             // Contacts still Added after the sync were never accepted by the server and are
             // removed locally.
-            var pendingEntities = RepoManager.ContactRepo.Where(connection, a => a.State == SyncState.Added, false);
+            var pendingEntities = RepoManager.ContactRepo.Where(connection, a => a.State == SyncState.Created, false);
             if (pendingEntities.Count > 0)
             {
                 foreach (var appointment in pendingEntities)

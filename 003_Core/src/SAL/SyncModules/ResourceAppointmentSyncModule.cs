@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Core.ExtensionMethods;
 using Core.Repository;
 using Core.SAL.DTO;
 using Domain;

@@ -1,0 +1,11 @@
+namespace Core
+{
+    /// <summary>
+    /// Sent to the server as an integer with every authenticated call.
+    /// </summary>
+    public enum AuthType
+    {
+        TCA = 0,
+        TSID = 1
+    }
+}

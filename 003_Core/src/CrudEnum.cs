@@ -1,0 +1,9 @@
+namespace Core
+{
+    public enum CrudEnum
+    {
+        Create,
+        Update,
+        Delete
+    }
+}
