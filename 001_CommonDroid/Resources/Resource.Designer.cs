@@ -333,8 +333,6 @@ namespace CommonDroid
 			public const int slow_transition = 2131099652;
 		}
 
-		// Type 0x0a and the entry 0x4e of full_screen_document_container keep the literal MainActivity passes;
-		// in the original build the libraries' layouts came before it.
 		public partial class Layout
 		{
 			public const int AppointmentEditor = 2131361792;
@@ -371,6 +369,8 @@ namespace CommonDroid
 			public const int fragment_contact_editor = 2131361823;
 			public const int full_screen_appointment_container = 2131361824;
 			public const int full_screen_contact_container = 2131361825;
+			// 0x7f0a004e, the literal MainActivity passes. The original build's libraries added types and layouts
+			// before it; here types 0x07-0x09 stay unused and the layout entries jump to 0x4e.
 			public const int full_screen_document_container = 2131361870;
 			public const int GDPRInfoActivity = 2131361871;
 			public const int item_appointment_today = 2131361872;
