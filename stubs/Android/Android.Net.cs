@@ -1,13 +1,18 @@
 // Stand-in for the Android platform (Xamarin.Android, Support and Design libraries): Android.Net.
 // Only the types and members the app calls; no Android runtime runs behind it.
-#pragma warning disable CS0067, CS0649, CS0169, CS0414, CS1591
-using System;
-using System.Collections.Generic;
+#pragma warning disable CS1591
 
 namespace Android.Net
 {
     public abstract class Uri : Java.Lang.Object
     {
-        public static Uri Parse(string uriString) => null;
+        public static Uri Parse(string uriString) => new StringUri(uriString);
+
+        private sealed class StringUri : Uri
+        {
+            private readonly string _text;
+            public StringUri(string text) { _text = text; }
+            public override string ToString() => _text;
+        }
     }
 }

@@ -1,8 +1,6 @@
 // Stand-in for the Android platform (Xamarin.Android, Support and Design libraries): Android.Provider.
 // Only the types and members the app calls; no Android runtime runs behind it.
-#pragma warning disable CS0067, CS0649, CS0169, CS0414, CS1591
-using System;
-using System.Collections.Generic;
+#pragma warning disable CS1591
 
 namespace Android.Provider
 {
@@ -13,7 +11,9 @@ namespace Android.Provider
         public sealed class Secure : Java.Lang.Object
         {
             public const string AndroidId = "android_id";
-            public static string GetString(Android.Content.ContentResolver resolver, string name) => null;
+
+            /// <summary>The device's id (kept in its data folder) for AndroidId; null for other names.</summary>
+            public static string GetString(Android.Content.ContentResolver resolver, string name) => name == AndroidId ? Android.Device.Phone.Current.AndroidId : null;
         }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the Android platform (Xamarin.Android, Support and Design libraries): Android.Runtime.
 // Only the types and members the app calls; no Android runtime runs behind it.
-#pragma warning disable CS0067, CS0649, CS0169, CS0414, CS1591
+#pragma warning disable CS1591
 using System;
 using System.Collections.Generic;
 
@@ -11,9 +11,28 @@ namespace Android.Runtime
 
     public enum JniHandleOwnership { }
 
+    /// <summary>Names the app's generated Resource class, as Xamarin's build does.</summary>
+    [AttributeUsage(AttributeTargets.Assembly)]
+    public sealed class ResourceDesignerAttribute : System.Attribute
+    {
+        public ResourceDesignerAttribute(string fullName) { FullName = fullName; }
+        public string FullName { get; }
+        public bool IsApplication { get; set; }
+    }
+
     public static class ResourceIdManager
     {
-        public static void UpdateIdValues() { }
+        /// <summary>
+        /// Called from the static constructor of each class of a library's Resource designer: copies the
+        /// app's values of the same class and field names into the calling class.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public static void UpdateIdValues()
+        {
+            var target = new System.Diagnostics.StackFrame(1).GetMethod()?.DeclaringType;
+            if (target != null)
+                Android.Content.Res.Res.CopyInto(target);
+        }
     }
 
     public static class Extensions

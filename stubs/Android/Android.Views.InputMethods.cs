@@ -1,8 +1,7 @@
 // Stand-in for the Android platform (Xamarin.Android, Support and Design libraries): Android.Views.InputMethods.
 // Only the types and members the app calls; no Android runtime runs behind it.
-#pragma warning disable CS0067, CS0649, CS0169, CS0414, CS1591
+#pragma warning disable CS1591
 using System;
-using System.Collections.Generic;
 
 namespace Android.Views.InputMethods
 {
@@ -11,8 +10,9 @@ namespace Android.Views.InputMethods
     [Flags]
     public enum ShowFlags { Implicit = 1 }
 
+    /// <summary>There is no soft keyboard: showing it succeeds for a shown view.</summary>
     public sealed class InputMethodManager : Java.Lang.Object
     {
-        public bool ShowSoftInput(Android.Views.View view, ShowFlags flags) => false;
+        public bool ShowSoftInput(Android.Views.View view, ShowFlags flags) => view.IsShown;
     }
 }

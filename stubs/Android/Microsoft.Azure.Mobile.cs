@@ -1,6 +1,6 @@
-// Stand-in for the Android platform (Xamarin.Android, Support and Design libraries): the App Center SDK (crash reporting and analytics, recorded locally).
-// Only the types and members the app calls; no Android runtime runs behind it.
-#pragma warning disable CS0067, CS0649, CS0169, CS0414, CS1591
+// Stand-in for the App Center SDK (Microsoft.Azure.Mobile): crash reporting and analytics that only record locally.
+// Only the types and members the app calls; nothing is sent anywhere.
+#pragma warning disable CS1591
 using System;
 using System.Collections.Generic;
 
@@ -16,7 +16,16 @@ namespace Microsoft.Azure.Mobile.Analytics
 {
     public static class Analytics
     {
-        public static void TrackEvent(string name, IDictionary<string, string> properties = null) { }
+        /// <summary>Appends the event to analytics.log in the device's data folder.</summary>
+        public static void TrackEvent(string name, IDictionary<string, string> properties = null)
+        {
+            var folder = Android.Device.Phone.Current?.DataFolder;
+            if (folder == null)
+                return;
+            lock (typeof(Analytics))
+                System.IO.File.AppendAllText(System.IO.Path.Combine(folder, "analytics.log"),
+                    $"{DateTime.Now:s} {name} {string.Join(", ", properties ?? new Dictionary<string, string>())}\n");
+        }
     }
 }
 
@@ -26,7 +35,7 @@ namespace Microsoft.Azure.Mobile.Crashes
 
     public class ErrorAttachmentLog
     {
-        public static ErrorAttachmentLog AttachmentWithText(string text, string fileName) => null;
+        public static ErrorAttachmentLog AttachmentWithText(string text, string fileName) => new ErrorAttachmentLog();
     }
 
     public delegate IEnumerable<ErrorAttachmentLog> GetErrorAttachmentsCallback(ErrorReport report);
