@@ -238,6 +238,10 @@ namespace Domain
         Hearing = 1,
         Todo = 2,
         Absence = 3,
-        Canceled = 4
+        Canceled = 4,
+        Email = 5,
+        Misc = 6,
+        Postponed = 7,
+        Intern = 8
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Core.Common;
 using Core.Repository;
+using Core.SAL;
 using Domain;
 
 namespace Core
@@ -157,20 +158,25 @@ namespace Core
         }
 
         /// <summary>
-        /// Every stored resource, each paired with whether its appointments are synced. With
-        /// refreshList the pairs flag the resources waiting for their first pull, otherwise the
-        /// enabled ones and the signed-in user, whose appointments are always synced. The list
-        /// shown to the user (showResourceCode) leaves the user out.
+        /// The stored resources other than the signed-in user, each paired with whether its
+        /// appointments are synced: with refreshList the ones waiting for their first pull,
+        /// otherwise the enabled ones. For the pulls (no showResourceCode, no refreshList) the
+        /// user comes first and flagged, since the user's own appointments are always synced; in
+        /// a first sync the user is known only from the login.
         /// </summary>
         public async Task<List<KeyValuePair<Resource, bool>>> GetSyncResources(bool refreshList, bool showResourceCode)
         {
-            var userId = CoreContext.Current.CurrentUser?.ServerId;
+            var user = CoreContext.Current.CurrentUser
+                ?? (SyncManager.LoggedInUserId is int userId ? new Resource { ServerId = userId } : null);
             var selected = refreshList ? AppointmentPendingResources : AppointmentEnabledResources;
 
-            return (await RepoManager.ResourceRepo.GetAllAsync())
-                .Where(r => !showResourceCode || r.ServerId != userId)
-                .Select(r => new KeyValuePair<Resource, bool>(r, selected.Contains(r.ServerId) || (!refreshList && r.ServerId == userId)))
+            var resources = (await RepoManager.ResourceRepo.GetAllAsync())
+                .Where(r => r.ServerId != user?.ServerId)
+                .Select(r => new KeyValuePair<Resource, bool>(r, selected.Contains(r.ServerId)))
                 .ToList();
+            if (!refreshList && !showResourceCode && user != null)
+                resources.Insert(0, new KeyValuePair<Resource, bool>(user, true));
+            return resources;
         }
 
         /// <summary>

@@ -66,6 +66,11 @@ namespace Core.SAL
         /// </summary>
         private static LoginResultDto LoginInfo { get; set; }
 
+        /// <summary>
+        /// The user of the last login, known already while its sync runs, before CurrentUser is.
+        /// </summary>
+        internal static int? LoggedInUserId => LoginInfo?.UserId;
+
         #region Sync Requests
         
         /// <summary>

@@ -11,8 +11,15 @@ namespace Core.SAL.DTO
         /// </summary>
         public static void Configure()
         {
+            // Core may be initialised again in the same process, as when the app is started anew.
+            Mapper.Reset();
             Mapper.Initialize(config =>
             {
+                // Every map has its own converter, so no member is matched by name. Matching would
+                // walk into string members, and this AutoMapper cannot scan the LINQ methods that
+                // newer runtimes give strings.
+                config.ShouldMapProperty = property => false;
+                config.ShouldMapField = field => false;
                 config.CreateMap<ContactDto, Contact>().ConvertUsing<ContactDtoToContactConverter>();
                 config.CreateMap<AppointmentDto, Appointment>().ConvertUsing<AppointmentDtoToAppointmentConverter>();
                 config.CreateMap<AddressDto, Address>().ConvertUsing<AddressDtoToAddressConverter>();

@@ -128,7 +128,7 @@ namespace Core.SAL.SyncModules
                     appointmentsCostsToAdd.AddRange(newAppointment.Costs);
                 appointmentsToAdd.Add(newAppointment);
             }
-            RepoManager.AppointmentRepo.Add(connection, appointmentsToAdd);
+            RepoManager.AppointmentRepo.Add(connection, appointmentsToAdd, false);
 
             // Built after the insert so the dictionary picks up the local Ids assigned by the
             // repository. Two incoming appointments with the same ServerId make ToDictionary
@@ -143,13 +143,13 @@ namespace Core.SAL.SyncModules
                 // among the added appointments throws KeyNotFoundException.
                 resourceAppointment.AppointmentId = localAppoinmentIdDictionary[resourceAppointment.AppointmentId];
             }
-            RepoManager.ResourceAppointmentRepo.Add(connection, resourceAppointmentsToAdd);
+            RepoManager.ResourceAppointmentRepo.Add(connection, resourceAppointmentsToAdd, false);
 
             foreach (var ac in appointmentsCostsToAdd)
             {
                 ac.AppointmentId = localAppoinmentIdDictionary[ac.AppointmentServerId];
             }
-            RepoManager.AppointmentCostRepo.Add(connection, appointmentsCostsToAdd);
+            RepoManager.AppointmentCostRepo.Add(connection, appointmentsCostsToAdd, false);
 
             return Task.CompletedTask;
         }
@@ -256,13 +256,13 @@ namespace Core.SAL.SyncModules
 
             // Deletes run before adds so a link or cost replaced in one sync never coexists with
             // the old row.
-            RepoManager.AppointmentRepo.Update(connection, appointmentsToUpdate);
-            RepoManager.ResourceAppointmentRepo.Delete(connection, resourceAppointmentsToDelete);
-            RepoManager.ResourceAppointmentRepo.Add(connection, resourceAppointmentsToAdd);
+            RepoManager.AppointmentRepo.Update(connection, appointmentsToUpdate, false);
+            RepoManager.ResourceAppointmentRepo.Delete(connection, resourceAppointmentsToDelete, false);
+            RepoManager.ResourceAppointmentRepo.Add(connection, resourceAppointmentsToAdd, false);
 
-            RepoManager.AppointmentCostRepo.Delete(connection, appointmentsCostsToDelete);
-            RepoManager.AppointmentCostRepo.Update(connection, appointmentsCostsToUpdate);
-            RepoManager.AppointmentCostRepo.Add(connection, appointmentsCostsToAdd);
+            RepoManager.AppointmentCostRepo.Delete(connection, appointmentsCostsToDelete, false);
+            RepoManager.AppointmentCostRepo.Update(connection, appointmentsCostsToUpdate, false);
+            RepoManager.AppointmentCostRepo.Add(connection, appointmentsCostsToAdd, false);
 
             if (appointmentsToAdd.Count > 0)
             {
@@ -284,7 +284,7 @@ namespace Core.SAL.SyncModules
                     appointmentsToDelete.Add(localDeletedAppointment);
                 }
             }
-            RepoManager.AppointmentRepo.Delete(connection, appointmentsToDelete);
+            RepoManager.AppointmentRepo.Delete(connection, appointmentsToDelete, false);
 
             return Task.CompletedTask;
         }
