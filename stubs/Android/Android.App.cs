@@ -47,6 +47,8 @@ namespace Android.App
         public Activity() { ContentRoot = new Android.Widget.FrameLayout(this) { ClassName = GetType().Name }; }
 
         public virtual Window Window { get; } = new PhoneWindow();
+        /// <summary>The view with focus: the one last typed into or asked for focus.</summary>
+        public View CurrentFocus { get; internal set; }
         public virtual Intent Intent { get; set; }
         public virtual Android.Content.PM.ScreenOrientation RequestedOrientation { get; set; }
         public virtual FragmentManager FragmentManager => _fragmentManager ?? (_fragmentManager = new PlatformFragmentManager(this));
@@ -55,6 +57,7 @@ namespace Android.App
         protected virtual void OnResume() { }
         protected virtual void OnPause() { }
         public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
+        public virtual void OnBackPressed() => Finish();
 
         public virtual void SetContentView(int layoutResID)
         {

@@ -18,6 +18,7 @@ namespace Android.Content.Res
         public virtual Android.Graphics.Drawables.Drawable GetDrawable(int id) => new Android.Graphics.Drawables.ResourceDrawable(Res.Name("Drawable", id));
         public virtual int GetInteger(int id) => id < Res.AppIdBase ? 200 : int.Parse(Res.Value("integer", Res.Name("Integer", id)));
         public virtual Android.Util.DisplayMetrics DisplayMetrics { get; } = new Android.Util.DisplayMetrics();
+        public virtual Configuration Configuration { get; } = new Configuration();
         internal string GetString(int id) => Res.Value("string", Res.Name("String", id));
 
         public sealed class Theme : Java.Lang.Object
@@ -30,6 +31,12 @@ namespace Android.Content.Res
                 return true;
             }
         }
+    }
+
+    /// <summary>The device's configuration: a phone.</summary>
+    public class Configuration : Java.Lang.Object
+    {
+        public int SmallestScreenWidthDp => 360;
     }
 
     public class ColorStateList : Java.Lang.Object

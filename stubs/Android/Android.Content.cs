@@ -17,6 +17,8 @@ namespace Android.Content
         public const string DownloadService = "download";
         public const string NotificationService = "notification";
         public const string InputMethodService = "input_method";
+        public const string ClipboardService = "clipboard";
+        public const string ConnectivityService = "connectivity";
 
         public virtual Android.Content.Res.Resources Resources => Android.Content.Res.Resources.Instance;
         public virtual Context ApplicationContext => Android.App.Application.Context;
@@ -31,6 +33,8 @@ namespace Android.Content
                 case DownloadService: return Android.App.DownloadManager.Instance;
                 case NotificationService: return new Android.App.NotificationManager();
                 case InputMethodService: return new Android.Views.InputMethods.InputMethodManager();
+                case ClipboardService: return ClipboardManager.Instance;
+                case ConnectivityService: return new Android.Net.ConnectivityManager();
                 default: return null;
             }
         }
@@ -67,11 +71,33 @@ namespace Android.Content
     [Flags]
     public enum ActivityFlags { NewTask = 268435456, ClearTask = 32768 }
 
+    public class ClipboardManager : Java.Lang.Object
+    {
+        internal static readonly ClipboardManager Instance = new ClipboardManager();
+        public ClipData PrimaryClip { get; set; }
+    }
+
+    public class ClipData : Java.Lang.Object
+    {
+        private ClipData(string text) { Text = text; }
+        internal string Text { get; }
+        public static ClipData NewPlainText(string label, string text) => new ClipData(text);
+    }
+
     public class Intent : Java.Lang.Object
     {
+        public const string ActionDial = "android.intent.action.DIAL";
+        public const string ActionSendto = "android.intent.action.SENDTO";
+        public const string ActionView = "android.intent.action.VIEW";
         private readonly Android.OS.Bundle _extras = new Android.OS.Bundle();
+        private readonly Android.Net.Uri _data;
 
         public Intent(string action) { Action = action; }
+        public Intent(string action, Android.Net.Uri uri)
+        {
+            Action = action;
+            _data = uri;
+        }
         public Intent(Context packageContext, Type type) { Component = type; }
 
         /// <summary>The activity class this intent starts inside the app; null for an intent that leaves it.</summary>
@@ -98,7 +124,7 @@ namespace Android.Content
         public virtual int GetIntExtra(string name, int defaultValue) => _extras.GetInt(name, defaultValue);
 
         public override string ToString() =>
-            string.Join(" ", new[] { Action, Component?.Name }.Concat(_extras.Values.Select(e => $"{e.Key}={e.Value}")).Where(s => s != null));
+            string.Join(" ", new[] { Action, _data?.ToString(), Component?.Name }.Concat(_extras.Values.Select(e => $"{e.Key}={e.Value}")).Where(s => s != null));
     }
 
     public class IntentFilter : Java.Lang.Object

@@ -67,6 +67,8 @@ screen                    show the screen";
 
         /// <summary>The device's storage: preferences, the app's documents folder (HOME/Documents), downloads.</summary>
         public string DataFolder { get; }
+        /// <summary>Whether the device has a connected network (ConnectivityManager).</summary>
+        public bool Online { get; set; } = true;
         /// <summary>How long a command waits for the app to become idle.</summary>
         public TimeSpan Timeout { get; set; } = TimeSpan.FromSeconds(30);
 
@@ -271,7 +273,9 @@ screen                    show the screen";
                     LongPress(Need(Arg(0)));
                     break;
                 case "type":
-                    (Need(Arg(0)) as EditText ?? throw new DeviceException($"'{args[0]}' is not a text field")).Text = string.Join(" ", args.Skip(1));
+                    var field = Need(Arg(0)) as EditText ?? throw new DeviceException($"'{args[0]}' is not a text field");
+                    field.RequestFocus();
+                    field.Text = string.Join(" ", args.Skip(1));
                     break;
                 case "done":
                     (Need(Arg(0)) as TextView ?? throw new DeviceException($"'{args[0]}' is not a text field")).PerformEditorAction(Android.Views.InputMethods.ImeAction.Done);
@@ -416,8 +420,8 @@ screen                    show the screen";
                 drawer.CloseDrawer((int)GravityFlags.Start);
                 drawer.CloseDrawer(Android.Support.V4.View.GravityCompat.End);
             }
-            else if (!(Activity is FragmentActivity fragments && fragments.Fragments.PopForBack()))
-                Activity.Finish();
+            else
+                Activity.OnBackPressed();
         }
 
         /// <summary>

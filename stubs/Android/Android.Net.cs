@@ -4,6 +4,17 @@
 
 namespace Android.Net
 {
+    /// <summary>The device's network: connected unless a test takes the phone offline.</summary>
+    public class ConnectivityManager : Java.Lang.Object
+    {
+        public virtual NetworkInfo ActiveNetworkInfo => Android.Device.Phone.Current.Online ? new NetworkInfo() : null;
+    }
+
+    public class NetworkInfo : Java.Lang.Object
+    {
+        public virtual bool IsConnected => true;
+    }
+
     public abstract class Uri : Java.Lang.Object
     {
         public static Uri Parse(string uriString) => new StringUri(uriString);

@@ -23,6 +23,13 @@ namespace Android.OS
         internal IEnumerable<KeyValuePair<string, object>> Values => _values;
     }
 
+    public interface IBinder : Android.Runtime.IJavaObject { }
+
+    internal sealed class WindowToken : Java.Lang.Object, IBinder
+    {
+        internal static readonly WindowToken Instance = new WindowToken();
+    }
+
     public class Handler : Java.Lang.Object
     {
         private readonly Looper _looper;

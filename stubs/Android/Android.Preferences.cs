@@ -45,7 +45,6 @@ namespace Android.Preferences
         public virtual ISharedPreferences SharedPreferences => PreferenceManager.GetDefaultSharedPreferences(null);
         /*missing-code*/ public IOnPreferenceChangeListener OnPreferenceChangeListener { get; set; }
 
-        internal bool IsTwoState => Kind.Contains("CheckBox") || Kind.Contains("Switch");
 
         /// <summary>A change the user makes: the listener may refuse it; else it is stored.</summary>
         internal void Change(object value)
@@ -62,15 +61,15 @@ namespace Android.Preferences
                 return;
             if (PreferenceClick != null)
                 PreferenceClick(this, new PreferenceClickEventArgs(this));
-            else if (IsTwoState)
-                Change(!SharedPreferences.GetBoolean(Key, Default == "true"));
+            else if (this is TwoStatePreference twoState)
+                Change(!twoState.Checked);
             else if (this is EditTextPreference text)
                 text.ShowDialog(context);
         }
 
         internal string Describe() =>
             $"\"{Title}\"" + (Summary != null ? $" summary=\"{Summary}\"" : "")
-            + (IsTwoState ? (SharedPreferences.GetBoolean(Key, Default == "true") ? " [x]" : " [ ]") : "")
+            + (this is TwoStatePreference twoState ? (twoState.Checked ? " [x]" : " [ ]") : "")
             + (this is EditTextPreference e ? $" value=\"{e.Text}\"" : "") + (Enabled ? "" : " (disabled)");
     }
 
@@ -78,6 +77,16 @@ namespace Android.Preferences
     public sealed class PreferenceScreen : Preference
     {
         internal IEnumerable<Preference> All => Children.SelectMany(c => new[] { c }.Concat(c.Children));
+    }
+
+    // real chain: CheckBoxPreference, SwitchPreference : TwoStatePreference : Preference
+    public class TwoStatePreference : Preference
+    {
+        public virtual bool Checked
+        {
+            get => SharedPreferences.GetBoolean(Key, Default == "true");
+            set => ((Android.Content.SharedPreferences.Editor)SharedPreferences.Edit()).Put(Key, value).Commit();
+        }
     }
 
     public class EditTextPreference : Preference
@@ -120,7 +129,8 @@ namespace Android.Preferences
             {
                 var attrs = new AttributeSet(child);
                 var kind = child.Name.LocalName;
-                var preference = kind.EndsWith("EditTextPreference") ? new EditTextPreference() : new Preference();
+                var preference = kind.EndsWith("EditTextPreference") ? new EditTextPreference()
+                    : kind.Contains("CheckBox") || kind.Contains("Switch") ? new TwoStatePreference() : new Preference();
                 preference.Kind = kind;
                 preference.Key = Res.Text(attrs.Android("key"));
                 preference.Title = Res.Text(attrs.Android("title"));

@@ -128,6 +128,13 @@ namespace Android.Support.V4.App
         public virtual FragmentManager SupportFragmentManager => Fragments;
         internal FragmentManagerImpl Fragments => _manager ?? (_manager = new FragmentManagerImpl(this, null));
 
+        /// <summary>Back pops this activity's own fragment back stack, else finishes it.</summary>
+        public override void OnBackPressed()
+        {
+            if (!Fragments.PopNow())
+                base.OnBackPressed();
+        }
+
         internal override void PerformDestroy()
         {
             _manager?.DestroyAll();
@@ -255,12 +262,9 @@ namespace Android.Support.V4.App
                 Pop();
         });
 
-        /// <summary>The Back key: pops the deepest back stack of the shown fragments; false when all are empty.</summary>
-        internal bool PopForBack()
+        /// <summary>Pops the top back stack entry at once; false when the stack is empty.</summary>
+        internal bool PopNow()
         {
-            foreach (var fragment in Enumerable.Reverse(Added).ToList())
-                if (fragment.Children.PopForBack())
-                    return true;
             if (_backStack.Count == 0)
                 return false;
             Pop();

@@ -10,9 +10,13 @@ namespace Android.Views.InputMethods
     [Flags]
     public enum ShowFlags { Implicit = 1 }
 
+    [Flags]
+    public enum HideSoftInputFlags { None = 0 }
+
     /// <summary>There is no soft keyboard: showing it succeeds for a shown view.</summary>
     public sealed class InputMethodManager : Java.Lang.Object
     {
         public bool ShowSoftInput(Android.Views.View view, ShowFlags flags) => view.IsShown;
+        public bool HideSoftInputFromWindow(Android.OS.IBinder windowToken, HideSoftInputFlags flags) => windowToken != null;
     }
 }

@@ -372,7 +372,13 @@ namespace Android.Views
         public virtual void SetOnTouchListener(IOnTouchListener l) { }
         public virtual void StartAnimation(Android.Views.Animations.Animation animation) => animation.Run(this);
         public virtual void ClearAnimation() { }
-        public bool RequestFocus() => Visibility == ViewStates.Visible;
+        public Android.OS.IBinder WindowToken => Android.OS.WindowToken.Instance;
+        public bool RequestFocus()
+        {
+            if (_context is Android.App.Activity activity)
+                activity.CurrentFocus = this;
+            return Visibility == ViewStates.Visible;
+        }
         public bool PostDelayed(Action action, long delayMillis)
         {
             Phone.Current.Looper.Post(action, delayMillis);
