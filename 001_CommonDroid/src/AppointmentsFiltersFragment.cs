@@ -126,7 +126,7 @@ namespace CommonDroid
             _swOnlyFutureEvents.Checked = AppointmentsFilterManager.Current.OnlyNextEvents;
             _swEnableAppointments.Checked = AppointmentsFilterManager.Current.AvailableTypes.Contains(AppointmentType.Appointment);
             _swEnableHearings.Checked = AppointmentsFilterManager.Current.AvailableTypes.Contains(AppointmentType.Hearing);
-            _swEnableToDo.Checked = AppointmentsFilterManager.Current.AvailableTypes.Contains(AppointmentType.ToDo);
+            _swEnableToDo.Checked = AppointmentsFilterManager.Current.AvailableTypes.Contains(AppointmentType.Todo);
             _swAbsences.Checked = AppointmentsFilterManager.Current.AvailableTypes.Contains(AppointmentType.Absence);
 
             // Shows the inverse of ExcludeDone, matching the click handler.
@@ -208,12 +208,12 @@ namespace CommonDroid
             if (_swEnableAppointments.Checked)
             {
                 AppointmentsFilterManager.Current.AvailableTypes.Add(AppointmentType.Appointment);
-                AppointmentsFilterManager.Current.AvailableTypes.Add(AppointmentType.Administration);
+                AppointmentsFilterManager.Current.AvailableTypes.Add(AppointmentType.Canceled);
             }
             else
             {
                 AppointmentsFilterManager.Current.AvailableTypes.Remove(AppointmentType.Appointment);
-                AppointmentsFilterManager.Current.AvailableTypes.Remove(AppointmentType.Administration);
+                AppointmentsFilterManager.Current.AvailableTypes.Remove(AppointmentType.Canceled);
             }
         }
 
@@ -233,12 +233,12 @@ namespace CommonDroid
         {
             if (_swEnableToDo.Checked)
             {
-                AppointmentsFilterManager.Current.AvailableTypes.Add(AppointmentType.ToDo);
+                AppointmentsFilterManager.Current.AvailableTypes.Add(AppointmentType.Todo);
                 AnimationUtils.Expand(_swDones, Resources.GetInteger(Resource.Integer.anim_duration_long));
             }
             else
             {
-                AppointmentsFilterManager.Current.AvailableTypes.Remove(AppointmentType.ToDo);
+                AppointmentsFilterManager.Current.AvailableTypes.Remove(AppointmentType.Todo);
                 AnimationUtils.Collapse(_swDones, Resources.GetInteger(Resource.Integer.anim_duration_long));
             }
         }

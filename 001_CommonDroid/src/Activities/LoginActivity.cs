@@ -278,7 +278,7 @@ namespace CommonDroid.Activities
                     // An automatic login with no data fails without a message.
                     if (isInitialLogin)
                     {
-                        int stringRes = CoreContext.Current.ApplicationType == Domain.ApplicationType.dallaTec ?
+                        int stringRes = CoreContext.Current.ApplicationType == Domain.ApplicationType.Native_DallaTec ?
                                         Resource.String.noDefaultDataDallatec : Resource.String.noDefaultDataFinance;
                         ToastUtils.ShowShort(stringRes);
                     }

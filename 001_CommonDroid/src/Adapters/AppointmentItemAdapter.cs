@@ -194,8 +194,8 @@ namespace CommonDroid.Adapters
             switch (item.Type)
             {
                 case Contacts.Appointment:
-                case Contacts.All:
-                case Contacts.Appointment_Limited:
+                case Contacts.Absence:
+                case Contacts.Canceled:
                     // Items owned by someone else are shown as "(owner) description", e.g. "(AB)
                     // Call client".
                     ret.LblFirstLine.Text = item.Responsible == _currentUser
@@ -211,7 +211,7 @@ namespace CommonDroid.Adapters
 
                     ret.ImgType.SetImageBitmap(_appointmentBitmap);
 
-                    if (item.Type == Contacts.Appointment_Limited)
+                    if (item.Type == Contacts.Canceled)
                     {
                         ret.LblFirstLine.SetTextColor(_secondaryTextColor);
                     }
@@ -221,7 +221,7 @@ namespace CommonDroid.Adapters
                     }
 
                     break;
-                case Contacts.Dateline:
+                case Contacts.Hearing:
                     ret.LblFirstLine.Text = item.Responsible == _currentUser
                                                 ? item.Description
                                                 : string.Format("({0}) {1}", item.Responsible, item.Description);
@@ -238,7 +238,7 @@ namespace CommonDroid.Adapters
 
                     ret.ImgType.SetImageBitmap(_hearingBitmap);
                     break;
-                case Contacts.TodoList:
+                case Contacts.Todo:
                     ret.LblFirstLine.Text = item.Responsible == _currentUser
                                                 ? item.Description
                                                 : string.Format("({0}) {1}", item.Responsible, item.Description);

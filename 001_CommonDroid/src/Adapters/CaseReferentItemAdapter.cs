@@ -130,13 +130,13 @@ namespace CommonDroid.Adapters
         {
             switch (role)
             {
-                case CaseReferentRole.Applicant:
+                case CaseReferentRole.Part:
                     return _context.GetString(Resource.String.client);
-                case CaseReferentRole.Defender:
+                case CaseReferentRole.CounterPart:
                     return _context.GetString(Resource.String.defendant);
-                case CaseReferentRole.Fugitive:
+                case CaseReferentRole.ExternalResource:
                     return _context.GetString(Resource.String.plaintiff);
-                case CaseReferentRole.None:
+                case CaseReferentRole.InternalResource:
                     return _context.GetString(Resource.String.relatedEntity);
                 default:
                     throw new Exception("CaseReferentRole localization not handled");

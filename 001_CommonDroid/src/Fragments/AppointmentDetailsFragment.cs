@@ -466,7 +466,7 @@ namespace CommonDroid.Fragments
 
             if(!string.IsNullOrEmpty(_appointment.Category))
             {
-                var acronym = await RepoManager.SystemTableRepo.AcronymToDescription(SystemTableEntityType.AppointmentCategories, _appointment.Category);
+                var acronym = await RepoManager.SystemTableRepo.AcronymToDescription(SystemTableEntityType.Category, _appointment.Category);
                 var categoryStr = $"({_appointment.Category}) {acronym}";
                 _lyDynamicContent.AddView(new DetailsItemSectionView(Activity, GetString(Resource.String.Category), categoryStr));
                 _lyDynamicContent.AddView(new SeparatorView(Activity));

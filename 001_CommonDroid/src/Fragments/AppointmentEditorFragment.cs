@@ -284,13 +284,13 @@ namespace CommonDroid.Fragments {
                 _edtNotes.Text = _appointment.Note;
 
                 switch(_appointment.Type) {
-                    case AppointmentType.Standard:
+                    case AppointmentType.Appointment:
                         _rbTypeAppointment.Checked = true;
                         break;
                     case AppointmentType.Hearing:
                         _rbTypeHearing.Checked = true;
                         break;
-                    case AppointmentType.ToDo:
+                    case AppointmentType.Todo:
                         _btnNotificationDate.Visibility = ViewStates.Visible;
                         // For to-do entries the reminder row is made visible as well as the
                         // button, since the radio change handler shows only the button.
@@ -423,13 +423,13 @@ namespace CommonDroid.Fragments {
 
             // If none of the type options is checked, the entry's existing type is kept.
             if (_rbTypeAppointment.Checked)
-                _appointment.Type = AppointmentType.Standard;
+                _appointment.Type = AppointmentType.Appointment;
 
             if (_rbTypeHearing.Checked)
                 _appointment.Type = AppointmentType.Hearing;
 
             if (_rbTypeTodo.Checked)
-                _appointment.Type = AppointmentType.ToDo;
+                _appointment.Type = AppointmentType.Todo;
 
             if (_rbAbsence.Checked) {
                 _appointment.Type = AppointmentType.Absence;
@@ -656,7 +656,7 @@ namespace CommonDroid.Fragments {
                 }), Activity, "5");
         }
         private async void OnChangeCategoryButtonClick(object sender, System.EventArgs e) {
-            var categoryItems = await RepoManager.SystemTableRepo.GetAll(SystemTableEntityType.AppointmentCategory);
+            var categoryItems = await RepoManager.SystemTableRepo.GetAll(SystemTableEntityType.Category);
             string title = ApplicationUtils.Context.GetString(Resource.String.txt_select_folder);
 
             DialogUtils.ShowFragmentDialog(new DialogUtils.ListViewDialogFragment<Domain.SystemTableEntity>(Activity, categoryItems, false, false, title, true, (SystemTableEntity result, int position) => {
@@ -721,7 +721,7 @@ namespace CommonDroid.Fragments {
             }), Activity, "1");
         }
         private async void OnChangeLocationButtonClick(object sender, System.EventArgs e) {
-            var locationItems = await RepoManager.SystemTableRepo.GetAll(SystemTableEntityType.AppointmentPlace);
+            var locationItems = await RepoManager.SystemTableRepo.GetAll(SystemTableEntityType.Place);
             string title = ApplicationUtils.Context.GetString(Resource.String.select_location);
 
             DialogUtils.ShowFragmentDialog(new DialogUtils.ListViewDialogFragment<SystemTableEntity>(Activity, locationItems, false, false, title, true, (SystemTableEntity result, int position) => {

@@ -272,7 +272,7 @@ namespace CommonDroid.Fragments
                         case AddressType.Phone:
                             address.Description = GetString(Resource.String.details_telephone);
                             break;
-                        case AddressType.MobilePhone:
+                        case AddressType.Mobile:
                             address.Description = GetString(Resource.String.mobilephone);
                             break;
                         case AddressType.Email:
@@ -310,7 +310,7 @@ namespace CommonDroid.Fragments
                         addressDescription = address.PhoneNumber;
                         action = DallaTecIntentActions.Phone;
                         break;
-                    case AddressType.MobilePhone:
+                    case AddressType.Mobile:
                         addressDescription = address.PhoneNumber;
                         action = DallaTecIntentActions.MobilePhone;
                         break;

@@ -195,7 +195,7 @@ namespace CommonDroid.Fragments
                         case AddressType.Phone:
                             _phonesBox.AddItem(new AddressKeyValueEditView(Activity, address) { IsFavourite = address.Preferential });
                             return;
-                        case AddressType.MobilePhone:
+                        case AddressType.Mobile:
                             _mobilesBox.AddItem(new AddressKeyValueEditView(Activity, address) { IsFavourite = address.Preferential });
                             return;
                         case AddressType.Email:
@@ -241,7 +241,7 @@ namespace CommonDroid.Fragments
 
             _addressesBox = CreateEditorBoxView(Resource.String.addresses, AddressType.Address);
             _phonesBox = CreateEditorBoxView(Resource.String.details_telephone, AddressType.Phone);
-            _mobilesBox = CreateEditorBoxView(Resource.String.mobilephone, AddressType.MobilePhone);
+            _mobilesBox = CreateEditorBoxView(Resource.String.mobilephone, AddressType.Mobile);
             _emailBox = CreateEditorBoxView(Resource.String.details_email, AddressType.Email);
             _faxesBox = CreateEditorBoxView(Resource.String.fax, AddressType.Fax);
             _skypesBox = CreateEditorBoxView(Resource.String.skype, AddressType.Skype);

@@ -175,7 +175,7 @@ namespace CommonDroid.Fragments
                 // The category is stored as an acronym and shown as its description, which is
                 // looked up from the system table.
                 _lyDynamicContent.AddView(new DetailsItemSectionView(Activity, GetString(Resource.String.category),
-                                                                     await RepoManager.SystemTableRepo.AcronymToDescription(Domain.SystemTableEntityType.DocumentCategories, _document.Category)));
+                                                                     await RepoManager.SystemTableRepo.AcronymToDescription(Domain.SystemTableEntityType.DocumentCategory, _document.Category)));
 
                 // The fragment may have been detached while the lookup was awaited, so Activity is
                 // checked again before the next view is created with it.
@@ -202,7 +202,7 @@ namespace CommonDroid.Fragments
             if (!string.IsNullOrEmpty(_document.Status))
             {
                 _lyDynamicContent.AddView(new DetailsItemSectionView(Activity, GetString(Resource.String.status),
-                                                                     await RepoManager.SystemTableRepo.AcronymToDescription(Domain.SystemTableEntityType.DocumentStatuses, _document.Status)));
+                                                                     await RepoManager.SystemTableRepo.AcronymToDescription(Domain.SystemTableEntityType.DocumentStatus, _document.Status)));
 
                 // Same detach check as for the category, since the status lookup was also awaited.
                 if (Activity == null)

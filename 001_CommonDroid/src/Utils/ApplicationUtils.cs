@@ -1,4 +1,3 @@
-using System;
 using Android.App;
 using Android.Content;
 using Android.Util;
@@ -58,8 +57,6 @@ namespace CommonDroid.Utils
         /// </summary>
         public static void StartAction(Context ctx, DallaTecIntentActions action, string value)
         {
-            if (string.IsNullOrWhiteSpace(value)) return;
-
             Intent intent;
             switch (action)
             {
@@ -87,14 +84,7 @@ namespace CommonDroid.Utils
             if (!(ctx is Activity))
                 intent.AddFlags(ActivityFlags.NewTask);
 
-            try
-            {
-                ctx.StartActivity(intent);
-            }
-            catch (ActivityNotFoundException)
-            {
-                Toast.MakeText(ctx, value, ToastLength.Short).Show();
-            }
+            ctx.StartActivity(intent);
         }
     }
 }

@@ -135,12 +135,12 @@ namespace CommonDroid.Utils
             var widget = (SwipeRefreshLayout)sender;
 
             var result = await SyncManager.SynchronizeAsync(false, syncModule);
-            if (result == LoginResultEnum.CheckConnectivity)
+            if (result == LoginResultEnum.SyncFailedForNetworkError)
             {
                 Toast.MakeText(widget.Context, Resource.String.checkconnectivity, ToastLength.Long).Show();
                 if (onError != null) onError();
             }
-            else if (result == LoginResultEnum.UnhandledException)
+            else if (result == LoginResultEnum.SyncFailedForException)
             {
                 Toast.MakeText(widget.Context, Resource.String.unhandlerException, ToastLength.Long).Show();
                 if (onError != null) onError();

@@ -27,10 +27,10 @@ namespace CommonDroid.Views
                 {
                     case AddressType.Email:
                     case AddressType.Phone:
-                    case AddressType.MobilePhone:
+                    case AddressType.Mobile:
                     case AddressType.Skype:
                     case AddressType.Fax:
-                    case AddressType.Url:
+                    case AddressType.WebSite:
                         _address.PhoneNumber = Value;
                         break;
                 }
@@ -55,7 +55,7 @@ namespace CommonDroid.Views
         {
             switch (type)
             {
-                case AddressType.MobilePhone:
+                case AddressType.Mobile:
                     if (address != null)
                     {
                         Value = address.PhoneNumber;
@@ -95,7 +95,7 @@ namespace CommonDroid.Views
 
                     }
                     break;
-                case AddressType.Url:
+                case AddressType.WebSite:
                     if (address != null)
                     {
                         Value = address.PhoneNumber;

@@ -158,7 +158,7 @@ namespace CommonDroid.Views
         {
             var popUpMenu = new PopupMenu(_context, editView);
             // The menu is shown only after the suggestions load, so a slow query delays the popup.
-            var list = await RepoManager.SystemTableRepo.GetAll(SystemTableEntityType.AddressSuggestedDescriptions);
+            var list = await RepoManager.SystemTableRepo.GetAll(SystemTableEntityType.Address);
             var other = _context.GetString(Resource.String.CompleteAddressEditView_Other);
             list.ForEach(item => popUpMenu.Menu.Add(item.Description));
             popUpMenu.Menu.Add(other);

@@ -51,7 +51,7 @@ namespace CommonDroid.Views
         private async void ShowLinkedContactSuggestedDescriptionPopup(TextView editView)
         {
             var popUpMenu = new PopupMenu(_context, editView);
-            var suggestedLinkedContactDescriptions = await RepoManager.SystemTableRepo.GetAll(SystemTableEntityType.LinkedContactType);
+            var suggestedLinkedContactDescriptions = await RepoManager.SystemTableRepo.GetAll(SystemTableEntityType.LinkedContact);
             var other = _context.GetString(Resource.String.others);
             
             suggestedLinkedContactDescriptions.ForEach(item =>
