@@ -35,7 +35,7 @@ namespace Android.Device
     {
         public const string Commands = @"tap NAME                  tap a view (id name, or a preference's key)
 longpress NAME            long-press a view
-type NAME TEXT            type TEXT into a field (replacing its text)
+type NAME TEXT            type TEXT into a field (replacing its text); NAME - is the first field shown
 done NAME                 press the keyboard's Done key in a field
 row [LIST] N              tap row N of a list (the open dialog's list, or the first list shown)
 longrow [LIST] N          long-press row N of a list
@@ -160,7 +160,17 @@ screen                    show the screen";
             var words = command.Trim().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0)
                 return Screen();
-            Looper.Send(() => Do(words[0].ToLowerInvariant(), words.Skip(1).ToArray()));
+            Looper.Send(() =>
+            {
+                try
+                {
+                    Do(words[0].ToLowerInvariant(), words.Skip(1).ToArray());
+                }
+                catch (Exception e) when (!(e is DeviceException))
+                {
+                    Looper.Report(e);
+                }
+            });
             var idle = WaitIdle();
             return Screen() + (idle ? "" : $"(still busy after {Timeout.TotalSeconds:0} s)\n");
         }
@@ -184,7 +194,8 @@ screen                    show the screen";
             return found;
         }
 
-        private View Need(string name) => Shown().FirstOrDefault(v => NameOf(v) == name)
+        /// <summary>The view named; "-" is the first text field shown (a dialog's unnamed input).</summary>
+        private View Need(string name) => Shown().FirstOrDefault(v => name == "-" ? v is EditText : NameOf(v) == name)
             ?? throw new DeviceException($"No view '{name}' is shown" + (Dialog != null ? " in the open dialog" : ""));
 
         private static string NameOf(View view) => (view.Id > 0 ? Res.NameOrNull("Id", view.Id) : null) ?? view.Label;

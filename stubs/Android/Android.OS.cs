@@ -109,6 +109,11 @@ namespace Android.OS
                 System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
         }
 
+        internal void Report(Exception error)
+        {
+            lock (_lock) Errors.Add(error);
+        }
+
         internal void OperationStarted()
         {
             lock (_lock) _operations++;
@@ -188,7 +193,7 @@ namespace Android.OS
                 }
                 catch (Exception e)
                 {
-                    lock (_lock) Errors.Add(e);
+                    Report(e);
                 }
                 lock (_lock)
                 {

@@ -130,7 +130,7 @@ namespace Android.Views
         }
 
         internal string Describe() =>
-            "[" + string.Join(" ", new[] { Res.NameOrNull("Id", ItemId), Title == null ? null : $"\"{Title}\"", Checked ? "(checked)" : null, Enabled ? null : "(disabled)" }.Where(s => s != null)) + "]";
+            "[" + string.Join(" ", new[] { Res.NameOrNull("Id", ItemId), Title == null ? null : $"\"{Title}\"", ActionView?.Describe() is string query && query != "query=\"\"" ? query : null, Checked ? "(checked)" : null, Enabled ? null : "(disabled)" }.Where(s => s != null)) + "]";
     }
 
     public class MenuInflater : Java.Lang.Object
