@@ -209,7 +209,7 @@ namespace Server
         public string DescrizionePratica { get; set; }
     }
 
-    public class LoginResultDto
+    internal class LoginResultDto
     {
         public string SessionId { get; set; }
         public string ServletVersion { get; set; }
@@ -223,7 +223,7 @@ namespace Server
         public string Token { get; set; }
     }
 
-    public class SyncResultDto<T>
+    internal class SyncResultDto<T>
     {
         public List<T> NewValues { get; set; } = new();
         public List<T> ModifiedValues { get; set; } = new();
@@ -231,48 +231,48 @@ namespace Server
         public bool NextPage { get; set; }
     }
 
-    public class PagedListDto<T>
+    internal class PagedListDto<T>
     {
         public List<T> Values { get; set; }
         public bool NextPage { get; set; }
     }
 
-    public class CRUDResponseDto<T>
+    internal class CRUDResponseDto<T>
     {
         public int Id { get; set; }
         public DateTime ModifiedDate { get; set; }
         public T Entity { get; set; }
     }
 
-    public class RequestResponseDto
+    internal class RequestResponseDto
     {
         public bool Result { get; set; }
         public string Message { get; set; }
     }
 
-    public class BadRequestResponseDto
+    internal class BadRequestResponseDto
     {
         public string Cause { get; set; }
         public string Message { get; set; }
     }
 
-    public class AppointmentFilter
+    internal class AppointmentFilter
     {
         public List<int> Resources { get; set; } = new();
     }
 
-    public class CasesSyncRequest
+    internal class CasesSyncRequest
     {
         public List<CaseSyncState> CasesToSync { get; set; } = new();
     }
 
-    public class CaseSyncState
+    internal class CaseSyncState
     {
         public int Id { get; set; }
         public bool IsNew { get; set; }
     }
 
-    public class CasesFilter
+    internal class CasesFilter
     {
         public bool FilterByDates { get; set; }
         public DateTime FromDate { get; set; }
@@ -281,7 +281,7 @@ namespace Server
         public List<int> ResourcesIds { get; set; } = new();
     }
 
-    public class CaseActivitiesFilter
+    internal class CaseActivitiesFilter
     {
         public bool FilterByDates { get; set; }
         public DateTime FromDate { get; set; }
@@ -291,7 +291,7 @@ namespace Server
         public string Category { get; set; }
     }
 
-    public class DocumentFilter
+    internal class DocumentFilter
     {
         public DateTime From { get; set; }
         public DateTime To { get; set; } = DateTime.MaxValue;

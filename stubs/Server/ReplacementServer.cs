@@ -160,7 +160,7 @@ namespace Server
     internal record DocumentDownload(string Name, byte[] Content);
 
     /// <summary>A refusal, answered with HTTP 400 and the cause the app reads.</summary>
-    public class Fault : Exception
+    internal class Fault : Exception
     {
         public const int WrongLogin = 1;
         public const int Error = 2;
