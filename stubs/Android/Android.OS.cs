@@ -128,11 +128,6 @@ namespace Android.OS
             }
         }
 
-        internal bool IsIdle
-        {
-            get { lock (_lock) return !_busy && _queue.Count == 0 && _operations <= 0; }
-        }
-
         internal bool WaitIdle(TimeSpan timeout)
         {
             var end = _clock.Elapsed + timeout;

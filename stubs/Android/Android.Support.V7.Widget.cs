@@ -58,8 +58,6 @@ namespace Android.Support.V7.Widget
             return true;
         }
 
-        internal Menu Items => _menu;
-
         internal override string Describe() =>
             $"\"{Title}\"" + (NavigationIcon != null || (Host != null && HomeAsUp) ? " nav=" + (NavigationIcon ?? "up") : "") + (_menu.Items.Count > 0 ? " menu " + _menu.Describe() : "");
     }

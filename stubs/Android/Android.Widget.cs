@@ -437,7 +437,7 @@ namespace Android.Widget
     {
         private readonly Menu _menu = new Menu();
 
-        public PopupMenu(Context context, View anchor) { Anchor = anchor; }
+        public PopupMenu(Context context, View anchor) { }
 
         public class MenuItemClickEventArgs : EventArgs
         {
@@ -447,7 +447,6 @@ namespace Android.Widget
 
         public event EventHandler<MenuItemClickEventArgs> MenuItemClick;
 
-        internal View Anchor { get; }
         public virtual IMenu Menu => _menu;
         public virtual void Show() => Phone.Current.Popup = this;
 
