@@ -40,6 +40,7 @@ namespace Tests
             Injector.Register<AbstractRegistry>(() => registry, LifeStyles.Singleton);
 
             CoreContext.Current.CurrentUser = null;
+            AppSettings.LegacySettings = null;
             AppSettings.Instance.Refresh();
             return registry;
         }
