@@ -399,7 +399,9 @@ namespace Core.SAL
 
                         }
 
-                        if (modulesToSync.HasFlag(SyncModuleEnum.Appointments))
+                        // Costs and timesheets come with their appointments, so they pull them.
+                        if (modulesToSync.HasFlag(SyncModuleEnum.Appointments) || modulesToSync.HasFlag(SyncModuleEnum.CostsWS) ||
+                            modulesToSync.HasFlag(SyncModuleEnum.Invoicing))
                         {
                             if (CoreContext.Current.SyncModuleAction != null)
                             {
@@ -409,6 +411,10 @@ namespace Core.SAL
                             // Resource appointments, appointments and folders are pulled in this
                             // order.
                             await SyncModuleManager.AppointmentSyncModule.Sync(LoginInfo, connection);
+                            await SyncModuleManager.FolderSyncModule.Sync(LoginInfo, connection);
+                        }
+                        else if (modulesToSync.HasFlag(SyncModuleEnum.Cases))
+                        {
                             await SyncModuleManager.FolderSyncModule.Sync(LoginInfo, connection);
                         }
                         #endregion
