@@ -1,0 +1,76 @@
+using System;
+using System.IO;
+using Android.Device;
+using Core;
+using Server;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// What a job's test starts with: the replacement server hosted in the test process and the app
+    /// started on a device with a fresh data folder, optionally set up for that server and logged in
+    /// as a user does it.
+    /// </summary>
+    public class AppSession : IDisposable
+    {
+        private readonly string _dataFolder = Path.Combine(Path.GetTempPath(), "device-tests-" + Guid.NewGuid().ToString("N"));
+
+        public ReplacementServer Server { get; }
+        public Phone Phone { get; }
+
+        public AppSession(bool login = true, string username = "Avvocato", string password = "DEFAULT_PASSWORD")
+        {
+            Server = ReplacementServer.Start();
+            CoreTestContext.Start();
+            Phone = Phone.Start(_dataFolder, typeof(aldaVik.DallaTecApp).Assembly);
+            if (login)
+            {
+                SetServerAddress();
+                LogIn(username, password);
+                Assert.IsType<CommonDroid.Activities.MainActivity>(Phone.Activity);
+            }
+        }
+
+        /// <summary>
+        /// From the welcome dialog: the settings, the server's address, save and confirm.
+        /// </summary>
+        public string SetServerAddress()
+        {
+            return Run("button negative", "tap pref_server_address", "type - " + Server.BaseUrl, "button positive",
+                "menu saveOption", "button positive");
+        }
+
+        public string LogIn(string username, string password)
+        {
+            return Run("type txtUsername " + username, "type txtPassord " + password, "tap btnLoginTCA");
+        }
+
+        /// <summary>
+        /// Runs the commands in order and returns the last screen; a command the screen can't take
+        /// or an error the app leaves uncaught fails the test.
+        /// </summary>
+        public string Run(params string[] commands)
+        {
+            var screen = Phone.Screen();
+            foreach (var command in commands)
+            {
+                screen = Phone.Run(command);
+                if (Phone.Errors.Count > 0)
+                    Assert.Fail($"'{command}' crashed the app: {Phone.Errors[0]}\n{screen}");
+            }
+            return screen;
+        }
+
+        /// <summary>
+        /// The app's process ends with the device, so the login screen's sync callback goes too.
+        /// </summary>
+        public void Dispose()
+        {
+            Phone.Dispose();
+            CoreContext.Current.SyncModuleAction = null;
+            Server.Dispose();
+            try { Directory.Delete(_dataFolder, true); } catch (IOException) { }
+        }
+    }
+}
