@@ -71,7 +71,7 @@ namespace CommonDroid.Source.Activities
 
         void CaseDetailsFragment.IParent.OnReferentClick(Contact contact)
         {
-            var fragment = ContactDetailsFragment.NewInstance(contact, true, false, true);
+            var fragment = ContactDetailsFragment.NewInstance(contact, true, false, contact.Id > 0);
             // Add keeps the case details fragment underneath, and AddToBackStack lets PopBackStack
             // in the back-arrow handlers return to it.
             SupportFragmentManager.BeginTransaction().AddDefaultAnimation().Add(Resource.Id.flMain, fragment, null).AddToBackStack(null)
