@@ -1,0 +1,171 @@
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
+using CommonDroid.Activities;
+using CommonDroid.Source.Activities;
+using Core.Repository;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// J44–J52: the cases section on the device against the replacement server, as a user works it.
+    /// </summary>
+    public class JobsCasesTests : IDisposable
+    {
+        private readonly AppSession _session = new AppSession();
+
+        public void Dispose() => _session.Dispose();
+
+        private string OpenCases() => _session.Run("nav", "menu nav_cases");
+
+        /// <summary>
+        /// The position of the list row that shows the text, read from the screen.
+        /// </summary>
+        internal static int RowOf(string screen, string text)
+        {
+            var before = screen.Substring(0, screen.IndexOf('"' + text + '"', StringComparison.Ordinal));
+            return int.Parse(Regex.Matches(before, @"- row (\d+)").Last().Groups[1].Value);
+        }
+
+        [Fact]
+        public void J44_CasesListShowsTheStoredCasesFirst()
+        {
+            var stored = RepoManager.FolderRepo.GetPageAsync(0, 50).GetAwaiter().GetResult();
+            Assert.Equal(5, stored.Count);
+
+            var screen = OpenCases();
+
+            Assert.Contains("ListView lv_cases (5 rows", screen);
+            foreach (var folder in stored)
+                Assert.Contains($"first_line \"{folder.Name}\"", screen);
+            Assert.Contains("third_line \"2025/014\"", screen);
+        }
+
+        [Fact]
+        public void J45_SearchAsksTheServerForMatchingCases()
+        {
+            OpenCases();
+
+            var screen = _session.Run("search Ricci");
+
+            Assert.Contains("ListView lv_cases (1 rows", screen);
+            Assert.Contains("first_line \"Ricci - Recupero crediti\"", screen);
+        }
+
+        [Fact]
+        public void J45_SearchWithoutMatchShowsTheEmptyList()
+        {
+            OpenCases();
+
+            var screen = _session.Run("search nessuna");
+
+            Assert.DoesNotContain("lv_cases", screen);
+            Assert.Contains("SwipeRefreshLayout vs_empty_content", screen);
+        }
+
+        [Fact]
+        public void J46_FiltersByResourceOnDrawerClose()
+        {
+            OpenCases();
+            _session.Run("menu menu_filter", "tap btResources");
+
+            var dialog = _session.Run("row 0", "row 1", "row 2");
+            Assert.Contains("cb_text [ ] \"(AVV)  Mario Rossi\"", dialog);
+            Assert.Contains("cb_text [x] \"(ANN)  Anna Neri\"", dialog);
+            var screen = _session.Run("tap dialog_ok_Btn", "back");
+
+            Assert.Contains("ListView lv_cases (1 rows", screen);
+            Assert.Contains("lbl_responsible \"ANN\"", screen);
+        }
+
+        [Fact]
+        public void J47_DetailsShowGeneralAndJudicialTabs()
+        {
+            OpenCases();
+
+            var general = _session.Run("row 0");
+            Assert.Contains("Toolbar toolbar \"Bianchi c. Verdi S.p.A.\"", general);
+            Assert.Contains("lblInfo \"P-1402\"", general);
+            Assert.Contains("lblText \"Prima udienza fissata\"", general);
+
+            var judicial = _session.Run("menu nav_judicial");
+            Assert.Contains("LinearLayout lyCaseDetailsJudicial", judicial);
+            Assert.Contains("lblInfo \"Dott. Galli\"", judicial);
+            Assert.Contains("lblInfo \"Sez. X civile\"", judicial);
+        }
+
+        [Fact]
+        public void J48_ReferenceOpensTheContact()
+        {
+            OpenCases();
+            var references = _session.Run("row 0", "menu nav_references");
+            Assert.Contains("lblContactRole \"Convenuto - Controparte\"", references);
+            Assert.Contains("lblContactName \"Luca Bianchi\"", references);
+
+            var contact = _session.Run("row lvCaseReferents 0");
+
+            Assert.Contains("Toolbar icToolbar \"Bianchi Anna\"", contact);
+            Assert.Contains("lblText \"Cliente dal 2019\"", contact);
+            Assert.DoesNotContain("icToolbar", _session.Run("back"));
+        }
+
+        [Fact]
+        public void J49_ActivitiesFilteredByCategoryOpenAnAppointment()
+        {
+            OpenCases();
+            _session.Run("row 0", "menu nav_activities", "tap btnFiltersToggle");
+            Assert.Contains("ListView lv_appointments (3 rows", _session.Run("tap btnSubmit"));
+
+            var categories = _session.Run("tap btnFiltersToggle", "tap dbCategories");
+            var screen = _session.Run("pick " + RowOf(categories, "Udienza"), "tap btnSubmit");
+            Assert.Contains("ListView lv_appointments (2 rows", screen);
+
+            var appointment = _session.Run("row lv_appointments 0");
+            Assert.Contains("Toolbar tb_appointments_view \"Udienza Bianchi c. Verdi\"", appointment);
+        }
+
+        [Fact]
+        public void J50_DocumentsTabShowsOnlyTheCaseDocuments()
+        {
+            OpenCases();
+
+            var screen = _session.Run("row 0", "menu nav_documents");
+
+            Assert.Contains("ListView lvMembers_list (3 rows", screen);
+            Assert.DoesNotContain("Lettera a Verdi.txt", screen);
+            Assert.Contains("ListView lvMembers_list (6 rows", _session.Run("back", "nav", "menu nav_documents"));
+        }
+
+        [Fact]
+        public void J51_EditedNotesGoToTheServer()
+        {
+            OpenCases();
+            _session.Run("row 1", "menu menu_edit");
+
+            var screen = _session.Run("type edt_notes Nuova nota", "menu menu_save");
+
+            Assert.Contains("lblText \"Nuova nota\"", screen);
+            lock (_session.Server.Store)
+                Assert.Equal("Nuova nota", _session.Server.Store.Cases.Single(c => c.Id == 78).Note);
+        }
+
+        [Fact]
+        public void J52_AppointmentsCaseOpensInItsOwnScreen()
+        {
+            var agenda = _session.Run("screen");
+            var details = _session.Run("row " + RowOf(agenda, "Riunione con Verdi S.p.A."));
+            Assert.Contains("lblInfo \"Verdi S.p.A. - Contratti\"", details);
+
+            var screen = _session.Run("tap lblInfo 6");
+            Assert.IsType<CaseContainerActivity>(_session.Phone.Activity);
+            Assert.Contains("Toolbar toolbar \"Verdi S.p.A. - Contratti\"", screen);
+
+            var contact = _session.Run("menu nav_references", "row lvCaseReferents 0");
+            Assert.Contains("Toolbar icToolbar \"Verdi S.p.A. \"", contact);
+
+            _session.Run("nav icToolbar", "nav toolbar");
+            Assert.IsType<MainActivity>(_session.Phone.Activity);
+        }
+    }
+}
