@@ -33,8 +33,8 @@ namespace Android.Device
     /// </summary>
     public sealed class Phone : IDisposable
     {
-        public const string Commands = @"tap NAME                  tap a view (id name, or a preference's key)
-longpress NAME            long-press a view
+        public const string Commands = @"tap NAME [N]              tap a view (id name, or a preference's key; N: the Nth shown by that name, from 0)
+longpress NAME [N]        long-press a view
 type NAME TEXT            type TEXT into a field (replacing its text); NAME - is the first field shown
 done NAME                 press the keyboard's Done key in a field
 row [LIST] N              tap row N of a list (the open dialog's list, or the first list shown)
@@ -195,7 +195,7 @@ screen                    show the screen";
         }
 
         /// <summary>The view named; "-" is the first text field shown (a dialog's unnamed input).</summary>
-        private View Need(string name) => Shown().FirstOrDefault(v => name == "-" ? v is EditText : NameOf(v) == name)
+        private View Need(string name, int index = 0) => Shown().Where(v => name == "-" ? v is EditText : NameOf(v) == name).ElementAtOrDefault(index)
             ?? throw new DeviceException($"No view '{name}' is shown" + (Dialog != null ? " in the open dialog" : ""));
 
         private static string NameOf(View view) => (view.Id > 0 ? Res.NameOrNull("Id", view.Id) : null) ?? view.Label;
@@ -278,10 +278,10 @@ screen                    show the screen";
             switch (verb)
             {
                 case "tap":
-                    Tap(Need(Arg(0)));
+                    Tap(Need(Arg(0), args.Length > 1 ? Number(args[1]) : 0));
                     break;
                 case "longpress":
-                    LongPress(Need(Arg(0)));
+                    LongPress(Need(Arg(0), args.Length > 1 ? Number(args[1]) : 0));
                     break;
                 case "type":
                     var field = Need(Arg(0)) as EditText ?? throw new DeviceException($"'{args[0]}' is not a text field");
