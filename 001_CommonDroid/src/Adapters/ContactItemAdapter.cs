@@ -139,9 +139,7 @@ namespace CommonDroid.Adapters
 
         public override void NotifyDataSetChanged()
         {
-            // After a change the index is rebuilt from LastName, not from ToAlphabetIndexerString
-            // as in the constructor, so sections can stop matching the letter headers.
-            _alphabetSectionsIndexer = new AlphabetSectionsIndexer<Contact>(_contacts, (c) => c.LastName);
+            _alphabetSectionsIndexer = new AlphabetSectionsIndexer<Contact>(_contacts, (c) => c.ToAlphabetIndexerString());
             base.NotifyDataSetChanged();
         }
 
