@@ -121,6 +121,10 @@ namespace CommonDroid.Fragments
                 case Resource.Id.action_downloadDocument:
                     DownloadDocument(_document);
                     break;
+
+                case Resource.Id.action_deleteDocument:
+                    DeleteDocument(_document);
+                    break;
             }
         }
 
