@@ -11,14 +11,19 @@ namespace Tests
     /// </summary>
     public class JobsContactsTests : IDisposable
     {
-        private readonly AppSession _session = new AppSession();
-
-        public JobsContactsTests()
-        {
-            _session.Run("nav", "menu nav_contacts");
-        }
+        private readonly AppSession _session = new AppSession(login: false);
 
         public void Dispose() => _session.Dispose();
+
+        /// <summary>Logs in, the server's data first changed as the test needs, and opens the contacts.</summary>
+        private string OpenContacts(Action<Server.Store> change = null)
+        {
+            lock (_session.Server.Store)
+                change?.Invoke(_session.Server.Store);
+            _session.SetServerAddress();
+            _session.LogIn("Avvocato", "DEFAULT_PASSWORD");
+            return _session.Run("nav", "menu nav_contacts");
+        }
 
         private string S(int id) => _session.Phone.Activity.GetString(id);
 
@@ -31,7 +36,7 @@ namespace Tests
         [Fact]
         public void J32_ContactsListIsSortedAToZWithLetterHeadersAndSectionIndex()
         {
-            var screen = _session.Phone.Screen();
+            var screen = OpenContacts();
 
             Assert.Contains("lv_Contacts (8 rows", screen);
             var headers = screen.Split('\n').Where(l => l.Contains("lbl_header")).Select(l => l.Split('"')[1]);
@@ -43,6 +48,8 @@ namespace Tests
         [Fact]
         public void J33_SearchKeepsTheContactsWhoseNameMatches()
         {
+            OpenContacts();
+
             var screen = _session.Run("search BIAN");
 
             Assert.Contains("lv_Contacts (2 rows", screen);
@@ -55,6 +62,8 @@ namespace Tests
         [Fact]
         public void J34_DetailsShowAddressesByTypeNotesAndLinkedContacts()
         {
+            OpenContacts();
+
             var screen = _session.Run("row 0");
 
             Assert.Contains("lblDetailsContactName \"Bianchi Anna\"", screen);
@@ -68,8 +77,21 @@ namespace Tests
         }
 
         [Fact]
+        public void J34_AContactWhoseDetailsAreBlocked_ShowsOnlyItsName()
+        {
+            OpenContacts(store => store.Contacts.Single(c => c.Id == 107).FlagLegaleRap = 1);
+
+            var screen = _session.Run("row 5");
+
+            Assert.Contains("lblDetailsContactName \"Ricci Andrea\"", screen);
+            Assert.DoesNotContain("Debitore", screen);
+            Assert.Equal(S(Resource.String.details_no_censorship), _session.Phone.Toasts.Last());
+        }
+
+        [Fact]
         public void J35_RowsHandTheirValueToTheDeviceAndLongPressCopiesIt()
         {
+            OpenContacts();
             _session.Run("row 7", "tap lblInfo 0", "tap lblInfo 1", "tap lblInfo 2", "tap lblInfo 3");
             _session.Run("back", "row 0", "tap lblInfo 2");
 
@@ -92,6 +114,7 @@ namespace Tests
         [Fact]
         public void J36_CreateSendsTheContactWithAddressesAndLinkedContactToTheServer()
         {
+            OpenContacts();
             _session.Run("tap btnAddContact", "type edtContactName Giovanni", "type edtContactLastname Gallo", "tap rbMale",
                 "tap addButton 0", "type etStreet Via Po 3", "type etCity Torino", "tap etDescription", "menu Casa",
                 "tap addButton 6", "type edtValue www.gallo.example",
@@ -114,8 +137,21 @@ namespace Tests
         }
 
         [Fact]
+        public void J36_WithoutTheInsertPermission_TheEditorDoesNotOpen()
+        {
+            OpenContacts(store => store.Users[0].ContactsFlags = (int)(Domain.Permission.Access | Domain.Permission.Read));
+
+            var screen = _session.Run("tap btnAddContact");
+
+            Assert.DoesNotContain("edtContactName", screen);
+            Assert.Equal(S(Resource.String.PermissionNotAllowed), _session.Phone.Toasts.Last());
+        }
+
+        [Fact]
         public void J36_WithNeitherNameNorSurname_TheEditorRefusesToSave()
         {
+            OpenContacts();
+
             var screen = _session.Run("tap btnAddContact", "menu menu_save");
 
             Assert.Contains(S(Resource.String.contact_name_empty), screen);
@@ -128,6 +164,8 @@ namespace Tests
         [Fact]
         public void J36_WithoutSurname_TheContactIsSavedAndIndexedUnderItsName()
         {
+            OpenContacts();
+
             var screen = _session.Run("tap btnAddContact", "type edtContactName Giovanni", "menu menu_save");
 
             Assert.Contains("lv_Contacts (9 rows", screen);
@@ -140,6 +178,7 @@ namespace Tests
         [Fact]
         public void J36_WithTheServerUnreachable_TheContactStaysOnTheDeviceAndTheUserIsTold()
         {
+            OpenContacts();
             _session.Server.Dispose();
             var screen = _session.Run("tap btnAddContact", "type edtContactLastname Gallo", "menu menu_save");
 
@@ -153,6 +192,7 @@ namespace Tests
         [Fact]
         public void J37_EditSendsTheChangesToTheServerAndReloadsTheDetails()
         {
+            OpenContacts();
             _session.Run("row 4", "menu menu_details_edit");
             Assert.Contains("edtContactLastname \"Ferrari\"", _session.Phone.Screen());
 
@@ -167,6 +207,17 @@ namespace Tests
                 Assert.Equal(("Marco", "Galli", "Cambio cognome"), (saved.Nome, saved.Cognome, saved.Note));
                 Assert.Equal(2, saved.ListaTelefoni.Count);
             }
+        }
+
+        [Fact]
+        public void J37_AContactTheServerMarksReadOnly_CannotBeEdited()
+        {
+            OpenContacts();
+
+            var screen = _session.Run("row 6", "menu menu_details_edit");
+
+            Assert.DoesNotContain("edtContactName", screen);
+            Assert.Equal(S(Resource.String.menu_no_censorship), _session.Phone.Toasts.Last());
         }
     }
 }
