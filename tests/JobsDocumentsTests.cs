@@ -75,6 +75,24 @@ namespace Tests
         }
 
         [Fact]
+        public void J40_ADateRangeKeepsTheDocumentsInIt_AndAnInvertedRangeIsMarked()
+        {
+            string Day(int offset) => DateTime.Today.AddDays(offset).ToString("yyyy-MM-dd");
+            OpenDocuments();
+
+            var screen = _session.Run("menu action_filters", "tap sw_dates_filters", "tap btn_from_date", "date " + Day(-6),
+                "tap btn_to_date", "date " + Day(-10));
+            Assert.Contains("(struck)", screen);
+
+            screen = _session.Run("tap btn_to_date", "date " + Day(0));
+            Assert.DoesNotContain("(struck)", screen);
+
+            screen = _session.Run("back");
+            Assert.Contains("lvMembers_list (3 rows", screen);
+            Assert.DoesNotContain("Lettera a Verdi.txt", screen);
+        }
+
+        [Fact]
         public void J41_DetailsShowTheDocumentAndOpenItsLinkedContact()
         {
             OpenDocuments();
