@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using Core;
 using Core.Common;
 using Domain;
@@ -40,6 +41,9 @@ namespace Tests
             Injector.Register<AbstractRegistry>(() => registry, LifeStyles.Singleton);
 
             CoreContext.Current.CurrentUser = null;
+            // As in a new process, no handler of an app started by an earlier test is left.
+            CoreContext.Current.SyncModuleAction = null;
+            typeof(CoreContext).GetField(nameof(CoreContext.OnSessionExpired), BindingFlags.Instance | BindingFlags.NonPublic).SetValue(CoreContext.Current, null);
             AppSettings.LegacySettings = null;
             AppSettings.Instance.Refresh();
             return registry;
