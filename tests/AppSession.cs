@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Android.Device;
 using Core;
 using Server;
@@ -23,6 +24,8 @@ namespace Tests
         {
             Server = ReplacementServer.Start();
             CoreTestContext.Start();
+            // As in a new process, no network dialog of an app started by an earlier test is still marked shown.
+            typeof(CommonDroid.Utils.UIUtils).GetField("displayingNetworkRequiredDialogDialog", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
             Phone = Phone.Start(_dataFolder, typeof(aldaVik.DallaTecApp).Assembly);
             if (login)
             {
