@@ -4,6 +4,7 @@ using System.Text.RegularExpressions;
 using CommonDroid.Activities;
 using CommonDroid.Source.Activities;
 using Core.Repository;
+using Server;
 using Xunit;
 
 namespace Tests
@@ -13,9 +14,11 @@ namespace Tests
     /// </summary>
     public class JobsCasesTests : IDisposable
     {
-        private readonly AppSession _session = new AppSession();
+        private AppSession _started;
 
-        public void Dispose() => _session.Dispose();
+        private AppSession _session => _started ??= new AppSession();
+
+        public void Dispose() => _started?.Dispose();
 
         private string OpenCases() => _session.Run("nav", "menu nav_cases");
 
@@ -29,17 +32,23 @@ namespace Tests
         }
 
         [Fact]
-        public void J44_CasesListShowsTheStoredCasesFirst()
+        public void J44_CasesListShowsTheStoredCasesThenPagesFromTheServer()
         {
+            var session = _started = new AppSession(login: false);
+            lock (session.Server.Store)
+                for (var id = 1001; id <= 1055; id++)
+                    session.Server.Store.Cases.Add(new FolderDto { Id = id, Nome = "Pratica " + id, Responsabile = "AVV", DataInizio = DateTime.Today, DataModifica = session.Server.Store.Now });
+            session.SetServerAddress();
+            session.LogIn("Avvocato", "DEFAULT_PASSWORD");
             var stored = RepoManager.FolderRepo.GetPageAsync(0, 50).GetAwaiter().GetResult();
-            Assert.Equal(5, stored.Count);
 
-            var screen = OpenCases();
-
-            Assert.Contains("ListView lv_cases (5 rows", screen);
+            var screen = session.Run("nav", "menu nav_cases");
+            Assert.Contains($"ListView lv_cases ({stored.Count} rows", screen);
             foreach (var folder in stored)
                 Assert.Contains($"first_line \"{folder.Name}\"", screen);
-            Assert.Contains("third_line \"2025/014\"", screen);
+
+            Assert.Contains("ListView lv_cases (50 rows", session.Run("search Pratica"));
+            Assert.Contains("ListView lv_cases (55 rows", session.Run("row lv_cases 49", "back"));
         }
 
         [Fact]
