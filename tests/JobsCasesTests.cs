@@ -4,6 +4,7 @@ using System.Text.RegularExpressions;
 using CommonDroid.Activities;
 using CommonDroid.Source.Activities;
 using Core.Repository;
+using Domain;
 using Server;
 using Xunit;
 
@@ -157,6 +158,27 @@ namespace Tests
             Assert.Contains("lblText \"Nuova nota\"", screen);
             lock (_session.Server.Store)
                 Assert.Equal("Nuova nota", _session.Server.Store.Cases.Single(c => c.Id == 78).Note);
+        }
+
+        [Fact]
+        public void J51_ReadOnlyCasesRefuseTheEditAndHideJudicialData()
+        {
+            var session = _started = new AppSession(login: false);
+            lock (session.Server.Store)
+            {
+                var user = session.Server.Store.Users.Single(u => u.Username == "Avvocato");
+                user.CasesFlags = (int)(Permission.Access | Permission.Read);
+                user.JudicialDataAccess = false;
+            }
+            session.SetServerAddress();
+            session.LogIn("Avvocato", "DEFAULT_PASSWORD");
+
+            var details = session.Run("nav", "menu nav_cases", "row 0");
+            Assert.DoesNotContain("nav_judicial", details);
+
+            var screen = session.Run("menu menu_edit");
+            Assert.Contains("toast \"Operazione non consentita\"", screen);
+            Assert.DoesNotContain("edt_notes", screen);
         }
 
         [Fact]
