@@ -121,6 +121,18 @@ namespace Tests
         }
 
         [Fact]
+        public void J48_ResourceReferenceOpensNothing()
+        {
+            OpenCases();
+            var references = _session.Run("row 0", "menu nav_references");
+
+            var screen = _session.Run("row lvCaseReferents " + RowOf(references, "Mario Rossi"));
+
+            Assert.DoesNotContain("icToolbar", screen);
+            Assert.Contains("ListView lvCaseReferents (4 rows", screen);
+        }
+
+        [Fact]
         public void J49_ActivitiesFilteredByCategoryOpenAnAppointment()
         {
             OpenCases();
