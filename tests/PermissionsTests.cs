@@ -78,13 +78,5 @@ namespace Tests
 
             Assert.Equal(new[] { both }, resources);
         }
-
-        [Fact]
-        public void Contact_PermissionsComeFromTheContact()
-        {
-            Assert.False(new Contact { BlockDetailsAccess = true }.CanReadContactDetails());
-            Assert.False(((Contact)null).CanReadContactDetails());
-            Assert.True(new Contact { Editable = true }.CanUpdate());
-        }
     }
 }

@@ -376,10 +376,10 @@ namespace Core
         {
             this._expr = expr;
         }
-        public bool Equals(T? x, T? y)
+        public bool Equals(T x, T y)
         {
-            object? obj = _expr(x!);
-            object? value = _expr(y!);
+            object? obj = _expr(x);
+            object? value = _expr(y);
             if (obj != null && obj.Equals(value))
             {
                 return true;

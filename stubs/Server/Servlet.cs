@@ -64,10 +64,6 @@ namespace Server
                 case "users/update":
                     var contact = _store.SaveContact(r.Json<ContactDto>("entity"));
                     return Crud(contact.Id, contact.DataModifica, contact);
-                case "users/delete":
-                    var removed = r.Json<ContactDto>("entity");
-                    _store.DeleteContact(removed.Id);
-                    return Crud<ContactDto>(removed.Id, _store.Now, null);
                 case "cases/all": return Paged(FindCases(r.Json<CasesFilter>("casesfilter") ?? new()), r.Int("page"), CasesPageSize);
                 case "cases/detail": return _store.Cases.FirstOrDefault(c => c.Id == r.Int("caseid"));
                 case "cases/activities": return Paged(FindActivities(r.Int("caseid"), r.Json<CaseActivitiesFilter>("caseactivitiesfilter") ?? new()), 0, int.MaxValue);
