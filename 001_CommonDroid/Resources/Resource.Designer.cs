@@ -705,6 +705,7 @@ namespace CommonDroid
 			public const int welcome = 2131493153;
 			public const int wrongUsernameOrPassword = 2131493154;
 			public const int yes = 2131493155;
+			public const int changeUserMessage = 2131493156;
 		}
 
 		public partial class Style

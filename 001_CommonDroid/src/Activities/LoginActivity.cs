@@ -198,7 +198,7 @@ namespace CommonDroid.Activities
             // settings.
             if (!string.IsNullOrEmpty(Core.AppSettings.Instance.ServerAddress) && Core.AppSettings.Instance.DatabaseId == "-1")
             {
-                DialogUtils.ShowDialog(this, Resource.String.warning, Resource.String.serverAddressIsRequired, true, Resource.String.settings, null, () =>
+                DialogUtils.ShowDialog(this, Resource.String.serverAddressIsRequired, Resource.String.warning, true, Resource.String.settings, null, () =>
                 {
                     StartActivity(typeof(SettingsActivity));
                 });
@@ -207,7 +207,7 @@ namespace CommonDroid.Activities
             // Without any address the user chooses between the demo account and settings.
             if (string.IsNullOrEmpty(Core.AppSettings.Instance.ServerAddress))
             {
-                DialogUtils.ShowDialog(this, Resource.String.welcome, Resource.String.serverAddressIsRequired, false, Resource.String.demo, Resource.String.settings, DemoLogin, () =>
+                DialogUtils.ShowDialog(this, Resource.String.serverAddressIsRequired, Resource.String.welcome, false, Resource.String.demo, Resource.String.settings, DemoLogin, () =>
                 {
                     StartActivity(typeof(SettingsActivity));
                 });
@@ -288,6 +288,11 @@ namespace CommonDroid.Activities
                     _pd.Dismiss();
                     string toastMessage = string.Format(GetString(Resource.String.limitOfLogins), CoreContext.Current.MaxAllowedLogins);
                     ToastUtils.ShowShort(toastMessage);
+                    break;
+
+                case LoginResultEnum.ChangeUserAct:
+                    _pd.Dismiss();
+                    UIUtils.LogoutWithDialog(this, true, Resource.String.changeUserMessage, true, username, password);
                     break;
 
                 default:
