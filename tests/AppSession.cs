@@ -33,12 +33,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// From the welcome dialog: the settings, the server's address, save and confirm.
+        /// From the welcome dialog: the settings, the server's address, save.
         /// </summary>
         public string SetServerAddress()
         {
             return Run("button negative", "tap pref_server_address", "type - " + Server.BaseUrl, "button positive",
-                "menu saveOption", "button positive");
+                "menu saveOption");
         }
 
         public string LogIn(string username, string password)

@@ -116,9 +116,6 @@ namespace Tests
             edited.ContactSyncType = ContactSyncType.ServerReadOnly;
             Assert.Equal(AppSettingsValidationError.ContactsSyncRequired, AppSettings.Instance.Validate(edited));
 
-            edited = AppSettings.Instance.DeepClone();
-            edited.ServerAddress = "127.0.0.1:8085";
-            Assert.Equal(AppSettingsValidationError.CompleteSyncRequired, AppSettings.Instance.Validate(edited));
         }
 
         [Fact]

@@ -181,7 +181,8 @@ namespace Core
 
         /// <summary>
         /// Compares the edited copy with these settings and tells what its changes require. An
-        /// edit that requires nothing is stored at once; for the others StoreFlag stores it.
+        /// edit that requires nothing is stored at once; for the others StoreFlag stores it. The
+        /// server and database change only before the first login, so they need no resync.
         /// </summary>
         public AppSettingsValidationError Validate(AppSettings edited)
         {
@@ -193,7 +194,7 @@ namespace Core
             var resourcesChanged = !new HashSet<int>(edited.AppointmentPendingResources).SetEquals(AppointmentPendingResources);
 
             var result = AppSettingsValidationError.None;
-            if (serverChanged || (contactsChanged && resourcesChanged))
+            if (contactsChanged && resourcesChanged)
                 result = AppSettingsValidationError.CompleteSyncRequired;
             else if (contactsChanged)
                 result = AppSettingsValidationError.ContactsSyncRequired;
