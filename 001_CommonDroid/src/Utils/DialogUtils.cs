@@ -282,7 +282,7 @@ namespace CommonDroid.Utils
 
                 listView.ItemClick += (sender, e) =>
                 {
-                    var checkBox = e.View.FindViewById<CheckBox>(Resource.Id.resource_CheckBox);
+                    var checkBox = e.View.FindViewById<CheckBox>(Resource.Id.cb_text);
                     checkBox.Toggle();
                     int pos = e.Position;
                     // e.Position indexes the filtered list, not the original one.
