@@ -109,6 +109,8 @@ namespace Android.Views
         internal bool Enabled { get; private set; } = true;
         internal bool Checked { get; private set; }
         internal bool Visible { get; set; } = true;
+        /// <summary>The items of its group when only one of them can be checked, else null.</summary>
+        internal List<MenuItem> SingleCheckGroup { get; set; }
         public int ItemId { get; }
         public View ActionView { get; internal set; }
         public Java.Lang.ICharSequence TitleFormatted => new Java.Lang.CharSequence(Title);
@@ -120,6 +122,8 @@ namespace Android.Views
         }
         public IMenuItem SetChecked(bool @checked)
         {
+            if (@checked && SingleCheckGroup != null)
+                SingleCheckGroup.ForEach(other => other.Checked = false);
             Checked = @checked;
             return this;
         }
@@ -141,13 +145,13 @@ namespace Android.Views
 
         public virtual void Inflate(int menuRes, IMenu menu) => Fill((Menu)menu, Res.File("menu", Res.Name("Menu", menuRes)));
 
-        private void Fill(Menu menu, XElement element)
+        private void Fill(Menu menu, XElement element, List<MenuItem> singleCheckGroup = null)
         {
             foreach (var child in element.Elements())
             {
                 if (child.Name.LocalName != "item")
                 {
-                    Fill(menu, child);
+                    Fill(menu, child, new AttributeSet(child).Android("checkableBehavior") == "single" ? new List<MenuItem>() : singleCheckGroup);
                     continue;
                 }
                 var attrs = new AttributeSet(child);
@@ -155,6 +159,8 @@ namespace Android.Views
                 item.SetEnabled(attrs.Android("enabled") != "false");
                 item.SetChecked(attrs.Android("checked") == "true");
                 item.Visible = attrs.Android("visible") != "false";
+                item.SingleCheckGroup = singleCheckGroup;
+                singleCheckGroup?.Add(item);
                 if (attrs.Get("actionViewClass") is string viewClass)
                     item.ActionView = Inflater.Construct(Inflater.ViewType(viewClass, false), _context, null);
                 menu.Items.Add(item);
