@@ -211,17 +211,20 @@ namespace Tests
         }
 
         [Fact]
-        public void J10_ServerAddressAndDatabaseAreSetBeforeTheFirstLoginOnly()
+        public async Task J10_DatabaseIsChangedAfterLoggingOutTheStoredUser()
         {
-            _session.Run("button negative", "tap pref_server_address", "type - " + _session.Server.BaseUrl, "button positive",
-                "tap pref_database_id", "type - 2", "button positive", "menu saveOption");
-            Assert.Equal(_session.Server.BaseUrl, AppSettings.Instance.ServerAddress);
-            Assert.Equal("2", AppSettings.Instance.DatabaseId);
-            _session.LogIn("Avvocato", "DEFAULT_PASSWORD");
+            LogIn();
 
             var screen = _session.Run("nav", "menu nav_settings", "tap pref_database_id");
-
             Assert.Contains(S(Resource.String.RequiredLogoutToModifyConnection), screen);
+            _session.Run("button positive");
+
+            Assert.Null(await RepoManager.ResourceRepo.GetUserAsync());
+            Assert.Equal(_session.Server.BaseUrl, AppSettings.Instance.ServerAddress);
+            _session.Run("button positive", "tap pref_database_id", "type - 2", "button positive", "menu saveOption");
+            Assert.Equal("2", AppSettings.Instance.DatabaseId);
+            _session.LogIn("Avvocato", "DEFAULT_PASSWORD");
+            Assert.IsType<MainActivity>(_session.Phone.Activity);
         }
 
         [Fact]

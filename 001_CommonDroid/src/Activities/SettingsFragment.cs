@@ -306,7 +306,7 @@ namespace CommonDroid.Activities
             // out instead.
             if (!_appSettings.FirstLogin)
             {
-                UIUtils.LogoutWithDialog(this.Activity, true, Resource.String.RequiredLogoutToModifyConnection);
+                UIUtils.LogoutWithDialog(this.Activity, true, Resource.String.RequiredLogoutToModifyConnection, true);
                 return;
             }
 
@@ -336,7 +336,7 @@ namespace CommonDroid.Activities
             // As with the database, the server address can be edited only before the first login.
             if (!_appSettings.FirstLogin)
             {
-                UIUtils.LogoutWithDialog(this.Activity, false, Resource.String.RequiredLogoutToModifyConnection);
+                UIUtils.LogoutWithDialog(this.Activity, false, Resource.String.RequiredLogoutToModifyConnection, true);
                 return;
             }
 
