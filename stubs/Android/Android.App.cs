@@ -104,12 +104,6 @@ namespace Android.App
         internal bool SelectOptionsItem(IMenuItem item) =>
             OnOptionsItemSelected(item) || ((_fragmentManager as PlatformFragmentManager)?.Fragments.Any(f => f.HasOptionsMenu && f.OnOptionsItemSelected(item)) ?? false);
 
-        internal void CreateOptionsMenu(IMenu menu)
-        {
-            foreach (var fragment in (_fragmentManager as PlatformFragmentManager)?.Fragments.Where(f => f.HasOptionsMenu) ?? Enumerable.Empty<Fragment>())
-                fragment.OnCreateOptionsMenu(menu, new MenuInflater(this));
-        }
-
         /// <summary>The toolbar set as the action bar, or null.</summary>
         internal virtual Android.Support.V7.Widget.Toolbar ActionBarToolbar => null;
     }

@@ -22,7 +22,6 @@ namespace Android.Support.V4.Widget
         public class DrawerClosedEventArgs : EventArgs { }
         public event EventHandler<DrawerClosedEventArgs> DrawerClosed;
 
-        internal int LockMode { get; private set; }
 
         /// <summary>3 for a start (left) gravity, 5 for an end (right) one, as Gravity's absolute sides.</summary>
         private static int Side(int gravity) => (gravity & 7) == 5 ? 5 : 3;
@@ -42,7 +41,7 @@ namespace Android.Support.V4.Widget
             if (_open.Remove(Side(gravity)))
                 Phone.Current.Looper.Post(() => DrawerClosed?.Invoke(this, new DrawerClosedEventArgs()));
         }
-        public virtual void SetDrawerLockMode(int lockMode) => LockMode = lockMode;
+        public virtual void SetDrawerLockMode(int lockMode) { }
 
         internal bool AnyOpen => _open.Count > 0;
 

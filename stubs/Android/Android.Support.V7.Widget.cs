@@ -62,26 +62,9 @@ namespace Android.Support.V7.Widget
             $"\"{Title}\"" + (NavigationIcon != null || (Host != null && HomeAsUp) ? " nav=" + (NavigationIcon ?? "up") : "") + (_menu.Items.Count > 0 ? " menu " + _menu.Describe() : "");
     }
 
-    // real chain: SearchView : LinearLayoutCompat : ViewGroup
-    public class SearchView : ViewGroup
+    // real chain: SearchView : LinearLayoutCompat : ViewGroup; here it takes the platform SearchView's behaviour
+    public class SearchView : Android.Widget.SearchView
     {
         /*internal*/ public SearchView(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs) { }
-
-        public class QueryTextChangeEventArgs : EventArgs
-        {
-            internal QueryTextChangeEventArgs(string newText) { NewText = newText; }
-            public string NewText { get; }
-        }
-
-        public event EventHandler<QueryTextChangeEventArgs> QueryTextChange;
-        public string Query { get; private set; } = "";
-
-        internal void SetQuery(string text)
-        {
-            Query = text ?? "";
-            QueryTextChange?.Invoke(this, new QueryTextChangeEventArgs(Query));
-        }
-
-        internal override string Describe() => $"query=\"{Query}\"";
     }
 }

@@ -39,10 +39,8 @@ namespace Android.Views
 
     public abstract class Window : Java.Lang.Object
     {
-        internal SoftInput SoftInputMode { get; private set; }
-        internal WindowManagerFlags Flags { get; private set; }
-        public virtual void SetSoftInputMode(SoftInput mode) => SoftInputMode = mode;
-        public virtual void AddFlags(WindowManagerFlags flags) => Flags |= flags;
+        public virtual void SetSoftInputMode(SoftInput mode) { }
+        public virtual void AddFlags(WindowManagerFlags flags) { }
     }
 
     internal sealed class PhoneWindow : Window { }

@@ -416,7 +416,7 @@ namespace Android.Widget
 
         public event EventHandler<QueryTextChangeEventArgs> QueryTextChange;
 
-        internal string Query { get; private set; } = "";
+        public string Query { get; private set; } = "";
 
         internal void SetQuery(string text)
         {
