@@ -106,8 +106,11 @@ namespace Tests
             edited.ContactIndexKeys = "ROSSI";
             Assert.Equal(AppSettingsValidationError.IndexesRequired, AppSettings.Instance.Validate(edited));
 
-            edited.AppointmentPendingResources = new List<int> { 4 };
+            edited.AppointmentPendingResources = new List<int>(AppSettings.Instance.AppointmentEnabledResources) { 4 };
             Assert.Equal(AppSettingsValidationError.AppointmentsSyncRequired, AppSettings.Instance.Validate(edited));
+            edited.AppointmentPendingResources.Remove(4);
+            Assert.Equal(AppSettingsValidationError.IndexesRequired, AppSettings.Instance.Validate(edited));
+            edited.AppointmentPendingResources.Add(4);
 
             edited.ContactSyncType = ContactSyncType.Native;
             Assert.Equal(AppSettingsValidationError.CompleteSyncRequired, AppSettings.Instance.Validate(edited));
@@ -115,7 +118,6 @@ namespace Tests
             edited = AppSettings.Instance.DeepClone();
             edited.ContactSyncType = ContactSyncType.ServerReadOnly;
             Assert.Equal(AppSettingsValidationError.ContactsSyncRequired, AppSettings.Instance.Validate(edited));
-
         }
 
         [Fact]

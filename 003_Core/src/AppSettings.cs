@@ -191,7 +191,9 @@ namespace Core
                 return AppSettingsValidationError.Address;
 
             var contactsChanged = edited.ContactSyncType != ContactSyncType;
-            var resourcesChanged = !new HashSet<int>(edited.AppointmentPendingResources).SetEquals(AppointmentPendingResources);
+            // The resources dialog shows the enabled ones chosen, so choosing them again is no change.
+            var chosen = new HashSet<int>(edited.AppointmentPendingResources);
+            var resourcesChanged = !chosen.SetEquals(AppointmentPendingResources) && !chosen.SetEquals(AppointmentEnabledResources);
 
             var result = AppSettingsValidationError.None;
             if (contactsChanged && resourcesChanged)

@@ -294,11 +294,6 @@ namespace CommonDroid.Activities
                     _pd.Dismiss();
                     UIUtils.LogoutWithDialog(this, true, Resource.String.changeUserMessage, true, username, password);
                     break;
-
-                default:
-                    _pd.Dismiss();
-                    ToastUtils.ShowShort(Resource.String.error);
-                    break;
             }
         }
 
