@@ -19,7 +19,7 @@ namespace Android.Content.Res
         public virtual int GetInteger(int id) => id < Res.AppIdBase ? 200 : int.Parse(Res.Value("integer", Res.Name("Integer", id)));
         public virtual Android.Util.DisplayMetrics DisplayMetrics { get; } = new Android.Util.DisplayMetrics();
         public virtual Configuration Configuration { get; } = new Configuration();
-        internal string GetString(int id) => Res.Value("string", Res.Name("String", id));
+        internal string GetString(int id) => Res.Text(Res.Value("string", Res.Name("String", id)));
 
         public sealed class Theme : Java.Lang.Object
         {

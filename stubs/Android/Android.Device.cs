@@ -33,7 +33,8 @@ namespace Android.Device
     /// </summary>
     public sealed class Phone : IDisposable
     {
-        public const string Commands = @"tap NAME                  tap a view (id name, or a preference's key)
+        public const string Commands = @"tap NAME                  tap a view (id name, a preference's key, its text or, for
+                          an unnamed view with none, its picture)
 longpress NAME            long-press a view
 type NAME TEXT            type TEXT into a field (replacing its text); NAME - is the first field shown
 done NAME                 press the keyboard's Done key in a field
@@ -196,6 +197,7 @@ screen                    show the screen";
 
         /// <summary>The view named; "-" is the first text field shown (a dialog's unnamed input).</summary>
         private View Need(string name) => Shown().FirstOrDefault(v => name == "-" ? v is EditText : NameOf(v) == name)
+            ?? Shown().FirstOrDefault(v => v is TextView t && (t.Text == name || t.Text == "" && NameOf(v) == null && t.Background?.ToString() == name))
             ?? throw new DeviceException($"No view '{name}' is shown" + (Dialog != null ? " in the open dialog" : ""));
 
         private static string NameOf(View view) => (view.Id > 0 ? Res.NameOrNull("Id", view.Id) : null) ?? view.Label;
@@ -278,7 +280,7 @@ screen                    show the screen";
             switch (verb)
             {
                 case "tap":
-                    Tap(Need(Arg(0)));
+                    Tap(Need(string.Join(" ", args)));
                     break;
                 case "longpress":
                     LongPress(Need(Arg(0)));
@@ -312,8 +314,10 @@ screen                    show the screen";
                         throw new DeviceException("No toolbar with a navigation icon is shown");
                     break;
                 case "drawer":
-                    var drawerLayout = Shown().OfType<DrawerLayout>().FirstOrDefault() ?? throw new DeviceException("No drawer layout is shown");
                     var gravity = args.Length > 1 && args[1] == "end" ? Android.Support.V4.View.GravityCompat.End : (int)GravityFlags.Start;
+                    var side = args.Length > 1 && args[1] == "end" ? 5 : 3;
+                    var drawerLayout = Shown().OfType<DrawerLayout>().FirstOrDefault(d => d.Children.Any(c => DrawerLayout.SideOf(c) == side))
+                        ?? throw new DeviceException("No drawer layout is shown");
                     if (Arg(0) == "open")
                         drawerLayout.OpenDrawer(gravity);
                     else
