@@ -196,7 +196,7 @@ namespace CommonDroid
             AppointmentsFilterManager.Current.To = DateTime.Today.AddDays(7);
             _btnFromDate.ValueText = AppointmentsFilterManager.Current.From.ToShortDateString();
             _btnToDate.ValueText = AppointmentsFilterManager.Current.To.ToShortDateString();
-            _calendar.Date = DateTime.Now;
+            _calendar.Date = DateTime.Today;
         }
 
         /// <summary>

@@ -505,10 +505,8 @@ namespace CommonDroid.Fragments {
         #region Evento dos BotÃµes
 
         private void OnStartDateButtonClick(object sender, System.EventArgs evnt) {
-            // The picker gets the date one month earlier because DatePickerDialog takes a
-            // zero-based month while DateTime.Month is one-based. For 15 March, AddMonths(-1)
-            // gives 15 February, month 2, which the picker shows as March.
-            var currentDate = (_startDate == DateTime.MinValue) ? DateTime.Now.AddMonths(-1) : _startDate.AddMonths(-1);
+            // DatePickerDialog takes a zero-based month while DateTime.Month is one-based.
+            var currentDate = (_startDate == DateTime.MinValue) ? DateTime.Now : _startDate;
             var dlgDatePick = new DatePickerDialog(Activity, (s, e) => {
                 _startDate = e.Date;
                 _btnStartDate.ValueText = _startDate.DateToString();
@@ -527,7 +525,7 @@ namespace CommonDroid.Fragments {
                     _inconsistentDates = false;
                 }
 
-            }, currentDate.Year, currentDate.Month, currentDate.Day);
+            }, currentDate.Year, currentDate.Month - 1, currentDate.Day);
 
             dlgDatePick.Show();
         }
@@ -569,9 +567,7 @@ namespace CommonDroid.Fragments {
             dlgTimepick.Show();
         }
         private void OnEndDateButtonClick(object sender, System.EventArgs evnt) {
-            // Same month shift as for the start date. The year is taken from the shifted value, so
-            // a date in January opens the picker in December of the year before.
-            var currentDate = (_endDate == DateTime.MinValue) ? DateTime.Now.AddMonths(-1) : _endDate.AddMonths(-1);
+            var currentDate = (_endDate == DateTime.MinValue) ? DateTime.Now : _endDate;
 
             var dlgDatePick = new DatePickerDialog(Activity, (s, e) => {
                 _endDate = e.Date;
@@ -587,7 +583,7 @@ namespace CommonDroid.Fragments {
                     _btnEndDate.Invalidate = false;
                     _inconsistentDates = false;
                 }
-            }, currentDate.Year, currentDate.Month, currentDate.Day);
+            }, currentDate.Year, currentDate.Month - 1, currentDate.Day);
 
             dlgDatePick.Show();
         }

@@ -158,14 +158,13 @@ namespace CommonDroid.Fragments
 
         private void BtnDateChooser_Click(object sender, EventArgs e)
         {
-            // The picker takes a zero-based month, so the date is stepped back one month before
-            // its fields are passed.
-            var date = _cost.Date.AddMonths(-1);
+            // The picker takes a zero-based month.
+            var date = _cost.Date;
             new DatePickerDialog(Activity, (s, evt) =>
             {
                 _cost.Date = evt.Date;
                 _btnDateChooser.ValueText = DateTimeUtils.DateToString(_cost.Date);
-            }, date.Year, date.Month, date.Day).Show();
+            }, date.Year, date.Month - 1, date.Day).Show();
         }
 
         private void CloseDialog()
