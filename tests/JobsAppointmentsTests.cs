@@ -1,0 +1,250 @@
+using System;
+using System.Linq;
+using Android.Views;
+using Android.Widget;
+using Core;
+using Core.Utils;
+using Domain;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// J19–J31: the agenda, its calendar and filters, an appointment's details, editor, documents
+    /// and costs, done on the device against the replacement server as the user Avvocato.
+    /// </summary>
+    public class JobsAppointmentsTests : IDisposable
+    {
+        private AppSession _sessionOrNull;
+
+        private AppSession _session => _sessionOrNull ??= new AppSession();
+
+        public void Dispose() => _sessionOrNull?.Dispose();
+
+        private string Run(params string[] commands) => _session.Run(commands);
+
+        private T ServerAppointment<T>(int id, Func<Server.AppointmentDto, T> read)
+        {
+            lock (_session.Server.Store)
+                return read(_session.Server.Store.Appointments.FirstOrDefault(a => a.Id == id));
+        }
+
+        /// <summary>The day cells of the month shown in the filter drawer's calendar, by day number.</summary>
+        private TextView DayCell(int day)
+        {
+            var grid = (ViewGroup)((ViewGroup)_session.Phone.Find("scroll_calendar")).GetChildAt(1);
+            return Enumerable.Range(0, grid.ChildCount).Select(i => (TextView)grid.GetChildAt(i))
+                .First(t => t.Text == day.ToString() && t.Background != null);
+        }
+
+        [Fact]
+        public void J19_AgendaListsTheWeekGroupedByDay()
+        {
+            var screen = _session.Phone.Screen();
+
+            Assert.Contains($"lbl_header \"{DateTime.Today.AddDays(1).DateToString()}\"", screen);
+            Assert.Contains("first_line \"Riunione con Verdi S.p.A.\"", screen);
+            Assert.Contains("first_line \"Udienza di appello Esposito\"", screen);
+            Assert.Contains("image=hearing", screen);
+            Assert.Contains("image=appointment", screen);
+            Assert.DoesNotContain("Sopralluogo a Monza", screen);
+            Assert.DoesNotContain("Studio pratica Ricci", screen);
+        }
+
+        [Fact]
+        public void J20_CalendarMarksBusyDaysAndItsArrowsDaysAndTodayReloadTheList()
+        {
+            Run("menu menuAction_filter");
+            Assert.Equal("Calendar_event_and_clicked_day_background", DayCell(DateTime.Today.Day).Background.ToString());
+
+            Run("tap right");
+            Assert.Equal(DateTime.Today.AddMonths(1), AppointmentsFilterManager.Current.From);
+            Run("tap left", "tap 10");
+            Assert.Equal(new DateTime(DateTime.Today.Year, DateTime.Today.Month, 10), AppointmentsFilterManager.Current.From);
+            Assert.Equal("Calendar_clicked_day_background", DayCell(10).Background.ToString().Replace("event_and_", ""));
+
+            var screen = Run("tap text_view_today");
+            Assert.Equal(DateTime.Today, AppointmentsFilterManager.Current.From);
+            Assert.Contains("first_line \"Udienza Bianchi c. Verdi\"", screen);
+        }
+
+        [Fact]
+        public void J21_FiltersApplyWhenTheDrawerCloses()
+        {
+            var screen = Run("menu menuAction_filter", "tap chk_enable_hearings", "drawer close end");
+            Assert.DoesNotContain("image=hearing", screen);
+            Assert.Contains("Riunione con Verdi S.p.A.", screen);
+
+            screen = Run("menu menuAction_filter", "tap chk_enable_hearings", "tap chk_enable_date_filter", "tap btn_from_date");
+            Assert.Contains($"date picker {DateTime.Today:yyyy-MM-dd}", screen);
+            screen = Run($"date {DateTime.Today.AddDays(-1):yyyy-MM-dd}", "drawer close end");
+            Assert.Contains("Studio pratica Ricci", screen);
+            Assert.Contains("image=hearing", screen);
+        }
+
+        [Fact]
+        public void J22_SearchNarrowsTheList()
+        {
+            var screen = Run("search Telefonata");
+
+            Assert.Contains("Telefonata Ferrari", screen);
+            Assert.DoesNotContain("Riunione con Verdi S.p.A.", screen);
+        }
+
+        [Fact]
+        public void J23_DetailsShowTheAppointment()
+        {
+            var screen = Run("tap Riunione con Verdi S.p.A.");
+
+            Assert.Contains("Toolbar tb_appointments_view \"Riunione con Verdi S.p.A.\"", screen);
+            Assert.Contains("lblInfo \"Appuntamento\"", screen);
+            Assert.Contains("lblInfo \"Verdi S.p.A. - Contratti\"", screen);
+            Assert.Contains("lblInfo \"(RI) Riunione\"", screen);
+            Assert.Contains("lblInfo \"Ferrari Marco\"", screen);
+        }
+
+        [Fact]
+        public void J24_CreatedAppointmentReachesTheServerAndComesBackInTheNextSync()
+        {
+            var day = DateTime.Today.AddDays(1);
+            Run("tap btnAddAppointment", "type edtDescription Nuovo incontro", "tap rbTypeAppointment",
+                "tap btnStartDate", $"date {day:yyyy-MM-dd}", "tap btnEndDate", $"date {day:yyyy-MM-dd}",
+                "tap btnFolder", "pick 0", "menu menu_item_save_appointment");
+
+            lock (_session.Server.Store)
+            {
+                var created = _session.Server.Store.Appointments.Single(a => a.DescrizioneAgenda == "Nuovo incontro");
+                Assert.Equal(("AA", 77, "AVV", day), (created.Tipo, created.IdPratica, created.Responsabile, created.DataAgenda.Date));
+            }
+            Assert.Contains("first_line \"Nuovo incontro\"", Run("refresh"));
+        }
+
+        [Fact]
+        public void J24_EditorRefusesAnAppointmentWithoutDescription()
+        {
+            var screen = Run("tap btnAddAppointment", "menu menu_item_save_appointment");
+
+            Assert.Contains("message \"Inserire la descrizione\"", screen);
+            Assert.Contains("toolbar_appointmenteditor", Run("button positive"));
+        }
+
+        [Fact]
+        public void J24_NoPermissionToCreateAnAppointment()
+        {
+            _sessionOrNull = new AppSession(login: false);
+            lock (_session.Server.Store)
+                _session.Server.Store.Users.Single(u => u.Username == "Avvocato").AppointmentsFlags =
+                    (int)(Permission.Access | Permission.Read | Permission.Update | Permission.Delete);
+            _session.SetServerAddress();
+            _session.LogIn("Avvocato", "DEFAULT_PASSWORD");
+
+            var screen = Run("tap btnAddAppointment");
+
+            Assert.Contains("toast \"Operazione non consentita\"", screen);
+            Assert.DoesNotContain("toolbar_appointmenteditor", screen);
+        }
+
+        [Fact]
+        public void J24_DatePickersOpenOnThePickedDay()
+        {
+            var day = DateTime.Today.AddDays(1);
+            while (day.Day != 31)
+                day = day.AddDays(1);
+
+            var screen = Run("tap btnAddAppointment", "tap btnStartDate", $"date {day:yyyy-MM-dd}", "tap btnStartDate");
+
+            Assert.Contains($"date picker {day:yyyy-MM-dd}", screen);
+        }
+
+        [Fact]
+        public void J25_EditReachesTheServerAndRefreshesTheDetails()
+        {
+            var screen = Run("tap Riunione con Verdi S.p.A.", "menu action_view_appointment_reschedule",
+                "type edtDescription Riunione spostata", "menu menu_item_save_appointment");
+
+            Assert.Contains("Toolbar tb_appointments_view \"Riunione spostata\"", screen);
+            Assert.Equal("Riunione spostata", ServerAppointment(901, a => a.DescrizioneAgenda));
+        }
+
+        [Fact]
+        public void J26_DeleteRemovesTheAppointmentOnTheServer()
+        {
+            var screen = Run("tap Riunione con Verdi S.p.A.", "menu action_view_appointment_delete");
+            Assert.Contains("Vuoi eliminare l'appuntamento?", screen);
+
+            screen = Run("button positive");
+            Assert.DoesNotContain("Riunione con Verdi S.p.A.", screen);
+            Assert.Null(ServerAppointment(901, a => a));
+        }
+
+        [Fact]
+        public void J26_PastAppointmentCannotBeDeleted()
+        {
+            var screen = Run("menu menuAction_filter", "tap chk_enable_date_filter", "tap btn_from_date",
+                $"date {DateTime.Today.AddDays(-1):yyyy-MM-dd}", "drawer close end", "tap Studio pratica Ricci",
+                "menu action_view_appointment_delete");
+
+            Assert.Contains("toast \"Non è possibile eliminare appuntamenti passati\"", screen);
+            Assert.NotNull(ServerAppointment(909, a => a));
+        }
+
+        [Fact]
+        public void J27_LinkedDocumentsOfTheAppointment()
+        {
+            var screen = Run("menu menuAction_filter", "tap text_view_today", "drawer close end",
+                "tap Udienza Bianchi c. Verdi", "menu action_view_appointment_documents");
+
+            Assert.Contains("txt_fourth_line \"Atto di citazione.txt\"", screen);
+            Assert.Contains("txt_fourth_line \"Memoria integrativa.txt\"", screen);
+            Assert.DoesNotContain("toolbar_actionbar", Run("nav toolbar_actionbar"));
+        }
+
+        [Fact]
+        public void J28_CostsAreAddedEditedAndDeletedOnTheServer()
+        {
+            Run("tap Riunione con Verdi S.p.A.", "menu action_viewAppointment_timeSheet", "tap fabAddCost",
+                "type edtDescription Telefonata cliente", "type edtHours 2,5", "tap btnSave");
+            Assert.Equal(2.5m, ServerAppointment(901, a => a.ListaCosti.Single(c => c.Descrizione == "Telefonata cliente").Qta));
+
+            var screen = Run("tap Telefonata cliente", "type edtHours 3", "tap btnSave");
+            Assert.Contains("lblHours \"3\"", screen);
+            Assert.Equal(3m, ServerAppointment(901, a => a.ListaCosti.Single(c => c.Descrizione == "Telefonata cliente").Qta));
+
+            screen = Run("tap Telefonata cliente", "tap btnDelete");
+            Assert.DoesNotContain("Telefonata cliente", screen);
+            Assert.Equal(new[] { "Riunione" }, ServerAppointment(901, a => a.ListaCosti.Select(c => c.Descrizione).ToArray()));
+        }
+
+        [Fact]
+        public void J29_TheCaseOpensInItsOwnScreen()
+        {
+            var screen = Run("tap Riunione con Verdi S.p.A.", "tap 2025/021");
+
+            Assert.IsType<CommonDroid.Source.Activities.CaseContainerActivity>(_session.Phone.Activity);
+            Assert.Contains("Toolbar toolbar \"Verdi S.p.A. - Contratti\"", screen);
+        }
+
+        [Fact]
+        public void J30_PhoneRowDials()
+        {
+            var screen = Run("tap Riunione con Verdi S.p.A.", "tap +39 02 5550202");
+
+            Assert.Contains("intent android.intent.action.DIAL tel:+39 02 5550202", screen);
+        }
+
+        [Fact]
+        public void J31_CostsNoticeIsShownOnceAfterTheCostMigration()
+        {
+            Run("nav toolbar", "menu nav_contacts");
+            // An app updated from a version without costs: synced before, costs not yet migrated.
+            AppSettings.Instance.AppointmentCostsMigrationCompleted = false;
+            AppSettings.Instance.Save();
+
+            var screen = Run("refresh", "nav", "menu nav_appointments");
+            Assert.Contains("-- dialog \"Da ora puoi registrare le spese degli appuntamenti\" --", screen);
+
+            screen = Run("button positive", "nav", "menu nav_contacts", "nav", "menu nav_appointments");
+            Assert.DoesNotContain("-- dialog", screen);
+        }
+    }
+}
