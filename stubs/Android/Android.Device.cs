@@ -33,9 +33,9 @@ namespace Android.Device
     /// </summary>
     public sealed class Phone : IDisposable
     {
-        public const string Commands = @"tap NAME                  tap a view (id name, a preference's key, its text or, for
-                          an unnamed view with none, its picture)
-longpress NAME            long-press a view
+        public const string Commands = @"tap NAME [N]              tap a view (id name, a preference's key, its text or, for an unnamed view with
+                          none, its picture; N: the Nth shown by that name, from 0)
+longpress NAME [N]        long-press a view
 type NAME TEXT            type TEXT into a field (replacing its text); NAME - is the first field shown
 done NAME                 press the keyboard's Done key in a field
 row [LIST] N              tap row N of a list (the open dialog's list, or the first list shown)
@@ -196,8 +196,8 @@ screen                    show the screen";
         }
 
         /// <summary>The view named; "-" is the first text field shown (a dialog's unnamed input).</summary>
-        private View Need(string name) => Shown().FirstOrDefault(v => name == "-" ? v is EditText : NameOf(v) == name)
-            ?? Shown().FirstOrDefault(v => v is TextView t && (t.Text == name || t.Text == "" && NameOf(v) == null && t.Background?.ToString() == name))
+        private View Need(string name, int index = 0) => Shown().Where(v => name == "-" ? v is EditText : NameOf(v) == name).ElementAtOrDefault(index)
+            ?? (index > 0 ? null : Shown().FirstOrDefault(v => v is TextView t && (t.Text == name || t.Text == "" && NameOf(v) == null && t.Background?.ToString() == name)))
             ?? throw new DeviceException($"No view '{name}' is shown" + (Dialog != null ? " in the open dialog" : ""));
 
         private static string NameOf(View view) => (view.Id > 0 ? Res.NameOrNull("Id", view.Id) : null) ?? view.Label;
@@ -280,10 +280,10 @@ screen                    show the screen";
             switch (verb)
             {
                 case "tap":
-                    Tap(Need(string.Join(" ", args)));
+                    Tap(args.Length == 2 && int.TryParse(args[1], out var nth) && Shown().Any(v => NameOf(v) == args[0]) ? Need(args[0], nth) : Need(string.Join(" ", args)));
                     break;
                 case "longpress":
-                    LongPress(Need(Arg(0)));
+                    LongPress(Need(Arg(0), args.Length > 1 ? Number(args[1]) : 0));
                     break;
                 case "type":
                     var field = Need(Arg(0)) as EditText ?? throw new DeviceException($"'{args[0]}' is not a text field");
