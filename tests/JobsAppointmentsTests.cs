@@ -116,7 +116,7 @@ namespace Tests
                 var created = _session.Server.Store.Appointments.Single(a => a.DescrizioneAgenda == "Nuovo incontro");
                 Assert.Equal(("AA", 77, "AVV", day), (created.Tipo, created.IdPratica, created.Responsabile, created.DataAgenda.Date));
             }
-            Assert.Contains("first_line \"Nuovo incontro\"", Run("refresh"));
+            Assert.Single(Run("refresh").Split('\n'), line => line.Contains("first_line \"Nuovo incontro\""));
         }
 
         [Fact]
@@ -157,13 +157,17 @@ namespace Tests
         }
 
         [Fact]
-        public void J25_EditReachesTheServerAndRefreshesTheDetails()
+        public void J25_RescheduleReachesTheServerAndMovesTheAppointmentInTheAgenda()
         {
+            var day = DateTime.Today.AddDays(5);
             var screen = Run("tap Riunione con Verdi S.p.A.", "menu action_view_appointment_reschedule",
-                "type edtDescription Riunione spostata", "menu menu_item_save_appointment");
+                "type edtDescription Riunione spostata", "tap btnStartDate", $"date {day:yyyy-MM-dd}",
+                "tap btnEndDate", $"date {day:yyyy-MM-dd}", "menu menu_item_save_appointment");
 
             Assert.Contains("Toolbar tb_appointments_view \"Riunione spostata\"", screen);
-            Assert.Equal("Riunione spostata", ServerAppointment(901, a => a.DescrizioneAgenda));
+            Assert.Contains($"lblInfo \"{day.DateToString()}\"", screen);
+            Assert.Equal(("Riunione spostata", day, day), ServerAppointment(901, a => (a.DescrizioneAgenda, a.DataInizio.Date, a.DataAgenda.Date)));
+            Assert.Contains($"lbl_header \"{day.DateToString()}\"", Run("back", "refresh"));
         }
 
         [Fact]

@@ -436,6 +436,7 @@ namespace CommonDroid.Fragments {
             }
 
             _appointment.StartDate = _startDate;
+            _appointment.AppointmentDate = _startDate;
             _appointment.StartHour = _startHour;
             _appointment.EndDate = _endDate;
             _appointment.NotificationDate = _notificationDate;
