@@ -80,6 +80,23 @@ namespace Tests
             screen = Run($"date {DateTime.Today.AddDays(-1):yyyy-MM-dd}", "drawer close end");
             Assert.Contains("Studio pratica Ricci", screen);
             Assert.Contains("image=hearing", screen);
+
+            // The fourth category is (TE) Telefonata.
+            screen = Run("menu menuAction_filter", "tap ly_all_categories", "row 3", "tap dialog_ok_Btn", "drawer close end");
+            Assert.Contains("Telefonata Ferrari", screen);
+            Assert.DoesNotContain("Studio pratica Ricci", screen);
+        }
+
+        [Fact]
+        public void J21_ChoosingAResourceNotSyncedOffersTheSettings()
+        {
+            // The fourth resource is (ANN) Anna Neri, whose agenda this device does not sync.
+            var screen = Run("menu menuAction_filter", "tap ly_resources", "row 3", "tap dialog_ok_Btn");
+            Assert.Contains("-- dialog \"Configurare le risorse?\" --", screen);
+            Assert.Equal(new[] { 12, 15 }, AppointmentsFilterManager.Current.ReadResource());
+
+            Run("button positive");
+            Assert.IsType<CommonDroid.Activities.SettingsActivity>(_session.Phone.Activity);
         }
 
         [Fact]
@@ -109,12 +126,14 @@ namespace Tests
             var day = DateTime.Today.AddDays(1);
             Run("tap btnAddAppointment", "type edtDescription Nuovo incontro", "tap rbTypeAppointment",
                 "tap btnStartDate", $"date {day:yyyy-MM-dd}", "tap btnEndDate", $"date {day:yyyy-MM-dd}",
-                "tap btnFolder", "pick 0", "menu menu_item_save_appointment");
+                "tap btnFolder", "pick 0", "tap btnCategory", "pick 1", "tap btnContact", "pick 0", "tap btnLocal", "pick 0",
+                "menu menu_item_save_appointment");
 
             lock (_session.Server.Store)
             {
                 var created = _session.Server.Store.Appointments.Single(a => a.DescrizioneAgenda == "Nuovo incontro");
                 Assert.Equal(("AA", 77, "AVV", day), (created.Tipo, created.IdPratica, created.Responsabile, created.DataAgenda.Date));
+                Assert.Equal(("RI", 100, "TRIB"), (created.Categoria, created.IdAnagrafica, created.Luogo));
             }
             Assert.Single(Run("refresh").Split('\n'), line => line.Contains("first_line \"Nuovo incontro\""));
         }
