@@ -88,6 +88,21 @@ namespace Tests
         }
 
         [Fact]
+        public void J21_OnlyOwnHearingsHidesTheHearingsOfOthers()
+        {
+            _sessionOrNull = new AppSession(login: false);
+            lock (_session.Server.Store)
+                _session.Server.Store.Appointments.Single(a => a.Id == 908).ListaInAgendaDi.Add(new Server.LinkAppointmentDto { IdAttivita = 908, IdRisorsa = 12 });
+            _session.SetServerAddress();
+            Assert.Contains("(ANN) Udienza Ricci", _session.LogIn("Avvocato", "DEFAULT_PASSWORD"));
+
+            var screen = Run("menu menuAction_filter", "tap chk_only_own_hearing", "drawer close end");
+
+            Assert.DoesNotContain("Udienza Ricci", screen);
+            Assert.Contains("Udienza di appello Esposito", screen);
+        }
+
+        [Fact]
         public void J21_ChoosingAResourceNotSyncedOffersTheSettings()
         {
             // The fourth resource is (ANN) Anna Neri, whose agenda this device does not sync.

@@ -235,6 +235,9 @@ namespace Core
                 queryableList = aux;
             }
 
+            if (OnlyMineHearings)
+                queryableList = queryableList.Where(app => app.Type != AppointmentType.Hearing || app.Responsible == CoreContext.Current.CurrentUser.Signature).ToList();
+
             // This line dereferences AvailableTypes without the null check above, so
             // AvailableTypes must be set here.
             if (AvailableTypes.Contains(AppointmentType.Todo) && this.ExcludeDone)
