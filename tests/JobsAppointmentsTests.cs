@@ -254,6 +254,19 @@ namespace Tests
         }
 
         [Fact]
+        public void J28_AnAbsenceHasNoCosts()
+        {
+            var day = DateTime.Today.AddDays(1);
+            var screen = Run("tap btnAddAppointment", "type edtDescription Ferie", "tap rbTypeAbsence",
+                "tap btnStartDate", $"date {day:yyyy-MM-dd}", "tap btnEndDate", $"date {day:yyyy-MM-dd}",
+                "menu menu_item_save_appointment", "refresh", "tap Ferie", "menu action_viewAppointment_timeSheet");
+
+            Assert.Contains("lblInfo \"Assenza\"", screen);
+            Assert.Contains("toast \"Spese non disponibili per questo appuntamento\"", screen);
+            Assert.DoesNotContain("toolbarCost", screen);
+        }
+
+        [Fact]
         public void J29_TheCaseOpensInItsOwnScreen()
         {
             var screen = Run("tap Riunione con Verdi S.p.A.", "tap 2025/021");
