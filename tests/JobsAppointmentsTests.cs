@@ -136,6 +136,25 @@ namespace Tests
         }
 
         [Fact]
+        public void J23_SomeoneElsesReservedAppointmentShowsNoDetails()
+        {
+            _sessionOrNull = new AppSession(login: false);
+            lock (_session.Server.Store)
+            {
+                var call = _session.Server.Store.Appointments.Single(a => a.Id == 902);
+                (call.Responsabile, call.Riservato) = ("SEG", 1);
+            }
+            _session.SetServerAddress();
+            _session.LogIn("Avvocato", "DEFAULT_PASSWORD");
+
+            var screen = Run("tap Riservato");
+
+            Assert.Contains("TextView rl_appointment_state_failure \"Appuntamento riservato\"", screen);
+            Assert.DoesNotContain("action_view_appointment_delete", screen);
+            Assert.DoesNotContain("+39 02 5550202", screen);
+        }
+
+        [Fact]
         public void J24_CreatedAppointmentReachesTheServerAndComesBackInTheNextSync()
         {
             var day = DateTime.Today.AddDays(1);
