@@ -120,20 +120,21 @@ namespace Tests
             Assert.Equal(AppSettingsValidationError.ContactsSyncRequired, AppSettings.Instance.Validate(edited));
         }
 
-        [Fact]
-        public void StoreFlag_SplitsTheChosenResourcesAndStoresTheFlag()
+        [Theory]
+        [InlineData(AppSettingsValidationError.AppointmentsSyncRequired)]
+        [InlineData(AppSettingsValidationError.CompleteSyncRequired)]
+        public void StoreFlag_SplitsTheChosenResourcesAndStoresTheFlag(AppSettingsValidationError flag)
         {
             AppSettings.Instance.AppointmentEnabledResources = new List<int> { 1, 2 };
             AppSettings.Instance.Save();
             var edited = AppSettings.Instance.DeepClone();
             edited.AppointmentPendingResources = new List<int> { 2, 3 };
 
-            AppSettings.Instance.StoreFlag(AppSettingsValidationError.AppointmentsSyncRequired, edited);
+            AppSettings.Instance.StoreFlag(flag, edited);
 
             Assert.Equal(new List<int> { 2 }, AppSettings.Instance.AppointmentEnabledResources);
             Assert.Equal(new List<int> { 3 }, AppSettings.Instance.AppointmentPendingResources);
-            Assert.Equal(AppSettingsValidationError.AppointmentsSyncRequired,
-                _registry.Read(AppSettings.SettingsFlagKey, AppSettingsValidationError.None));
+            Assert.Equal(flag, _registry.Read(AppSettings.SettingsFlagKey, AppSettingsValidationError.None));
         }
 
         [Fact]

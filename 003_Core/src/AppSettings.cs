@@ -221,7 +221,7 @@ namespace Core
         public void StoreFlag(AppSettingsValidationError flag, AppSettings edited)
         {
             CopyEditableValues(edited);
-            if (flag == AppSettingsValidationError.AppointmentsSyncRequired)
+            if (flag == AppSettingsValidationError.AppointmentsSyncRequired || flag == AppSettingsValidationError.CompleteSyncRequired)
             {
                 var chosen = edited.AppointmentPendingResources;
                 AppointmentPendingResources = chosen.Except(AppointmentEnabledResources).ToList();

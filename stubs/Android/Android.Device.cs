@@ -68,8 +68,6 @@ screen                    show the screen";
 
         /// <summary>The device's storage: preferences, the app's documents folder (HOME/Documents), downloads.</summary>
         public string DataFolder { get; }
-        /// <summary>Whether the device has a connected network (ConnectivityManager).</summary>
-        public bool Online { get; set; } = true;
         /// <summary>How long a command waits for the app to become idle.</summary>
         public TimeSpan Timeout { get; set; } = TimeSpan.FromSeconds(30);
 

@@ -4,10 +4,10 @@
 
 namespace Android.Net
 {
-    /// <summary>The device's network: connected unless a test takes the phone offline.</summary>
+    /// <summary>The device's network: always connected.</summary>
     public class ConnectivityManager : Java.Lang.Object
     {
-        public virtual NetworkInfo ActiveNetworkInfo => Android.Device.Phone.Current.Online ? new NetworkInfo() : null;
+        public virtual NetworkInfo ActiveNetworkInfo => new NetworkInfo();
     }
 
     public class NetworkInfo : Java.Lang.Object

@@ -141,9 +141,8 @@ namespace CommonDroid.Fragments
 
         private void BtnDateChooser_Click(object sender, EventArgs e)
         {
-            // The picker takes a zero-based month, so the date is stepped back one month before
-            // its fields are passed.
-            var date = _date.AddMonths(-1);
+            // The picker takes a zero-based month.
+            var date = _date;
             new DatePickerDialog(Activity, async (s, evt) =>
             {
                 _date = evt.Date;
@@ -151,7 +150,7 @@ namespace CommonDroid.Fragments
                 // The new date is kept even if this reload fails.
                 await ReloadCosts(true);
 
-            }, date.Year, date.Month, date.Day).Show();
+            }, date.Year, date.Month - 1, date.Day).Show();
         }
     }
 }
