@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Reflection;
 using Android.Device;
-using Core;
 using Server;
 using Xunit;
 
@@ -65,13 +64,9 @@ namespace Tests
             return screen;
         }
 
-        /// <summary>
-        /// The app's process ends with the device, so the login screen's sync callback goes too.
-        /// </summary>
         public void Dispose()
         {
             Phone.Dispose();
-            CoreContext.Current.SyncModuleAction = null;
             Server.Dispose();
             try { Directory.Delete(_dataFolder, true); } catch (IOException) { }
         }

@@ -326,5 +326,18 @@ namespace Tests
             Assert.Equal(S(Resource.String.session_expired_error_message), _session.Phone.Toasts.Last());
             Assert.False(AppSettings.Instance.RememberLogin);
         }
+
+        [Fact]
+        public void J16_AnUnexpectedAnswerIsReportedToTheCrashReporting()
+        {
+            // A web server that is not the app's: its answer is no JSON the login can read.
+            _session.Run("button negative", "tap pref_server_address", "type - " + _session.Server.BaseUrl + "/altro",
+                "button positive", "menu saveOption");
+
+            _session.LogIn("Avvocato", "DEFAULT_PASSWORD");
+
+            Assert.Equal(S(Resource.String.error), _session.Phone.Toasts.Last());
+            Assert.Contains("Exception: ", File.ReadAllText(Path.Combine(_session.Phone.DataFolder, "analytics.log")));
+        }
     }
 }
