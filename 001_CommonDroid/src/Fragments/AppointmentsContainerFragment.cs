@@ -258,13 +258,13 @@ namespace CommonDroid.Fragments
             if (_detailsContainer != null)
             {
                 transaction.AddDefaultAnimation()
-                .Add(_detailsContainer.Id, documentsFragment, DetailsKey)
+                .Add(_detailsContainer.Id, documentsFragment)
                 .AddToBackStack(null);
             }
             else
             {
                 transaction.AddDefaultAnimation()
-                           .Add(_mainContainer.Id, documentsFragment, DetailsKey)
+                           .Add(_mainContainer.Id, documentsFragment)
                            .AddToBackStack(null);
             }
 
@@ -288,13 +288,13 @@ namespace CommonDroid.Fragments
             if (_detailsContainer != null)
             {
                 transaction.AddDefaultAnimation()
-                       .Add(_detailsContainer.Id, fragment, DetailsKey)
+                       .Add(_detailsContainer.Id, fragment)
                        .AddToBackStack(null);
             }
             else
             {
                 transaction.AddDefaultAnimation()
-                           .Add(_mainContainer.Id, fragment, DetailsKey)
+                           .Add(_mainContainer.Id, fragment)
                            .AddToBackStack(null);
             }
 
