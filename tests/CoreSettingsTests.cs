@@ -102,20 +102,24 @@ namespace Tests
         [Fact]
         public void Validate_TellsWhichSyncAnEditNeeds()
         {
+            AppSettings.Instance.AppointmentEnabledResources = new List<int> { 1 };
+            AppSettings.Instance.Save();
             var edited = AppSettings.Instance.DeepClone();
+            // As the settings screen edits it: the pending list holds the resources chosen.
+            edited.AppointmentPendingResources = new List<int> { 1 };
             edited.ContactIndexKeys = "ROSSI";
             Assert.Equal(AppSettingsValidationError.IndexesRequired, AppSettings.Instance.Validate(edited));
 
-            edited.AppointmentPendingResources = new List<int>(AppSettings.Instance.AppointmentEnabledResources) { 4 };
+            edited.AppointmentPendingResources = new List<int>();
             Assert.Equal(AppSettingsValidationError.AppointmentsSyncRequired, AppSettings.Instance.Validate(edited));
-            edited.AppointmentPendingResources.Remove(4);
-            Assert.Equal(AppSettingsValidationError.IndexesRequired, AppSettings.Instance.Validate(edited));
-            edited.AppointmentPendingResources.Add(4);
+            edited.AppointmentPendingResources = new List<int> { 1, 4 };
+            Assert.Equal(AppSettingsValidationError.AppointmentsSyncRequired, AppSettings.Instance.Validate(edited));
 
             edited.ContactSyncType = ContactSyncType.Native;
             Assert.Equal(AppSettingsValidationError.CompleteSyncRequired, AppSettings.Instance.Validate(edited));
 
             edited = AppSettings.Instance.DeepClone();
+            edited.AppointmentPendingResources = new List<int> { 1 };
             edited.ContactSyncType = ContactSyncType.ServerReadOnly;
             Assert.Equal(AppSettingsValidationError.ContactsSyncRequired, AppSettings.Instance.Validate(edited));
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using Core;
@@ -32,6 +33,8 @@ namespace Tests
 
         public static TestRegistry Start()
         {
+            // The tests read numbers and dates as the invariant culture writes them, whatever the machine's.
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             DatabaseFolder = Path.Combine(Path.GetTempPath(), "core-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DatabaseFolder);
             ConnectionManager.Current.ResetConnection();

@@ -191,9 +191,8 @@ namespace Core
                 return AppSettingsValidationError.Address;
 
             var contactsChanged = edited.ContactSyncType != ContactSyncType;
-            // The resources dialog shows the enabled ones chosen, so choosing them again is no change.
-            var chosen = new HashSet<int>(edited.AppointmentPendingResources);
-            var resourcesChanged = !chosen.SetEquals(AppointmentPendingResources) && !chosen.SetEquals(AppointmentEnabledResources);
+            // The edited copy's pending list holds every resource chosen, enabled or not yet pulled.
+            var resourcesChanged = !new HashSet<int>(edited.AppointmentPendingResources).SetEquals(AppointmentEnabledResources.Union(AppointmentPendingResources));
 
             var result = AppSettingsValidationError.None;
             if (contactsChanged && resourcesChanged)

@@ -42,6 +42,7 @@ namespace CommonDroid.Activities
             // Edits go to a deep clone, so the shared AppSettings.Instance stays untouched until
             // SaveSettings validates the clone and, where needed, stores it.
             _appSettings = AppSettings.Instance.DeepClone();
+            _appSettings.AppointmentPendingResources = _appSettings.AppointmentEnabledResources.Union(_appSettings.AppointmentPendingResources).ToList();
 
             AddPreferencesFromResource(Resource.Xml.preferences);
 
