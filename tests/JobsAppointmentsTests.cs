@@ -52,6 +52,16 @@ namespace Tests
         }
 
         [Fact]
+        public void J19_AHearingEndsAfterItsWholeLength()
+        {
+            var lines = Run("menu menuAction_filter", "tap text_view_today", "drawer close end").Split('\n');
+            var row = Array.FindIndex(lines, l => l.Contains("first_line \"Udienza Bianchi c. Verdi\""));
+
+            Assert.Contains("list_item_agenda_time_from \"09:30\"", lines[row - 2]);
+            Assert.Contains("list_item_agenda_time_to \"11:00\"", lines[row - 1]);
+        }
+
+        [Fact]
         public void J20_CalendarMarksBusyDaysAndItsArrowsDaysAndTodayReloadTheList()
         {
             Run("menu menuAction_filter");
@@ -170,6 +180,25 @@ namespace Tests
                 Assert.Equal(("RI", 100, "TRIB"), (created.Categoria, created.IdAnagrafica, created.Luogo));
             }
             Assert.Single(Run("refresh").Split('\n'), line => line.Contains("first_line \"Nuovo incontro\""));
+        }
+
+        [Fact]
+        public void J24_J25_WithAColleagueChosen_TheAppointmentStaysInTheOwnAgenda()
+        {
+            var day = DateTime.Today.AddDays(1);
+            var screen = Run("tap btnAddAppointment", "type edtDescription Incontro Colombo", "tap rbTypeAppointment",
+                "tap btnStartDate", $"date {day:yyyy-MM-dd}", "tap btnEndDate", $"date {day:yyyy-MM-dd}",
+                "tap btnAvaliableby", "row 0", "tap dialog_ok_Btn", "menu menu_item_save_appointment");
+            Assert.Contains("first_line \"Incontro Colombo\"", screen);
+            Assert.Contains("first_line \"Incontro Colombo\"", Run("refresh"));
+            lock (_session.Server.Store)
+                Assert.Equal(new[] { 12, 13 }, _session.Server.Store.Appointments.Single(a => a.DescrizioneAgenda == "Incontro Colombo")
+                    .ListaInAgendaDi.Select(l => l.IdRisorsa).OrderBy(id => id));
+
+            Run("tap Riunione con Verdi S.p.A.", "menu action_view_appointment_reschedule", "tap btnAvaliableby", "tap dialog_ok_Btn",
+                "menu menu_item_save_appointment", "back");
+            Assert.Contains("first_line \"Riunione con Verdi S.p.A.\"", Run("refresh"));
+            Assert.Equal(new[] { 12, 15 }, ServerAppointment(901, a => a.ListaInAgendaDi.Select(l => l.IdRisorsa).OrderBy(id => id).ToArray()));
         }
 
         [Fact]

@@ -210,5 +210,17 @@ namespace Tests
             _session.Run("nav icToolbar", "nav toolbar");
             Assert.IsType<MainActivity>(_session.Phone.Activity);
         }
+
+        [Fact]
+        public void J52_EditInTheCaseScreenSavesTheNotes()
+        {
+            _session.Run("tap Riunione con Verdi S.p.A.", "tap lblInfo 6", "menu menu_edit");
+
+            var screen = _session.Run("type edt_notes Nota dal caso", "menu menu_save");
+
+            Assert.Contains("lblText \"Nota dal caso\"", screen);
+            lock (_session.Server.Store)
+                Assert.Equal("Nota dal caso", _session.Server.Store.Cases.Single(c => c.Id == 78).Note);
+        }
     }
 }

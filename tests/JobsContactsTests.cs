@@ -210,6 +210,15 @@ namespace Tests
         }
 
         [Fact]
+        public void J37_AfterAnEdit_TheLinkedContactStaysThroughARefresh()
+        {
+            OpenContacts();
+            _session.Run("row 0", "menu menu_details_edit", "menu menu_save", "nav icToolbar", "refresh");
+
+            Assert.Contains("lblInfo \"Bianchi Paolo\"", _session.Run("row 0"));
+        }
+
+        [Fact]
         public void J37_AContactTheServerMarksReadOnly_CannotBeEdited()
         {
             OpenContacts();

@@ -13,8 +13,9 @@ namespace Core
     {
         /// <summary>
         /// Stores the edited appointment with its resources, then sends it to the server at once.
-        /// A choice left null keeps the link already stored. Throws InstantSyncException when the
-        /// server did not take it; the local change stays for the next sync.
+        /// A choice left null, the resources included, keeps the links already stored. The
+        /// appointment is handed back with its resource links. Throws InstantSyncException when
+        /// the server did not take it; the local change stays for the next sync.
         /// </summary>
         public static async Task Save(this Appointment appointment, bool wasDone, Folder folder, Contact contact, Contact person, List<Resource> newResources)
         {
@@ -25,6 +26,7 @@ namespace Core
             if (person != null)
                 appointment.PersonId = person.ServerId;
             appointment.CompletedFromMobile = !wasDone && appointment.DoneApp;
+            var isNew = appointment.Id == 0;
 
             await ConnectionManager.Current.RunInTransactionAsync(connection =>
             {
@@ -38,25 +40,33 @@ namespace Core
                 {
                     RepoManager.AppointmentRepo.Update(connection, appointment, true);
                 }
-                SaveResources(connection, appointment, newResources ?? new List<Resource>());
+                if (newResources != null)
+                    SaveResources(connection, appointment, newResources, isNew);
                 return Task.CompletedTask;
             });
 
             var synced = appointment.ServerId == 0
                 ? await RepoManager.AppointmentRepo.InstantAddAsync(appointment)
                 : await RepoManager.AppointmentRepo.InstantUpdateAsync(appointment);
+            appointment.ResourceAppointments = await RepoManager.ResourceAppointmentRepo.WhereAsync(ra => ra.AppointmentId == appointment.Id);
             if (!synced)
                 throw new InstantSyncException();
         }
 
         /// <summary>
         /// Links to resources no longer chosen are deleted, chosen resources without a link get
-        /// one; links hold the resource's server id and the appointment's local id.
+        /// one; links hold the resource's server id and the appointment's local id. The chooser
+        /// lists only the colleagues, so the current user's own link is kept, and a new
+        /// appointment gets it.
         /// </summary>
-        private static void SaveResources(SQLiteConnection connection, Appointment appointment, List<Resource> resources)
+        private static void SaveResources(SQLiteConnection connection, Appointment appointment, List<Resource> resources, bool isNew)
         {
             var links = RepoManager.ResourceAppointmentRepo.Where(connection, ra => ra.AppointmentId == appointment.Id, true);
             var resourceIds = resources.Select(r => r.ServerId).ToList();
+            var userId = CoreContext.Current.CurrentUser.ServerId;
+            if (isNew || links.Any(ra => ra.ResourceId == userId))
+                resourceIds.Add(userId);
+            resourceIds = resourceIds.Distinct().ToList();
 
             RepoManager.ResourceAppointmentRepo.Delete(connection, links.Where(ra => !resourceIds.Contains(ra.ResourceId)).ToList(), true);
             RepoManager.ResourceAppointmentRepo.Add(connection, resourceIds

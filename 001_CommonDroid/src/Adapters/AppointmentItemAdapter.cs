@@ -232,9 +232,7 @@ namespace CommonDroid.Adapters
 
                     ret.LblFrom.SetTextColor(Color.Black);
                     ret.LblFrom.Text = item.StartHour.TimeToString();
-                    // Unlike appointments, only the hour part of Length is added here, so a 1:30
-                    // length shows as an end time one hour after the start.
-                    ret.LblTo.Text = (item.StartHour.AddHours(item.Length.Hour)).TimeToString();
+                    ret.LblTo.Text = (item.StartHour.AddTicks(item.Length.Ticks)).TimeToString();
 
                     ret.ImgType.SetImageBitmap(_hearingBitmap);
                     break;

@@ -18,6 +18,7 @@ namespace CommonDroid.Source.Activities
     [Activity]
     public class CaseContainerActivity : AppCompatActivity, 
         CaseDetailsFragment.IParent, 
+        CaseEditorFragment.IParent,
         ContactDetailsFragment.IParent,
         AppointmentDetailsFragment.IParent,
         DocumentsContainerFragment.IParent
@@ -26,6 +27,7 @@ namespace CommonDroid.Source.Activities
         /// Intent extra key for the case id; a missing extra reads as 0.
         /// </summary>
         public const string CaseIdBundleId = "cibi";
+        private const string DetailsKey = "caseDetails";
 
         private CaseService _caseService;
 
@@ -50,7 +52,7 @@ namespace CommonDroid.Source.Activities
             // past its saved state.
             var caseEntity = await RepoManager.FolderRepo.FindAsync(c => c.Id == caseId, true);
             var transaction = SupportFragmentManager.BeginTransaction();
-            transaction.Replace(Resource.Id.flMain, CaseDetailsFragment.NewInstance(caseEntity, true));
+            transaction.Replace(Resource.Id.flMain, CaseDetailsFragment.NewInstance(caseEntity, true), DetailsKey);
             transaction.Commit();
             // The service is resolved after the fragment is committed, so the fragment must not
             // read CaseService before its own lifecycle callbacks run.
@@ -67,6 +69,22 @@ namespace CommonDroid.Source.Activities
 
         void CaseDetailsFragment.IParent.OnEditCase(Folder @case)
         {
+            SupportFragmentManager.BeginTransaction().AddDefaultAnimation().Add(Resource.Id.flMain, CaseEditorFragment.NewInstance(@case), null).AddToBackStack(null)
+                .Commit();
+        }
+
+        void CaseEditorFragment.IParent.OnBackArrowPress()
+        {
+            SupportFragmentManager.PopBackStack();
+        }
+
+        /// <summary>
+        /// Pops the editor and reloads the case details underneath from the edited case.
+        /// </summary>
+        async void CaseEditorFragment.IParent.OnCaseEdit(Folder @case)
+        {
+            SupportFragmentManager.PopBackStack();
+            await ((CaseDetailsFragment)SupportFragmentManager.FindFragmentByTag(DetailsKey)).LoadCase(@case);
         }
 
         void CaseDetailsFragment.IParent.OnReferentClick(Contact contact)
@@ -127,6 +145,8 @@ namespace CommonDroid.Source.Activities
         }
 
         CaseService CaseDetailsFragment.IParent.CaseService => _caseService;
+
+        CaseService CaseEditorFragment.IParent.Service => _caseService;
 
         #endregion
     }

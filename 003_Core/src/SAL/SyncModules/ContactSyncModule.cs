@@ -246,13 +246,15 @@ namespace Core.SAL.SyncModules
                         {
                             modifiedRelatedContact.ParentId = localContact.Id;
                             modifiedRelatedContact.State = SyncState.Pending;
-                            // For an existing link only Description is copied; other fields of the
-                            // local row are kept.
+                            // For an existing link Description and the server's RelatedContactId are
+                            // copied, so the pending row is converted like a new one; other fields of
+                            // the local row are kept.
                             localRc = localRelatedContacts.SingleOrDefault(rc => rc.ServerId == modifiedRelatedContact.ServerId);
 
                             if (localRc != null)
                             {
                                 localRc.Description = modifiedRelatedContact.Description;
+                                localRc.RelatedContactId = modifiedRelatedContact.RelatedContactId;
                                 localRc.State = SyncState.Pending;
                                 relatedContactsToUpdate.Add(localRc);
                             }
