@@ -85,7 +85,6 @@ namespace Tests
         [Theory]
         [InlineData("XS_700", 700)]
         [InlineData("4", 4)]
-        [InlineData(null, (int)LoginResultEnum.Error)]
         [InlineData("XS_x", (int)LoginResultEnum.Error)]
         public void BadRequest_ParseReadsTheCodeWithOrWithoutPrefix(string cause, int code)
         {

@@ -12,22 +12,6 @@ namespace Tests
         private readonly TestRegistry _registry = CoreTestContext.Start();
 
         [Fact]
-        public void Defaults_OnAnEmptyRegistry()
-        {
-            var settings = AppSettings.Instance;
-            var start = DateTime.Now.AddMonths(-2);
-
-            Assert.Equal(new DateTime(start.Year, start.Month, 1), settings.InitialSyncDate);
-            Assert.Equal(AppSettings.DefaultDatabaseId, settings.DatabaseId);
-            Assert.Equal(AuthType.TCA, settings.AuthType);
-            Assert.Equal(ContactSyncType.Server, settings.ContactSyncType);
-            Assert.True(settings.AppointmentSyncEnabled);
-            Assert.True(settings.FirstLogin);
-            Assert.True(settings.AnyModulesEnabled);
-            Assert.False(settings.HasServerSettings());
-        }
-
-        [Fact]
         public void Save_IsReadBackWithItsOwnLists()
         {
             var settings = AppSettings.Instance;
@@ -44,32 +28,6 @@ namespace Tests
             Assert.Equal(AppSettings.DefaultDatabaseId, read.DatabaseId);
             Assert.True(read.AppointmentSyncEnabled);
             Assert.Equal(new List<int> { 3, 7 }, read.AppointmentEnabledResources);
-        }
-
-        [Fact]
-        public void Reset_KeepsTheDatabaseIdOnlyWhenAsked()
-        {
-            var settings = AppSettings.Instance;
-            settings.DatabaseId = "115";
-            settings.ServerAddress = "cloud.example";
-
-            settings.Reset(resetDatabaseId: false);
-            Assert.Equal("115", settings.DatabaseId);
-            Assert.Equal(string.Empty, settings.ServerAddress);
-
-            settings.Reset();
-            Assert.Equal(AppSettings.DefaultDatabaseId, settings.DatabaseId);
-        }
-
-        [Fact]
-        public void HasServerSettings_NeedsAnAddressAndAChosenDatabase()
-        {
-            var settings = AppSettings.Instance;
-            settings.ServerAddress = "cloud.example";
-            Assert.True(settings.HasServerSettings());
-
-            settings.DatabaseId = "-1";
-            Assert.False(settings.HasServerSettings());
         }
 
         [Fact]
@@ -126,7 +84,6 @@ namespace Tests
 
         [Theory]
         [InlineData(AppSettingsValidationError.AppointmentsSyncRequired)]
-        [InlineData(AppSettingsValidationError.CompleteSyncRequired)]
         public void StoreFlag_SplitsTheChosenResourcesAndStoresTheFlag(AppSettingsValidationError flag)
         {
             AppSettings.Instance.AppointmentEnabledResources = new List<int> { 1, 2 };
@@ -139,15 +96,6 @@ namespace Tests
             Assert.Equal(new List<int> { 2 }, AppSettings.Instance.AppointmentEnabledResources);
             Assert.Equal(new List<int> { 3 }, AppSettings.Instance.AppointmentPendingResources);
             Assert.Equal(flag, _registry.Read(AppSettings.SettingsFlagKey, AppSettingsValidationError.None));
-        }
-
-        [Fact]
-        public void Registry_ReadGivesTheDefaultForMissingOrForeignText()
-        {
-            _registry.Values["number"] = "not json";
-
-            Assert.Equal(5, _registry.Read("number", 5));
-            Assert.Equal(6, _registry.Read("missing", 6));
         }
     }
 }

@@ -38,6 +38,8 @@ namespace Tests
             DatabaseFolder = Path.Combine(Path.GetTempPath(), "core-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DatabaseFolder);
             ConnectionManager.Current.ResetConnection();
+            // AutoMapper takes one configuration a process, and Core configures it at each start.
+            AutoMapper.Mapper.Reset();
 
             CoreContext.Current.Initialize(ApplicationType.Native_DallaTec, DatabaseFolder, "test-device");
             var registry = new TestRegistry();

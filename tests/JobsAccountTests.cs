@@ -42,6 +42,7 @@ namespace Tests
         {
             var folder = _session.Phone.DataFolder;
             _session.Phone.Dispose();
+            AutoMapper.Mapper.Reset();
             return _restarted = Phone.Start(folder, typeof(aldaVik.DallaTecApp).Assembly);
         }
 

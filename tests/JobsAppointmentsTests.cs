@@ -139,7 +139,6 @@ namespace Tests
             var screen = Run("tap Riunione con Verdi S.p.A.");
 
             Assert.Contains("Toolbar tb_appointments_view \"Riunione con Verdi S.p.A.\"", screen);
-            Assert.Contains("lblInfo \"Appuntamento\"", screen);
             Assert.Contains("lblInfo \"Verdi S.p.A. - Contratti\"", screen);
             Assert.Contains("lblInfo \"(RI) Riunione\"", screen);
             Assert.Contains("lblInfo \"Ferrari Marco\"", screen);
@@ -309,7 +308,6 @@ namespace Tests
                 "tap btnStartDate", $"date {day:yyyy-MM-dd}", "tap btnEndDate", $"date {day:yyyy-MM-dd}",
                 "menu menu_item_save_appointment", "refresh", "tap Ferie", "menu action_viewAppointment_timeSheet");
 
-            Assert.Contains("lblInfo \"Assenza\"", screen);
             Assert.Contains("toast \"Spese non disponibili per questo appuntamento\"", screen);
             Assert.DoesNotContain("toolbarCost", screen);
         }

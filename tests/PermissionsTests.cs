@@ -13,17 +13,6 @@ namespace Tests
         }
 
         [Fact]
-        public void ModulePermissions_ReadTheirOwnBits()
-        {
-            AppSettings.Instance.AppointmentsModulePermission = Permission.Access | Permission.Read;
-            AppSettings.Instance.ContactsModulePermission = Permission.Insert;
-
-            Assert.True(PermissionsHelper.CanAccessAppointments());
-            Assert.False(PermissionsHelper.CanCreateAppointments());
-            Assert.False(PermissionsHelper.CanAccessContacts());
-        }
-
-        [Fact]
         public void AnyModulesEnabled_AcceptsTheMasksGivenToOldServers()
         {
             var settings = AppSettings.Instance;

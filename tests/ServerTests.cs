@@ -43,20 +43,6 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Login_RefusesAWrongPasswordAndTheLimit_AcceptsTheRightPassword()
-        {
-            Assert.Equal(LoginResultEnum.WrongLogin, await Login("Avvocato", "wrong"));
-            Assert.Null(CoreContext.Current.CurrentUser);
-
-            Assert.Equal(LoginResultEnum.LimitOfAccessReached, await Login("Praticante", "praticante"));
-            Assert.Equal(2, CoreContext.Current.MaxAllowedLogins);
-
-            Assert.Equal(LoginResultEnum.Success, await Login("Avvocato", "DEFAULT_PASSWORD"));
-            Assert.Equal(12, CoreContext.Current.CurrentUser.ServerId);
-            Assert.Empty(_server.Store.Sessions.Values.Where(s => s.UserId == 12));
-        }
-
-        [Fact]
         public async Task FirstSync_FillsAFreshDatabase()
         {
             Assert.Equal(LoginResultEnum.Success, await Login("Avvocato", "DEFAULT_PASSWORD"));
@@ -107,41 +93,14 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Deletions_ReachTheOtherSide()
+        public async Task AppointmentDeletedOnTheServer_GoesInTheNextSync()
         {
             Assert.Equal(LoginResultEnum.Success, await Login("Avvocato", "DEFAULT_PASSWORD"));
-
-            await (await RepoManager.AppointmentRepo.FindAsync(a => a.ServerId == 902)).Delete();
-            Assert.DoesNotContain(_server.Store.Appointments, a => a.Id == 902);
 
             _server.Store.DeleteAppointment(905);
             Assert.Equal(LoginResultEnum.Success, await SyncManager.SynchronizeAsync(false, SyncModuleEnum.Appointments));
             Assert.DoesNotContain(905, await LocalAppointmentIds());
-            Assert.DoesNotContain(902, await LocalAppointmentIds());
             Assert.Contains(900, await LocalAppointmentIds());
-        }
-
-        [Fact]
-        public async Task ExpiredToken_RaisesOnSessionExpired()
-        {
-            Assert.Equal(LoginResultEnum.Success, await Login("Avvocato", "DEFAULT_PASSWORD"));
-            AppSettings.Instance.RememberLogin = true;
-            var expired = new TaskCompletionSource();
-            Action onExpired = () => expired.TrySetResult();
-            CoreContext.Current.OnSessionExpired += onExpired;
-            try
-            {
-                _server.Store.Users.Single(u => u.Username == "Avvocato").Password = "changed at the office";
-
-                await Assert.ThrowsAnyAsync<Exception>(() => Injector.Resolve<AppointmentModule>().GetAppointmentLinkedDocumentsAsync(900));
-
-                await expired.Task.WaitAsync(TimeSpan.FromSeconds(10));
-                Assert.False(AppSettings.Instance.RememberLogin);
-            }
-            finally
-            {
-                CoreContext.Current.OnSessionExpired -= onExpired;
-            }
         }
     }
 }

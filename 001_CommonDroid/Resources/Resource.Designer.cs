@@ -277,7 +277,6 @@ namespace CommonDroid
 			public const int rbTypeAppointment = 2131034316;
 			public const int rbTypeHearing = 2131034317;
 			public const int rbTypeTodo = 2131034318;
-			public const int resource_CheckBox = 2131034319;
 			public const int rgTypeApp = 2131034320;
 			public const int rightArrowImageView = 2131034321;
 			public const int rl_appointment_state_failure = 2131034322;

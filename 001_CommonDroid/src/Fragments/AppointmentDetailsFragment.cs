@@ -277,15 +277,6 @@ namespace CommonDroid.Fragments
                 case AppointmentType.Intern:
                     appointmentTypeString = GetString(Resource.String.Intern);
                     break;
-                case AppointmentType.Appointment:
-                    appointmentTypeString = GetString(Resource.String.type_appointment);
-                    break;
-                case AppointmentType.Todo:
-                    appointmentTypeString = GetString(Resource.String.type_todo);
-                    break;
-                case AppointmentType.Absence:
-                    appointmentTypeString = GetString(Resource.String.type_absence);
-                    break;
             }
 
             _lyDynamicContent.AddView(new DetailsItemSectionView(Activity, GetString(Resource.String.Type), appointmentTypeString));

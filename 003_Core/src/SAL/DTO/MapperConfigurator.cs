@@ -11,8 +11,6 @@ namespace Core.SAL.DTO
         /// </summary>
         public static void Configure()
         {
-            // Core may be initialised again in the same process, as when the app is started anew.
-            Mapper.Reset();
             Mapper.Initialize(config =>
             {
                 // Every map has its own converter, so no member is matched by name. Matching would
