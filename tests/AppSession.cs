@@ -19,9 +19,12 @@ namespace Tests
         public ReplacementServer Server { get; }
         public Phone Phone { get; }
 
-        public AppSession(bool login = true, string username = "Avvocato", string password = "DEFAULT_PASSWORD")
+        /// <param name="change">Changes the server's data before the app first calls it.</param>
+        public AppSession(bool login = true, string username = "Avvocato", string password = "DEFAULT_PASSWORD", Action<Store> change = null)
         {
             Server = ReplacementServer.Start();
+            lock (Server.Store)
+                change?.Invoke(Server.Store);
             CoreTestContext.Start();
             // As in a new process, no network dialog of an app started by an earlier test is still marked shown,
             // and Core may configure AutoMapper again.

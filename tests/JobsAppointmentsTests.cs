@@ -100,11 +100,9 @@ namespace Tests
         [Fact]
         public void J21_OnlyOwnHearingsHidesTheHearingsOfOthers()
         {
-            _sessionOrNull = new AppSession(login: false);
-            lock (_session.Server.Store)
-                _session.Server.Store.Appointments.Single(a => a.Id == 908).ListaInAgendaDi.Add(new Server.LinkAppointmentDto { IdAttivita = 908, IdRisorsa = 12 });
-            _session.SetServerAddress();
-            Assert.Contains("(ANN) Udienza Ricci", _session.LogIn("Avvocato", "DEFAULT_PASSWORD"));
+            _sessionOrNull = new AppSession(change: store =>
+                store.Appointments.Single(a => a.Id == 908).ListaInAgendaDi.Add(new Server.LinkAppointmentDto { IdAttivita = 908, IdRisorsa = 12 }));
+            Assert.Contains("(ANN) Udienza Ricci", _session.Phone.Screen());
 
             var screen = Run("menu menuAction_filter", "tap chk_only_own_hearing", "drawer close end");
 
@@ -147,14 +145,11 @@ namespace Tests
         [Fact]
         public void J23_SomeoneElsesReservedAppointmentShowsNoDetails()
         {
-            _sessionOrNull = new AppSession(login: false);
-            lock (_session.Server.Store)
+            _sessionOrNull = new AppSession(change: store =>
             {
-                var call = _session.Server.Store.Appointments.Single(a => a.Id == 902);
+                var call = store.Appointments.Single(a => a.Id == 902);
                 (call.Responsabile, call.Riservato) = ("SEG", 1);
-            }
-            _session.SetServerAddress();
-            _session.LogIn("Avvocato", "DEFAULT_PASSWORD");
+            });
 
             var screen = Run("tap Riservato");
 
@@ -212,12 +207,8 @@ namespace Tests
         [Fact]
         public void J24_NoPermissionToCreateAnAppointment()
         {
-            _sessionOrNull = new AppSession(login: false);
-            lock (_session.Server.Store)
-                _session.Server.Store.Users.Single(u => u.Username == "Avvocato").AppointmentsFlags =
-                    (int)(Permission.Access | Permission.Read | Permission.Update | Permission.Delete);
-            _session.SetServerAddress();
-            _session.LogIn("Avvocato", "DEFAULT_PASSWORD");
+            _sessionOrNull = new AppSession(change: store => store.Users.Single(u => u.Username == "Avvocato").AppointmentsFlags =
+                (int)(Permission.Access | Permission.Read | Permission.Update | Permission.Delete));
 
             var screen = Run("tap btnAddAppointment");
 

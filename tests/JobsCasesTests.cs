@@ -35,12 +35,11 @@ namespace Tests
         [Fact]
         public void J44_CasesListShowsTheStoredCasesThenPagesFromTheServer()
         {
-            var session = _started = new AppSession(login: false);
-            lock (session.Server.Store)
+            var session = _started = new AppSession(change: store =>
+            {
                 for (var id = 1001; id <= 1055; id++)
-                    session.Server.Store.Cases.Add(new FolderDto { Id = id, Nome = "Pratica " + id, Responsabile = "AVV", DataInizio = DateTime.Today, DataModifica = session.Server.Store.Now });
-            session.SetServerAddress();
-            session.LogIn("Avvocato", "DEFAULT_PASSWORD");
+                    store.Cases.Add(new FolderDto { Id = id, Nome = "Pratica " + id, Responsabile = "AVV", DataInizio = DateTime.Today, DataModifica = store.Now });
+            });
             var stored = RepoManager.FolderRepo.GetPageAsync(0, 50).GetAwaiter().GetResult();
 
             var screen = session.Run("nav", "menu nav_cases");
@@ -175,15 +174,12 @@ namespace Tests
         [Fact]
         public void J51_ReadOnlyCasesRefuseTheEditAndHideJudicialData()
         {
-            var session = _started = new AppSession(login: false);
-            lock (session.Server.Store)
+            var session = _started = new AppSession(change: store =>
             {
-                var user = session.Server.Store.Users.Single(u => u.Username == "Avvocato");
+                var user = store.Users.Single(u => u.Username == "Avvocato");
                 user.CasesFlags = (int)(Permission.Access | Permission.Read);
                 user.JudicialDataAccess = false;
-            }
-            session.SetServerAddress();
-            session.LogIn("Avvocato", "DEFAULT_PASSWORD");
+            });
 
             var details = session.Run("nav", "menu nav_cases", "row 0");
             Assert.DoesNotContain("nav_judicial", details);

@@ -11,17 +11,14 @@ namespace Tests
     /// </summary>
     public class JobsContactsTests : IDisposable
     {
-        private readonly AppSession _session = new AppSession(login: false);
+        private AppSession _session;
 
-        public void Dispose() => _session.Dispose();
+        public void Dispose() => _session?.Dispose();
 
         /// <summary>Logs in, the server's data first changed as the test needs, and opens the contacts.</summary>
         private string OpenContacts(Action<Server.Store> change = null)
         {
-            lock (_session.Server.Store)
-                change?.Invoke(_session.Server.Store);
-            _session.SetServerAddress();
-            _session.LogIn("Avvocato", "DEFAULT_PASSWORD");
+            _session = new AppSession(change: change);
             return _session.Run("nav", "menu nav_contacts");
         }
 
