@@ -132,6 +132,22 @@ namespace Tests
         }
 
         [Fact]
+        public void J22_ASpanningAppointmentLeftOutBySearchAtAReloadComesBackWhenTheSearchIsCleared()
+        {
+            // The call and the site visit are noticed from today, so each shows on every day up to its own.
+            _sessionOrNull = new AppSession(change: store =>
+            {
+                foreach (var appointment in store.Appointments.Where(a => a.Id == 902 || a.Id == 910))
+                    appointment.DataPreavviso = DateTime.Today;
+            });
+
+            Run("search Telefonata", "menu menuAction_filter", "tap text_view_today", "drawer close end");
+            var screen = Run("search");
+
+            Assert.Contains("Sopralluogo a Monza", screen);
+        }
+
+        [Fact]
         public void J23_DetailsShowTheAppointment()
         {
             var screen = Run("tap Riunione con Verdi S.p.A.");

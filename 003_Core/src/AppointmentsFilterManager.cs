@@ -34,7 +34,7 @@ namespace Core
 
         public DateTime Date
         {
-            get { return To; }
+            get { return From; }
             set
             {
                 From = value;
@@ -299,11 +299,12 @@ namespace Core
             }
 
             // Missing days are added only after a database load; cached lists already hold the
-            // copies from that load.
+            // copies from that load. They are made for every loaded appointment, so the cache keeps
+            // those the filters leave out of this list.
             if (hasToAddMissingDays)
             {
                 List<Appointment> missingAppointments = null;
-                foreach (var appointment in queryableList)
+                foreach (var appointment in _appointments)
                 {
                     var tmpMissingAppointments = AddMissingAppointments(appointment);
 
@@ -320,8 +321,9 @@ namespace Core
                 {
                     //remove from "view-list" the appointments, because they have a different date in
                     //the database
+                    var shownIds = queryableList.Select(a => a.Id).ToList();
                     queryableList.RemoveAll((a) => { return !IsAppointmentInRange(a); });
-                    queryableList.AddRange(missingAppointments);
+                    queryableList.AddRange(missingAppointments.Where(a => shownIds.Contains(a.Id)));
 
                     //do the same to the "core-list"
                     _appointments.RemoveAll((a) => { return !IsAppointmentInRange(a); });
