@@ -82,5 +82,36 @@ namespace Tests
                 Assert.Equal(5, Assert.Single(RepoManager.RelatedContactRepo.GetPendingRelatedContactsPage(c, 10)).ServerId);
             });
         }
+
+        /// <summary>The user's own appointment from the notification to the organizer date, with the agenda's filter.</summary>
+        private static async Task AddAppointment(DateTime notification, DateTime organizer)
+        {
+            var user = new Resource { ServerId = 12, Signature = "AVV" };
+            await Write(c =>
+            {
+                RepoManager.ResourceRepo.Add(c, user, false);
+                RepoManager.AppointmentRepo.Add(c, new Appointment { ServerId = 900, Type = AppointmentType.Appointment, Responsible = "AVV",
+                    StartDate = notification, NotificationDate = notification, OrganizerDate = organizer, EndDate = organizer }, false);
+            });
+            CoreContext.Current.CurrentUser = user;
+            AppointmentsFilterManager.Reset();
+            await AppointmentsFilterManager.Initialize();
+        }
+
+        [Fact]
+        public async Task MonthBusyDates_MarkTheMonthEndOfASpanReachingPastIt()
+        {
+            await AddAppointment(new DateTime(2023, 2, 20), new DateTime(2023, 3, 5));
+
+            Assert.Contains(new DateTime(2023, 2, 28), await RepoManager.AppointmentRepo.MonthBusyDates(new DateTime(2023, 2, 10)));
+        }
+
+        [Fact]
+        public async Task MonthBusyDates_WithTheNextMonth_ReachItsLastDay()
+        {
+            await AddAppointment(new DateTime(2023, 3, 30), new DateTime(2023, 3, 30));
+
+            Assert.Contains(new DateTime(2023, 3, 30), await RepoManager.AppointmentRepo.MonthBusyDates(new DateTime(2023, 2, 10), true));
+        }
     }
 }

@@ -97,16 +97,16 @@ namespace Core.Repository.CustomRepository
         private static List<DateTime> AddMissingDates(DateTime from, DateTime to)
         {
             // Counts whole calendar days between the two dates. From 3 March to 6 March this gives
-            // 3 and returns 3, 4 and 5 March, so the end day is never included. Equal or reversed
-            // dates return null rather than an empty list.
+            // 3 and returns 3, 4, 5 and 6 March, so the end day is included. Reversed dates return
+            // null rather than an empty list.
             var days = (to.Date - from.Date).Days;
-            if (days < 1)
+            if (days < 0)
             {
                 return null;
             }
 
             var ret = new List<DateTime>();
-            for (var i = 0; i < days; i++)
+            for (var i = 0; i <= days; i++)
             {
                 // Adds days to the original from value, so any time of day it carries is kept in
                 // the results.
@@ -155,7 +155,7 @@ namespace Core.Repository.CustomRepository
             if (includePrevNext)
             {
                 from = from == DateTime.MinValue ? from : from.AddMonths(-1);
-                to = to == DateTime.MaxValue ? to : to.AddMonths(1);
+                to = to == DateTime.MaxValue ? to : to.AddDays(1).AddMonths(1).AddDays(-1);
             }
             var query = "select organizerDate, responsible, category, serverId, endDate, startDate, done, type, notificationDate, description from appointment " +
                 "where ((startDate <= ? and ((? between notificationDate and organizerDate) or (? between notificationDate and organizerDate) or (organizerDate between ? and ?))) " +
@@ -199,9 +199,8 @@ namespace Core.Repository.CustomRepository
                     evTodo++;
                     continue;
                 }
-                // AddMissingDates leaves out the end day, so the end day is covered only through
-                // the AppointmentDate dates added before the loop. The result may contain
-                // duplicates.
+                // AddMissingDates includes the end day, which may also be one of the
+                // AppointmentDate dates added before the loop. The result may contain duplicates.
                 days = AddMissingDates(start, end);
                 if (days != null)
                 {
@@ -534,10 +533,10 @@ namespace Core.Repository.CustomRepository
 
         public async Task<List<Appointment>> GetTodayAppointmentsToReportAsync()
         {
-            // Takes everything up to the start of tomorrow, so overdue unfinished appointments are
+            // Takes everything before the start of tomorrow, so overdue unfinished appointments are
             // reported together with today's.
             var maxDate = DateTime.Today.Date.AddDays(1);
-            var appointmentsToReport = await WhereAsync(app => app.AppointmentDate <= maxDate && app.FolderId > 0 && !app.Done);
+            var appointmentsToReport = await WhereAsync(app => app.OrganizerDate < maxDate && app.FolderId > 0 && !app.Done);
 
             if (appointmentsToReport.IsNullOrEmpty())
             {
