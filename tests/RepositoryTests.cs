@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Core;
+using Core.Helpers;
 using Core.Repository;
 using Domain;
 using SQLite;
@@ -81,6 +82,26 @@ namespace Tests
                 Assert.Equal(1, Assert.Single(RepoManager.ContactRepo.GetPendingContactsPage(c, 10)).ServerId);
                 Assert.Equal(5, Assert.Single(RepoManager.RelatedContactRepo.GetPendingRelatedContactsPage(c, 10)).ServerId);
             });
+        }
+
+        [Fact]
+        public async Task Migrate_AnAppointmentTableFromBeforeVersion5_MovesDateToStartDateAndKeepsTheKey()
+        {
+            // Core's start has added today's columns to the old table, which still has its Date.
+            var date = new DateTime(2020, 3, 5);
+            await Write(c =>
+            {
+                c.Execute("ALTER TABLE Appointment ADD COLUMN Date bigint");
+                c.Execute("INSERT INTO Appointment (ServerId, Date, OrganizerDate) VALUES (7, ?, ?)", date.Ticks, date.Ticks);
+            });
+            DatabaseInfo.CurrentDeviceVersion = 4;
+
+            Assert.True(await DatabaseHelper.Migrate());
+
+            Assert.Equal(date, (await RepoManager.AppointmentRepo.FindAsync(a => a.ServerId == 7)).StartDate);
+            var added = new Appointment { Description = "new" };
+            await Write(c => RepoManager.AppointmentRepo.Add(c, added));
+            Assert.Equal("new", (await RepoManager.AppointmentRepo.FindAsync(a => a.Id == added.Id))?.Description);
         }
 
         /// <summary>The user's own appointment from the notification to the organizer date, with the agenda's filter.</summary>

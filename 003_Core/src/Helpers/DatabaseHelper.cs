@@ -60,7 +60,7 @@ namespace Core.Helpers
                 // converted.
                 try
                 {
-                    await Connection.ExecuteAsync("SELECT Date FROM Appointment");
+                    await Connection.ExecuteAsync("SELECT Date FROM Appointment LIMIT 0");
                     hasToUpgrade = true;
                 }
                 catch
@@ -78,14 +78,18 @@ namespace Core.Helpers
                             result = false;
 
                             // Date is renamed to StartDate by copying the data. The table is
-                            // renamed to Appointment_tmp, rebuilt from it with CREATE TABLE AS,
-                            // and the temporary table is dropped.
+                            // renamed to Appointment_tmp, created again with its keys, its rows
+                            // are copied from it, and the temporary table is dropped.
                             string sql = 
                             "ALTER TABLE Appointment RENAME TO Appointment_tmp";
                             connection.Execute(sql);
+                            connection.CreateTable<Appointment>();
 
                             sql = 
-                            "CREATE TABLE Appointment AS SELECT " +
+                            "INSERT INTO Appointment (Id, ServerId, Description, Category, StartDate, EndDate, NotificationDate, " +
+                            "OrganizerDate, StartHour, Length, PostponedDate, PreviousHearingDate, Done, Responsible, Type, Note, " +
+                            "OutOfTown, Reserved, FolderId, PersonId, ContactId, Address, Phonenumber, NoteId, Place, " +
+                            "LinkedAppointments, State) SELECT " +
                             "Id" +
                             ", ServerId" +
                             ", Description" +
@@ -128,6 +132,10 @@ namespace Core.Helpers
                         result = false;
                     }
                 }
+                // A failed step stops the migration, so the device version stays and the step
+                // runs again at the next login.
+                if (!result)
+                    return false;
             }
             #endregion Update to V5
 
@@ -141,7 +149,7 @@ namespace Core.Helpers
                 // tables.
                 try
                 {
-                    await Connection.ExecuteAsync("SELECT ModifiedDate FROM Appointment");
+                    await Connection.ExecuteAsync("SELECT ModifiedDate FROM Appointment LIMIT 0");
                     hasToUpgrade = false;
                     result = true;
                 }
@@ -170,6 +178,8 @@ namespace Core.Helpers
                         result = false;
                     }
                 }
+                if (!result)
+                    return false;
             }
             #endregion Update to V6
 
@@ -182,7 +192,7 @@ namespace Core.Helpers
 
                 try
                 {
-                    await Connection.ExecuteAsync("SELECT PersonName FROM Appointment");
+                    await Connection.ExecuteAsync("SELECT PersonName FROM Appointment LIMIT 0");
                 }
                 catch
                 {
@@ -190,7 +200,7 @@ namespace Core.Helpers
                 }
                 try
                 {
-                    await Connection.ExecuteAsync("SELECT ContactName FROM Appointment");
+                    await Connection.ExecuteAsync("SELECT ContactName FROM Appointment LIMIT 0");
                 }
                 catch
                 {
@@ -219,6 +229,8 @@ namespace Core.Helpers
                         result = false;
                     }
                 }
+                if (!result)
+                    return false;
             }
             #endregion Update to V7
 
@@ -276,6 +288,8 @@ namespace Core.Helpers
                         result = false;
                     }
                 }
+                if (!result)
+                    return false;
             }
             #endregion Update to V8
 
@@ -328,6 +342,8 @@ namespace Core.Helpers
                         result = false;
                     }
                 }
+                if (!result)
+                    return false;
             }
             #endregion Update to V9
 
