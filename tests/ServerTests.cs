@@ -102,5 +102,22 @@ namespace Tests
             Assert.DoesNotContain(905, await LocalAppointmentIds());
             Assert.Contains(900, await LocalAppointmentIds());
         }
+
+        [Fact]
+        public async Task APageTheServerDoesNotAnswer_EndsTheSyncAsFailed()
+        {
+            Assert.Equal(LoginResultEnum.Success, await Login("Avvocato", "DEFAULT_PASSWORD"));
+            // The contacts page goes to an address where the server answers 404 with no body.
+            CoreContext.Current.SyncModuleAction = module =>
+            {
+                if (module == SyncModuleEnum.Contacts)
+                    AppSettings.Instance.ServerAddress = _server.BaseUrl + "/altro";
+            };
+
+            var sync = SyncManager.SynchronizeAsync(false, SyncModuleEnum.Contacts);
+
+            Assert.Same(sync, await Task.WhenAny(sync, Task.Delay(TimeSpan.FromSeconds(20))));
+            Assert.Equal(LoginResultEnum.SyncFailedForNetworkError, await sync);
+        }
     }
 }

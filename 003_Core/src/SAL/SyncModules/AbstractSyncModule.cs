@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
 using System.Threading.Tasks;
 using AutoMapper;
 using Core.Source.Services.EventQueue;
@@ -74,8 +75,8 @@ namespace Core.SAL.SyncModules
                     }
                     await AddCustomParams(connection, parameters, page == 0, settings);
                     var entitiesDtoResult = await ServiceUtils.PostAsync<SyncManager.SyncResultDto<EntityDto>> (ServerAddress, parameters);                    
-                    // A null response leaves hasNextPage true and page unchanged, so the same page
-                    // is requested again.
+                    // A null response (no body, or a status other than OK) ends the sync as a
+                    // failed request, so no page is requested again and the sync date stays.
                     if (entitiesDtoResult != null)
                     {
                         var entitiesList = new List<Entity>();
@@ -117,6 +118,10 @@ namespace Core.SAL.SyncModules
                         }
                         hasNextPage = entitiesDtoResult.NextPage;
                         page++;
+                    }
+                    else
+                    {
+                        throw new HttpRequestException("No answer to page " + page + " of " + Action);
                     }
                 }
 
