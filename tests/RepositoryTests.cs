@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using System.Web;
 using Core;
 using Core.Repository;
 using Domain;
@@ -81,6 +82,26 @@ namespace Tests
                 Assert.Equal(1, Assert.Single(RepoManager.ContactRepo.GetPendingContactsPage(c, 10)).ServerId);
                 Assert.Equal(5, Assert.Single(RepoManager.RelatedContactRepo.GetPendingRelatedContactsPage(c, 10)).ServerId);
             });
+        }
+
+        private static string DownloadLink(string databaseId)
+        {
+            CoreContext.Current.CurrentUser = new Resource { Username = "Avvocato", Password = "a1b2c3" };
+            AppSettings.Instance.ServerAddress = "http://127.0.0.1:8085";
+            AppSettings.Instance.DatabaseId = databaseId;
+            return RepoManager.DocumentRepo.DownloadPath(new Document { Id = 303, Name = "Lettera a Verdi.txt" });
+        }
+
+        [Fact]
+        public void DocumentDownloadLink_LeavesTheTokenOut()
+        {
+            Assert.DoesNotContain("a1b2c3", DownloadLink("1"));
+        }
+
+        [Fact]
+        public void DocumentDownloadLink_KeepsADatabaseIdWithPlusAndAmpersand()
+        {
+            Assert.Equal("Rossi+Bianchi&C", HttpUtility.ParseQueryString(new Uri(DownloadLink("Rossi+Bianchi&C")).Query)["databaseId"]);
         }
     }
 }

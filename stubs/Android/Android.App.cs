@@ -352,9 +352,15 @@ namespace Android.App
             internal Android.Net.Uri Uri { get; }
             internal string Title { get; private set; }
             internal string Destination { get; private set; }
+            internal Dictionary<string, string> Headers { get; } = new Dictionary<string, string>();
             public virtual Request SetTitle(string title)
             {
                 Title = title;
+                return this;
+            }
+            public virtual Request AddRequestHeader(string header, string value)
+            {
+                Headers[header] = value;
                 return this;
             }
             public virtual Request SetDestinationInExternalPublicDir(string dirType, string subPath)
@@ -375,7 +381,11 @@ namespace Android.App
                 try
                 {
                     Directory.CreateDirectory(Path.GetDirectoryName(path));
-                    File.WriteAllBytes(path, await Http.GetByteArrayAsync(request.Uri.ToString()));
+                    var message = new HttpRequestMessage(HttpMethod.Get, request.Uri.ToString());
+                    foreach (var header in request.Headers)
+                        message.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                    var response = (await Http.SendAsync(message)).EnsureSuccessStatusCode();
+                    File.WriteAllBytes(path, await response.Content.ReadAsByteArrayAsync());
                     looper.Post(() => Phone.Current.Broadcast(new Intent(ActionDownloadComplete)));
                 }
                 catch (Exception e)

@@ -6,8 +6,10 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http.Headers;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Text.RegularExpressions;
@@ -101,12 +103,19 @@ namespace Server
         }
 
         /// <summary>
-        /// Reads the parameters from the query and the form, merged, and answers under one lock, so
-        /// each request sees and leaves the store whole.
+        /// Reads the parameters from the query and the form, merged, with the username and token of
+        /// a Basic Authorization header (the document download sends them so), and answers under
+        /// one lock, so each request sees and leaves the store whole.
         /// </summary>
         private async Task Answer(HttpContext context)
         {
             var parameters = context.Request.Query.ToDictionary(q => q.Key, q => q.Value.ToString());
+            if (AuthenticationHeaderValue.TryParse(context.Request.Headers.Authorization, out var authorization) && authorization.Scheme == "Basic")
+            {
+                var credentials = Encoding.UTF8.GetString(Convert.FromBase64String(authorization.Parameter ?? "")).Split(':', 2);
+                parameters["username"] = credentials[0];
+                parameters["token"] = credentials.Length > 1 ? credentials[1] : "";
+            }
             if (context.Request.HasFormContentType)
             {
                 foreach (var field in await context.Request.ReadFormAsync())

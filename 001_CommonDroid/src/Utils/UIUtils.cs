@@ -89,6 +89,7 @@ namespace CommonDroid.Utils
                     DownloadManager dm = (DownloadManager)ctx.GetSystemService(Context.DownloadService);
 
                     var request = new DownloadManager.Request(Android.Net.Uri.Parse(RepoManager.DocumentRepo.DownloadPath(document)));
+                    request.AddRequestHeader("Authorization", RepoManager.DocumentRepo.DownloadAuthorization());
                     request.SetTitle(document.Name);
                     // document.Name is both the notification title and the file name in the public
                     // Downloads folder.

@@ -165,7 +165,7 @@ namespace Core.SAL
 			{
 				if (!firstIt)
 					sb.Append("&");
-				sb.AppendFormat("{0}={1}", Uri.EscapeUriString(param.Key), Uri.EscapeUriString(param.Value));
+				sb.AppendFormat("{0}={1}", Uri.EscapeDataString(param.Key), Uri.EscapeDataString(param.Value));
 				firstIt = false;
 			}
 			return sb.ToString();

@@ -4,6 +4,7 @@ using Domain;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Text;
 using static Core.SAL.SyncManager;
 using System.Threading.Tasks;
 using AutoMapper;
@@ -178,8 +179,8 @@ namespace Core.Repository.CustomRepository
         }
 
         /// <summary>
-        /// Builds a download URL with the credentials included in the query string. Returns an
-        /// empty string if the document is null or has no name.
+        /// Builds a download URL without the credentials, which go in the DownloadAuthorization
+        /// header. Returns an empty string if the document is null or has no name.
         /// </summary>
         public string DownloadPath(Document document)
         {
@@ -189,9 +190,20 @@ namespace Core.Repository.CustomRepository
                 return url;
 
             List<KeyValuePair<string, string>> parameters = CreateParameter("download", false);
+            parameters.RemoveAll(p => p.Key == "username" || p.Key == "token");
             parameters.Add(new KeyValuePair<string, string>("documentid", document.Id.ToString()));
 
             return ServiceUtils.ComputeParameterString(CoreContext.Current.CompleteServerUrl, parameters);
+        }
+
+        /// <summary>
+        /// The Basic Authorization header of a DownloadPath request: the username and the token
+        /// (the current user's Password value).
+        /// </summary>
+        public string DownloadAuthorization()
+        {
+            var user = CoreContext.Current.CurrentUser;
+            return "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user.Username + ":" + user.Password));
         }
 
         /// <summary>

@@ -21,6 +21,7 @@ namespace Core.Repository.CustomRepository
         Task GetNextPageAsync(List<Document> documents);
         Task<bool> DeleteAsync(Document document);
         string DownloadPath(Document document);
+        string DownloadAuthorization();
         Task<bool> CanDownloadDocumentAsync(Document document);
     }
 }
