@@ -70,6 +70,17 @@ namespace Tests
         }
 
         [Theory]
+        [InlineData(0, true)]
+        [InlineData(1, false)]
+        public void Contact_FromTheServer_IsReadOnlyWhenInactive(int inactive, bool editable)
+        {
+            var contact = Mapper.Map<ContactDto, Contact>(new ContactDto
+                { FlagInattivo = inactive, ListaRecapiti = new(), ListaTelefoni = new(), ListaAnagraficheCollegate = new() });
+
+            Assert.Equal(editable, contact.Editable);
+        }
+
+        [Theory]
         [InlineData("I", null, AddressType.Address)]
         [InlineData("T", "C", AddressType.Mobile)]
         [InlineData("T", "W", AddressType.WebSite)]

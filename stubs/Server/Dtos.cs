@@ -74,8 +74,8 @@ namespace Server
         public List<AddressDto> ListaRecapiti { get; set; } = new();
         public List<AddressDto> ListaTelefoni { get; set; } = new();
         public List<LinkRelationDto> ListaAnagraficheCollegate { get; set; } = new();
-        /// <summary>Non-zero means editable in the app, whatever the name says.</summary>
-        public int FlagInattivo { get; set; } = 1;
+        /// <summary>Non-zero marks an inactive contact, read-only in the app.</summary>
+        public int FlagInattivo { get; set; }
         public int FlagLegaleRap { get; set; }
     }
 

@@ -145,7 +145,7 @@ namespace Server
         {
             var stored = Contacts.FirstOrDefault(c => c.Id == contact.Id && c.Id != 0);
             contact.Id = stored?.Id ?? NextId();
-            contact.FlagInattivo = stored?.FlagInattivo ?? 1;
+            contact.FlagInattivo = stored?.FlagInattivo ?? 0;
             contact.FlagLegaleRap = stored?.FlagLegaleRap ?? 0;
             contact.DataModifica = Now;
             contact.ListaRecapiti = KeptAddresses(contact.ListaRecapiti, contact.Id);

@@ -29,7 +29,7 @@ namespace Core.SAL.DTO
                 RelatedContacts = ConvertRelatedContactDto(source),
                 PreferentialContactId = source.AnagraficaPreferenziale,
                 ModifiedDate = source.DataModifica,
-                Editable = source.FlagInattivo != 0,
+                Editable = source.FlagInattivo == 0,
                 BlockDetailsAccess = source.FlagLegaleRap == 1
             };
 
