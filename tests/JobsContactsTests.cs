@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Android.Widget;
+using Core.Repository;
 using Resource = CommonDroid.Resource;
 using Xunit;
 
@@ -131,6 +132,17 @@ namespace Tests
                 var link = saved.ListaAnagraficheCollegate.Single();
                 Assert.Equal((101, "Coniuge", 101), (link.IdAnagrafica, link.DescrizioneLink, saved.AnagraficaPreferenziale));
             }
+        }
+
+        [Fact]
+        public void J36_ANewContactIsSentAsAnAdd_AndIsThenInStepWithTheServer()
+        {
+            OpenContacts();
+
+            _session.Run("tap btnAddContact", "type edtContactLastname Gallo", "menu menu_save");
+
+            // Sent as an update, the new row would stay Created.
+            Assert.Equal(Domain.SyncState.Synced, RepoManager.ContactRepo.FindAsync(c => c.LastName == "Gallo").GetAwaiter().GetResult().State);
         }
 
         [Fact]

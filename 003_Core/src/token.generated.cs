@@ -264,6 +264,8 @@ namespace Core
         public static async Task Save(this Contact contact, List<RelatedContact> newRelatedContacts, List<Address> newAddresses, int preferentialContactId)
         {
             contact.PreferentialContactId = preferentialContactId;
+            // Read before the local insert gives the contact its Id.
+            bool isNew = contact.Id == 0;
             await ConnectionManager.Current.RunInTransactionAsync(delegate (SQLiteConnection connection)
             {
                 if (contact.Id == 0)
@@ -277,7 +279,7 @@ namespace Core
                 return Task.CompletedTask;
             });
             bool flag = false;
-            flag = ((contact.Id == 0) ? (await RepoManager.ContactRepo.InstantAddAsync(contact)) : (await RepoManager.ContactRepo.InstantUpdateAsync(contact)));
+            flag = (isNew ? (await RepoManager.ContactRepo.InstantAddAsync(contact)) : (await RepoManager.ContactRepo.InstantUpdateAsync(contact)));
             if (!flag)
             {
                 throw new Core.Exceptions.InstantSyncException();
