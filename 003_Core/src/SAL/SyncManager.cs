@@ -267,8 +267,14 @@ namespace Core.SAL
                     // same correction.
                     await FixContactReferences(connection);
                 });
-            } catch (Exception)
+            } catch (Exception exception)
             {
+                // A failure after the sync set Success (the last fix or the commit) has rolled the
+                // synced data back as well.
+                if (loginResult == LoginResultEnum.Success)
+                {
+                    loginResult = HandleNoConnectionError(exception, CoreContext.Current.CurrentUser, true);
+                }
             }
 
             return loginResult;
