@@ -396,7 +396,7 @@ namespace Core.SAL
                                 var userFilter = user != null && filterResources.Contains(user.ServerId);
                                 filterResources.RemoveAll(resId =>
                                     !AppSettings.Instance.AppointmentEnabledResources.Contains(resId));
-                                if (userFilter)
+                                if (userFilter && !filterResources.Contains(user.ServerId))
                                 {
                                     filterResources.Add(user.ServerId);
                                 }
