@@ -123,7 +123,8 @@ namespace Core.SAL.SyncModules
                 // Appointments already stored locally under this ServerId are skipped, so their
                 // resource links and costs are not inserted twice.
                 if (existingAppointmentsToSync.ContainsKey(newAppointment.ServerId)) continue;
-                resourceAppointmentsToAdd.AddRange(newAppointment.ResourceAppointments);
+                if (!newAppointment.ResourceAppointments.IsNullOrEmpty())
+                    resourceAppointmentsToAdd.AddRange(newAppointment.ResourceAppointments);
                 if (!newAppointment.Costs.IsNullOrEmpty())
                     appointmentsCostsToAdd.AddRange(newAppointment.Costs);
                 appointmentsToAdd.Add(newAppointment);
