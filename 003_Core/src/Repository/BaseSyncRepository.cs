@@ -44,12 +44,10 @@ namespace Core.Repository
         /// <param name="entities"></param>
         public override int Add(SQLiteConnection connection, IEnumerable<TEntity> entities, bool localChanges = true)
         {
-            // The whole batch takes the state computed from its first item, so a mixed batch is
-            // stamped uniformly; an empty batch yields Synced and the loop does nothing.
-            var state = SyncStateForEntity(entities.FirstOrDefault(), CrudEnum.Create, localChanges);
+            // Each item takes its own state, as a single Add gives it.
             foreach (var entity in entities)
             {
-                entity.State = state;
+                entity.State = SyncStateForEntity(entity, CrudEnum.Create, localChanges);
             }
             return base.Add(connection, entities, localChanges);
         }
@@ -208,8 +206,7 @@ namespace Core.Repository
         /// </summary>
         private SyncState SyncStateForEntity(ISyncEntity entity, CrudEnum operation, bool localChanges)
         {
-            // The null check matters here because the batch Add passes FirstOrDefault, which is
-            // null for an empty sequence.
+            // Only a server-side write keeps Pending, for the later reference fix.
             if (!localChanges && entity != null && entity.State == SyncState.Pending)
             {
                 return entity.State;
