@@ -39,9 +39,8 @@ namespace Core.SAL.SyncModules
             // The signed-in resource is the one row with a password. SingleOrDefault throws if
             // more than one row has a password.
             LoggedResource = allResources.SingleOrDefault(r => !string.IsNullOrEmpty(r.Password));
-            // Whitespace-only passwords count as passwordless here but not in the lookup above, so
-            // such a row is both deleted and kept as LoggedResource.
-            var passwordlessResources = allResources.Where(r => string.IsNullOrWhiteSpace(r.Password)).ToList();
+            // Every other row is removed; the server's list adds them again.
+            var passwordlessResources = allResources.Where(r => string.IsNullOrEmpty(r.Password)).ToList();
             RepoManager.ResourceRepo.Delete(connection, passwordlessResources);
 
             return Task.CompletedTask;
