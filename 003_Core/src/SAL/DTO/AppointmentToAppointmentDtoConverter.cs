@@ -21,9 +21,8 @@ namespace Core.SAL.DTO
             destination.DataFine = source.EndDate;
             // An unset agenda date falls back to the start date.
             destination.DataAgenda = source.OrganizerDate == DateTime.MinValue ? source.StartDate : source.OrganizerDate;
-            // An unset notification date falls back to the raw OrganizerDate, which may itself be
-            // MinValue; line 818's fallback is not applied here.
-            destination.DataPreavviso = source.NotificationDate == DateTime.MinValue ? source.OrganizerDate : source.NotificationDate;
+            // An unset notification date falls back to the agenda date above.
+            destination.DataPreavviso = source.NotificationDate == DateTime.MinValue ? destination.DataAgenda : source.NotificationDate;
             destination.DataUdienzaPrecedente = source.PreviousHearingDate;
             destination.DataRinvioUdienza = source.PostponedDate;
             destination.DataRinvioUdienzaApp = source.PostponedDateApp == DateTime.MinValue ? (DateTime?)null : source.PostponedDateApp;
