@@ -62,6 +62,16 @@ namespace Tests
         }
 
         [Fact]
+        public void J19_OnlyACancelledAppointmentIsGrey()
+        {
+            _sessionOrNull = new AppSession(change: store => store.Appointments.Single(a => a.Id == 900).Tipo = "AN");
+
+            Run("menu menuAction_filter", "tap text_view_today", "tap chk_enable_appointments", "drawer close end");
+
+            Assert.Equal((int)Android.Graphics.Color.Black, ((TextView)_session.Phone.Find("first_line")).TextColors.DefaultColor);
+        }
+
+        [Fact]
         public void J20_CalendarMarksBusyDaysAndItsArrowsDaysAndTodayReloadTheList()
         {
             Run("menu menuAction_filter");

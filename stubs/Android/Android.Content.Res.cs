@@ -41,8 +41,8 @@ namespace Android.Content.Res
 
     public class ColorStateList : Java.Lang.Object
     {
-        internal ColorStateList(int color) { Color = color; }
-        internal int Color { get; }
+        internal ColorStateList(int color) { DefaultColor = color; }
+        public int DefaultColor { get; }
     }
 
     /// <summary>The values a view's layout attributes give for the attributes of a styleable.</summary>

@@ -230,6 +230,7 @@ namespace CommonDroid.Adapters
                                                 ? item.Folder.JudicialData.ToString()
                                                 : string.Empty;
 
+                    ret.LblFirstLine.SetTextColor(_firstLineDefaultColor);
                     ret.LblFrom.SetTextColor(Color.Black);
                     ret.LblFrom.Text = item.StartHour.TimeToString();
                     ret.LblTo.Text = (item.StartHour.AddTicks(item.Length.Ticks)).TimeToString();
@@ -240,6 +241,7 @@ namespace CommonDroid.Adapters
                     ret.LblFirstLine.Text = item.Responsible == _currentUser
                                                 ? item.Description
                                                 : string.Format("({0}) {1}", item.Responsible, item.Description);
+                    ret.LblFirstLine.SetTextColor(_firstLineDefaultColor);
                     ret.LblSecondLine.Text = item.Folder != null && !string.IsNullOrEmpty(item.Folder.Name)
                                                  ? item.Folder.Name
                                                  : string.Empty;
