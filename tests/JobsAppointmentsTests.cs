@@ -239,6 +239,16 @@ namespace Tests
         }
 
         [Fact]
+        public void J24_HoursMadeValidByAnEarlierStartCanBeSaved()
+        {
+            Run("tap btnAddAppointment", "type edtDescription Nuovo incontro", "tap btnStartHour", "time 10:00",
+                "tap btnEndHour", "time 09:00", "tap btnStartHour", "time 08:00", "menu menu_item_save_appointment");
+
+            lock (_session.Server.Store)
+                Assert.Contains(_session.Server.Store.Appointments, a => a.DescrizioneAgenda == "Nuovo incontro");
+        }
+
+        [Fact]
         public void J25_RescheduleReachesTheServerAndMovesTheAppointmentInTheAgenda()
         {
             var day = DateTime.Today.AddDays(5);
@@ -250,6 +260,18 @@ namespace Tests
             Assert.Contains($"lblInfo \"{day.DateToString()}\"", screen);
             Assert.Equal(("Riunione spostata", day, day), ServerAppointment(901, a => (a.DescrizioneAgenda, a.DataInizio.Date, a.DataAgenda.Date)));
             Assert.Contains($"lbl_header \"{day.DateToString()}\"", Run("back", "refresh"));
+        }
+
+        [Fact]
+        public void J25_RescheduleKeepsAnotherUsersResponsible()
+        {
+            _sessionOrNull = new AppSession(change: store => store.Appointments.Single(a => a.Id == 901).Responsabile = "SEG");
+
+            Run("tap (SEG) Riunione con Verdi S.p.A.", "menu action_view_appointment_reschedule");
+            Assert.Equal("SEG", ((CommonDroid.Views.ListChooserButtonView)_session.Phone.Find("btnResponsible")).Text);
+
+            Run("menu menu_item_save_appointment");
+            Assert.Equal("SEG", ServerAppointment(901, a => a.Responsabile));
         }
 
         [Fact]

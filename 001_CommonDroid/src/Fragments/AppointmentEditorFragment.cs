@@ -158,12 +158,11 @@ namespace CommonDroid.Fragments {
                 _rbTypeHearing.Visibility = ViewStates.Gone;
             }
 
-            // The signed-in user is set as responsible before the fields are filled. When an
-            // existing entry is edited, FillAppointmentUIFields puts back a stored responsible
-            // that is not empty on the button, but the entry's Responsible field keeps the user's
-            // signature unless another choice is made.
+            // The signed-in user is the responsible of an entry that has none. When an existing
+            // entry is edited, FillAppointmentUIFields puts its stored responsible on the button.
             string loggedUserSignature = CoreContext.Current.CurrentUser.Signature;
-            _appointment.Responsible = loggedUserSignature;
+            if (string.IsNullOrEmpty(_appointment.Responsible))
+                _appointment.Responsible = loggedUserSignature;
             _btnChooserResponsible.Text = loggedUserSignature;
 
             var radioGrpType = result.FindViewById<RadioGroup>(Resource.Id.rgTypeApp);
@@ -268,14 +267,14 @@ namespace CommonDroid.Fragments {
                 _btnEndDate.ValueText = _endDate.DateToString();
                 _btnNotificationDate.ValueText = _notificationDate.DateToString();
 
-                // DateTime.MinValue means no postponed date. The checkbox and the picker row
-                // follow that value.
+                // DateTime.MinValue means no postponed date. The checkbox and, for hearings, the
+                // picker row follow that value.
                 if (_postponedDateApp == DateTime.MinValue) {
                     _cbEnablePostponedDate.Checked = false;
                     TogglePostponedDateView(false);
                 } else {
                     _cbEnablePostponedDate.Checked = true;
-                    TogglePostponedDateView(true);
+                    TogglePostponedDateView(_appointment.Type == AppointmentType.Hearing);
                     _btnPostponedDateApp.ValueText = _postponedDateApp.DateToString();
                 }
 
@@ -535,12 +534,14 @@ namespace CommonDroid.Fragments {
                 _startHour = _startHour.Date + new TimeSpan(e.HourOfDay, e.Minute, 0);
 
                 // When the new start time is later than the end time, the end is moved up to
-                // match, so the start hour never makes the hours inconsistent. The
-                // _inconsistentHours flag is set only from the end-hour picker.
+                // match, so after the start hour is picked the hours are consistent. The
+                // _inconsistentHours flag is set only from the end-hour picker and cleared here.
                 if (_startHour.TimeOfDay.CompareTo(_endHour.TimeOfDay) > 0) {
                     _endHour = _startHour;
                     _btnEndHour.ValueText = _startHour.TimeToString();
                 }
+                _btnEndHour.Invalidate = false;
+                _inconsistentHours = false;
 
                 _btnStartHour.ValueText = _startHour.TimeToString();
             }, _startHour.Hour, _startHour.Minute, true);
@@ -654,7 +655,7 @@ namespace CommonDroid.Fragments {
         }
         private async void OnChangeCategoryButtonClick(object sender, System.EventArgs e) {
             var categoryItems = await RepoManager.SystemTableRepo.GetAll(SystemTableEntityType.Category);
-            string title = ApplicationUtils.Context.GetString(Resource.String.txt_select_folder);
+            string title = ApplicationUtils.Context.GetString(Resource.String.Category);
 
             DialogUtils.ShowFragmentDialog(new DialogUtils.ListViewDialogFragment<Domain.SystemTableEntity>(Activity, categoryItems, false, false, title, true, (SystemTableEntity result, int position) => {
                 _btnChooserCategory.Text = result.ToString();
