@@ -248,12 +248,9 @@ namespace CommonDroid.Fragments
             _cbDone.Checked = _appointment.Done;
             _cbDoneFromApp.Checked = _appointment.DoneApp;
 
-            // The app-done box is only hidden here, never shown again. A refresh after it became
-            // editable keeps it gone.
-            if (!_appointment.IsDoneAppEditable())
-            {
-                _cbDoneFromApp.Visibility = ViewStates.Gone;
-            }
+            // The app-done box is shown only while the appointment allows editing it, so a refresh
+            // after it became editable shows it again.
+            _cbDoneFromApp.Visibility = _appointment.IsDoneAppEditable() ? ViewStates.Visible : ViewStates.Gone;
 
             _lyDynamicContent.AddView(new SeparatorView(Activity));
 
@@ -459,6 +456,11 @@ namespace CommonDroid.Fragments
                 // The code is looked up as a description in the system table. The row shows the
                 // code in brackets first, for example "(X) description".
                 var acronym = await RepoManager.SystemTableRepo.AcronymToDescription(SystemTableEntityType.Place, _appointment.Place);
+                // The user may have left the screen during the lookup.
+                if (Activity == null)
+                {
+                    return;
+                }
                 var placeStr = $"({_appointment.Place}) {acronym}";
                 _lyDynamicContent.AddView(new DetailsItemSectionView(Activity, Activity.GetString(Resource.String.Placeviews), placeStr));
                 _lyDynamicContent.AddView(new SeparatorView(Activity));
@@ -467,6 +469,10 @@ namespace CommonDroid.Fragments
             if(!string.IsNullOrEmpty(_appointment.Category))
             {
                 var acronym = await RepoManager.SystemTableRepo.AcronymToDescription(SystemTableEntityType.Category, _appointment.Category);
+                if (Activity == null)
+                {
+                    return;
+                }
                 var categoryStr = $"({_appointment.Category}) {acronym}";
                 _lyDynamicContent.AddView(new DetailsItemSectionView(Activity, GetString(Resource.String.Category), categoryStr));
                 _lyDynamicContent.AddView(new SeparatorView(Activity));
