@@ -38,6 +38,7 @@ namespace CommonDroid
         private CalendarMonthView _calendar;
         private global::CommonDroid.Views.DateChooserButtonView _btnToDate;
         private global::CommonDroid.Views.DateChooserButtonView _btnFromDate;
+        private int _busyDatesRequest;
 
         public DateTime SelectedDate {
             get
@@ -167,7 +168,11 @@ namespace CommonDroid
         /// </summary>
         public async void UpdateCalendarAsync(DateTime dt)
         {
+            var request = ++_busyDatesRequest;
             var dates = await RepoManager.AppointmentRepo.MonthBusyDates(dt);
+            // Only the latest request sets the markers; an earlier one that ends later is dropped.
+            if (request != _busyDatesRequest)
+                return;
             _calendar.HasDateAnEvent = date =>
             {
                 var result = false;

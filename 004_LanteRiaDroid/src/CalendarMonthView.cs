@@ -81,8 +81,8 @@ namespace LanteRia.Droid
                 // from other-month cells.
                 _onDateSelected?.Invoke( value );
 
-                // Only the month number is compared.
-                if ( _adapter.Date.Month != monthBeforeChange.Month ) {
+                // The month and the year are compared.
+                if ( _adapter.Date.Month != monthBeforeChange.Month || _adapter.Date.Year != monthBeforeChange.Year ) {
                     _onMonthChanged?.Invoke( value );
                 }
             }
@@ -231,7 +231,7 @@ namespace LanteRia.Droid
 
         /// <summary>
         /// The first three assignments go through refreshing setters. The style assignments after
-        /// them do not redraw.
+        /// them do not redraw; the header label's style is applied to the label at once.
         /// </summary>
         public void Init(List<DayOfWeek> weekendDays,
                         FirstDayOfWeekMode firstDayOfWeek,
@@ -251,6 +251,7 @@ namespace LanteRia.Droid
             HighlightWeekend = hightLightWeekend;
             WeekendDateStyle = weekendDateStyle;
             HeaderLabelStyle = headerLabelStyle;
+            CellStyle.Apply( HeaderLabelStyle, LblHeader );
             DaysOfTheWeekNameStyle = daysOfTheWeekNameStyle;
             EventDateStyle = eventDateStyle;
             ClickedDateStyle = clickedDateStyle;
