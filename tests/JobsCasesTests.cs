@@ -32,14 +32,19 @@ namespace Tests
             return int.Parse(Regex.Matches(before, @"- row (\d+)").Last().Groups[1].Value);
         }
 
+        /// <summary>
+        /// 55 cases named "Pratica N", more than a page.
+        /// </summary>
+        private static void AddCases(Store store)
+        {
+            for (var id = 1001; id <= 1055; id++)
+                store.Cases.Add(new FolderDto { Id = id, Nome = "Pratica " + id, Responsabile = "AVV", DataInizio = DateTime.Today, DataModifica = store.Now });
+        }
+
         [Fact]
         public void J44_CasesListShowsTheStoredCasesThenPagesFromTheServer()
         {
-            var session = _started = new AppSession(change: store =>
-            {
-                for (var id = 1001; id <= 1055; id++)
-                    store.Cases.Add(new FolderDto { Id = id, Nome = "Pratica " + id, Responsabile = "AVV", DataInizio = DateTime.Today, DataModifica = store.Now });
-            });
+            var session = _started = new AppSession(change: AddCases);
             var stored = RepoManager.FolderRepo.GetPageAsync(0, 50).GetAwaiter().GetResult();
 
             var screen = session.Run("nav", "menu nav_cases");
@@ -49,6 +54,18 @@ namespace Tests
 
             Assert.Contains("ListView lv_cases (50 rows", session.Run("search Pratica"));
             Assert.Contains("ListView lv_cases (55 rows", session.Run("row lv_cases 49", "back"));
+        }
+
+        [Fact]
+        public void J44_APageTheServerCantGive_DoesNotCloseTheApp()
+        {
+            var session = _started = new AppSession(change: AddCases);
+            session.Run("nav", "menu nav_cases", "search Pratica");
+            session.Server.Dispose();
+
+            var screen = session.Run("row lv_cases 49");
+
+            Assert.Contains(session.Phone.Activity.GetString(CommonDroid.Resource.String.networkRequired), screen);
         }
 
         [Fact]
@@ -102,6 +119,7 @@ namespace Tests
             Assert.Contains("LinearLayout lyCaseDetailsJudicial", judicial);
             Assert.Contains("lblInfo \"Dott. Galli\"", judicial);
             Assert.Contains("lblInfo \"Sez. X civile\"", judicial);
+            Assert.Matches("lblDescription \"TRIBUNALE\"\\s+TextView lblInfo \"Milano\"", judicial);
         }
 
         [Fact]

@@ -17,7 +17,7 @@ namespace CommonDroid.Adapters
     public class CaseItemAdapter : BaseAdapter
     {
         private readonly LayoutInflater _inflater;
-        private Context _context;
+        protected Context _context;
         private IList<Folder> _cases;
 
         private class ViewHolder : Java.Lang.Object
@@ -112,6 +112,7 @@ namespace CommonDroid.Adapters
             _inflater.Dispose();
             _context = null;
             _cases = null;
+            base.Dispose();
         }
     }
 }

@@ -40,11 +40,19 @@ namespace CommonDroid.Adapters
         }
 
         /// <summary>
-        /// async void: exceptions thrown by GetNextPageAsync are not observed by the caller.
+        /// async void: a page that fails to load shows the network prompt; the pager has then
+        /// dropped its items, so the list is redrawn empty.
         /// </summary>
         public async void LoadNextPage()
         {
-            await _pager.GetNextPageAsync();
+            try
+            {
+                await _pager.GetNextPageAsync();
+            }
+            catch
+            {
+                Utils.UIUtils.NetworkRequiredDialog((Android.App.Activity)_context);
+            }
             if (PageLoaded != null) 
                 PageLoaded(_pager.CurrentPage, _pager.Items);
             NotifyDataSetChanged();

@@ -108,10 +108,9 @@ namespace CommonDroid.Fragments
             // The service comes from the parent and is shared through IParent with every tab
             // fragment, so they all read the same loaded case.
             _caseService = this.Parent.CaseService;
-            // Runs before the null check, so on a restored fragment the service is initialized
-            // with null and the case is then reloaded from the repository.
-            _caseService.InitializeFromCase(_case);
 
+            // A restored fragment has lost the case object: it is reloaded by id before the
+            // service is initialized with it.
             if (_case == null) 
             {
                 var caseId = Arguments.GetInt(CaseIdBoundleId);
@@ -119,6 +118,7 @@ namespace CommonDroid.Fragments
 
                 _case = aCase;
             }
+            _caseService.InitializeFromCase(_case);
 
             // Save and assign the current DocumentFolderFilter
             _oldDocumentFolderIdFilter = RepoManager.DocumentRepo.Filter.FolderId;
@@ -182,6 +182,13 @@ namespace CommonDroid.Fragments
             if (@case != null) 
             {
                 _case = @case;
+                // Another case than the service holds (the edited case is the service's own) gets
+                // the service and the documents filter too.
+                if (@case != _caseService.Case)
+                {
+                    _caseService.InitializeFromCase(@case);
+                    RepoManager.DocumentRepo.Filter.FolderId = @case.ServerId;
+                }
             }
 
             // _case must be set before this point; the title uses its ToString value.

@@ -81,11 +81,11 @@ namespace CommonDroid.Fragments
 				_lyDynamicContent.AddView(new SeparatorView(Activity));
 			}
 
-			//Scadenza
+			//Tribunale
 			if (!string.IsNullOrEmpty(jd.AuthorityCity))
 			{
 				_lyDynamicContent.AddView(
-					new DetailsItemSectionView(Activity, GetString(Resource.String.lbl_judicial_expiration),
+					new DetailsItemSectionView(Activity, GetString(Resource.String.Court),
 						jd.AuthorityCity));
 				_lyDynamicContent.AddView(new SeparatorView(Activity));
 			}

@@ -86,8 +86,8 @@ namespace CommonDroid.Fragments
 		}
 
 		/// <summary>
-		/// After a save, OnCaseEdit always runs, even when the update threw and only a toast was
-		/// shown.
+		/// OnCaseEdit runs only after a save that worked; when the update throws, a toast is shown
+		/// and the editor stays open with the typed notes.
 		/// </summary>
 		private async void SaveHandler()
 		{
@@ -98,7 +98,9 @@ namespace CommonDroid.Fragments
 			}
 			catch
 			{
+				UiState = UiState.Success;
 				Toast.MakeText(Activity, Resource.String.general_unexpected_error, ToastLength.Short).Show();
+				return;
 			}
 			Parent.OnCaseEdit(_case);
 		}
