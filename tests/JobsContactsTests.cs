@@ -86,6 +86,28 @@ namespace Tests
         }
 
         [Fact]
+        public void J34_LeavingTheDetailsWhileTheContactLoads_DoesNotCloseTheApp()
+        {
+            OpenContacts();
+            _session.Phone.Timeout = TimeSpan.FromSeconds(1);
+
+            // The app's reads wait while another connection holds the database.
+            var database = Core.ConnectionManager.Current.Connection;
+            database.GetConnection().BusyTimeout = TimeSpan.FromSeconds(30);
+            using (var writer = new SQLite.SQLiteConnection(database.DatabasePath))
+            {
+                writer.Execute("begin exclusive");
+                _session.Run("row 0", "back");
+                writer.Execute("rollback");
+            }
+            _session.Phone.Timeout = TimeSpan.FromSeconds(30);
+
+            Assert.True(_session.Phone.WaitIdle());
+            Assert.Empty(_session.Phone.Errors);
+            Assert.Contains("lv_Contacts (8 rows", _session.Phone.Screen());
+        }
+
+        [Fact]
         public void J35_RowsHandTheirValueToTheDeviceAndLongPressCopiesIt()
         {
             OpenContacts();
@@ -204,6 +226,17 @@ namespace Tests
                 Assert.Equal(("Marco", "Galli", "Cambio cognome"), (saved.Nome, saved.Cognome, saved.Note));
                 Assert.Equal(2, saved.ListaTelefoni.Count);
             }
+        }
+
+        [Fact]
+        public void J37_AContactRenamedWhileSearching_KeepsItsPlaceOnceTheSearchIsCleared()
+        {
+            OpenContacts();
+            _session.Run("search Ferr", "row 0", "menu menu_details_edit", "type edtContactLastname Alberti", "menu menu_save", "nav icToolbar");
+
+            var screen = _session.Run("search ");
+
+            Assert.Equal(0, JobsCasesTests.RowOf(screen, "Alberti"));
         }
 
         [Fact]

@@ -161,6 +161,9 @@ namespace CommonDroid.Fragments
             // When the caller has already filled the contact, this skips a second repository load.
             if (_fillContactInfo)
                 await RepoManager.ContactRepo.FillContactInfos(_contact, true, true);
+            // Checked again, as the fragment may have detached while the contact was loaded.
+            if (Activity == null)
+                return;
 
             // A type outside these three leaves the label with whatever text it already had.
             switch (_contact.Type)

@@ -207,8 +207,8 @@ namespace CommonDroid.Fragments
                     this._contacts.Add(contact);
                     break;
                 case CrudEnum.Update:
-                    // Only the filtered list gets the updated instance; _contacts keeps the old
-                    // one, so clearing the search shows the pre-update object.
+                    // The editor changes the listed instance itself; the filtered list takes the
+                    // passed one in its place.
                     var contactToRefresh = _filteredContacts.FirstOrDefault(c => c.Id == contact.Id);
 
                     if(contactToRefresh != null)
@@ -225,9 +225,10 @@ namespace CommonDroid.Fragments
 
             }        
 
-            // The list is re-sorted with Contact.OrderCriteria so a created or renamed contact
-            // lands in order, then copied back into the same list instance the adapter is bound
-            // to.
+            // The lists are re-sorted with Contact.OrderCriteria so a created or renamed contact
+            // lands in order, also once the search is cleared; the filtered one is copied back
+            // into the same list instance the adapter is bound to.
+            _contacts = System.Linq.Enumerable.ToList(from c in _contacts orderby Contact.OrderCriteria(c) select c);
             var oldList = System.Linq.Enumerable.ToList(from c in _filteredContacts orderby Contact.OrderCriteria(c) select c);
 
             _filteredContacts.Clear();
