@@ -75,6 +75,16 @@ namespace Tests
         }
 
         [Fact]
+        public void J40_TheResetControlAlsoDropsTheChosenFolder()
+        {
+            OpenDocuments();
+
+            var screen = _session.Run("menu action_filters", "tap btn_folders", "row 2", "tap ly_back", "back");
+
+            Assert.Contains("lvMembers_list (6 rows", screen);
+        }
+
+        [Fact]
         public void J40_ADateRangeKeepsTheDocumentsInIt_AndAnInvertedRangeIsMarked()
         {
             string Day(int offset) => DateTime.Today.AddDays(offset).ToString("yyyy-MM-dd");
@@ -130,6 +140,23 @@ namespace Tests
             Assert.Equal(S(Resource.String.documentIsNotValid), _session.Phone.Toasts.Last());
             Assert.Null(_session.Phone.Dialog);
             Assert.False(Directory.Exists(Path.Combine(_session.Phone.DataFolder, "Download")));
+        }
+
+        [Fact]
+        public void J42_LeavingTheDetailsWhileTheServerChecksTheDownload_DoesNotCloseTheApp()
+        {
+            OpenDocuments();
+            _session.Run("row 3");
+            _session.Phone.Timeout = TimeSpan.FromSeconds(1);
+
+            // The server answers once the store is free again; Back closes the progress, then the details.
+            lock (_session.Server.Store)
+                _session.Run("menu action_downloadDocument", "back", "back");
+            _session.Phone.Timeout = TimeSpan.FromSeconds(30);
+
+            Assert.True(_session.Phone.WaitIdle());
+            Assert.Empty(_session.Phone.Errors);
+            Assert.Contains("lvMembers_list (6 rows", _session.Phone.Screen());
         }
 
         [Fact]

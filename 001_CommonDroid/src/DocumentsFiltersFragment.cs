@@ -27,6 +27,7 @@ namespace CommonDroid
         private DateChooserButtonView _btnTo;
         private ListChooserButtonView _lcbFolder;
         private ListChooserButtonView _lcbOwner;
+        private int _initialFolderId;
 
         
         public static DocumentsFiltersFragment NewInstance()
@@ -53,9 +54,11 @@ namespace CommonDroid
             _btnTo.Click += HandleToDateClick;
             _lcbFolder.Click += HandleFolderClick;
             _lcbOwner.Click += HandleResourcesClick;
-            // The back control resets only the switches, the folder label and the dates. FolderId
-            // and AvailableResources keep their values.
+            // The back control resets the switches, the folder and the dates; the folder goes back to
+            // the one the view was created with (a case's own documents keep their case).
+            // AvailableResources keeps its value.
             _btnResetFilter.Click += (sender, e) => {
+                RepoManager.DocumentRepo.Filter.FolderId = _initialFolderId;
                 ResetComponents();
             };
             _enableDatesFilter.CheckedChange += (sender, e) =>
@@ -69,6 +72,7 @@ namespace CommonDroid
         {
             // Every time the view is created, the date filter starts disabled, so any saved date
             // range is replaced with MinValue through MaxValue.
+            _initialFolderId = RepoManager.DocumentRepo.Filter.FolderId;
             ResetComponents();
         }
 

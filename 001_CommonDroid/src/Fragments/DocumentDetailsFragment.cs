@@ -254,7 +254,7 @@ namespace CommonDroid.Fragments
                 }
             }
 
-            if (!string.IsNullOrEmpty(_document.Note))
+            if (!string.IsNullOrEmpty(_document.Note) && Activity != null)
             {
                 _lyDynamicContent.AddView(new SectionHeaderView(Activity, GetString(Resource.String.notes)));
 
@@ -277,7 +277,7 @@ namespace CommonDroid.Fragments
                 if (success)
                     Parent.OnDeleteDocument(document);
 
-                else
+                else if (Activity != null)
                     Android.Widget.Toast.MakeText(Activity, Resource.String.documentDeleteFailure, Android.Widget.ToastLength.Short).Show();
             });
         }
@@ -294,6 +294,9 @@ namespace CommonDroid.Fragments
 
             progress.Dismiss();
 
+            if (Activity == null)
+                return;
+
             if (!canDownload)
             {
                 Android.Widget.Toast.MakeText(Activity, Resource.String.documentIsNotValid, Android.Widget.ToastLength.Long).Show();
@@ -301,8 +304,7 @@ namespace CommonDroid.Fragments
                 return;
             }
 
-            // Activity is read after the await, so the fragment must still be attached at this
-            // point.
+            // Activity is read after the await; a fragment detached meanwhile returned above.
             Activity.DownloadDocument(document);
         }
 
