@@ -169,8 +169,8 @@ namespace CommonDroid.Fragments
 			}
 			catch
 			{
-				// Any load failure, including a cancelled search, is reported as a network problem
-				// and shows the failure state.
+				// Any load failure is reported as a network problem and shows the failure state; a
+				// cancelled search is no failure: LoadNextPageAsync returns without one.
 				UIUtils.NetworkRequiredDialog(Activity);
 				UiState = UiState.Failure;
 			}
