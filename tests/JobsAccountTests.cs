@@ -239,6 +239,20 @@ namespace Tests
         }
 
         [Fact]
+        public void J10_BackClosesTheAddressInputAndTheLogoutQuestion()
+        {
+            _session.Run("button negative", "tap pref_server_address", "back");
+            Assert.Null(_session.Phone.Dialog);
+
+            _session.Run("menu home");
+            LogIn();
+            _session.Run("nav", "menu nav_settings", "tap pref_logout", "back");
+
+            Assert.Null(_session.Phone.Dialog);
+            Assert.IsType<SettingsActivity>(_session.Phone.Activity);
+        }
+
+        [Fact]
         public void J11_SyncOptionsThatNeedNoResyncAreStoredOnSave()
         {
             LogIn();

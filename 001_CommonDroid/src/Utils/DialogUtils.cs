@@ -92,7 +92,7 @@ namespace CommonDroid.Utils
                 builder.SetNegativeButton(negativeButtonTextRes, (sender, e) => onNegativeButtonListener());
 
             var dialog = builder.Create();
-            dialog.SetCancelable(isModal);
+            dialog.SetCancelable(!isModal);
             dialog.Show();
 
             return dialog;
@@ -138,7 +138,7 @@ namespace CommonDroid.Utils
                 builder.SetNegativeButton(negativeButtonTextRes, (sender, e) => onNegativeButtonListener());
 
             var dialog = builder.Create();
-            dialog.SetCancelable(isModal);
+            dialog.SetCancelable(!isModal);
             dialog.Show();
         }
 
