@@ -147,6 +147,18 @@ namespace Tests
         }
 
         [Fact]
+        public void J49_CategorySearchMatchesTheShownNames()
+        {
+            OpenCases();
+            _session.Run("row 0", "menu nav_activities", "tap btnFiltersToggle", "tap dbCategories");
+
+            var screen = _session.Run("search Udienza");
+
+            Assert.Contains("ListView listView (1 rows", screen);
+            Assert.Contains("\"Udienza\"", screen);
+        }
+
+        [Fact]
         public void J50_DocumentsTabShowsOnlyTheCaseDocuments()
         {
             OpenCases();

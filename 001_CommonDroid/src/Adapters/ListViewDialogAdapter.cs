@@ -52,9 +52,9 @@ namespace CommonDroid.Adapters
             _itemConverter = itemConverter;
             _inflater = (LayoutInflater)_context.GetSystemService("layout_inflater");
 
-            // Sections use ToString() rather than _itemConverter, and nothing rebuilds them after
-            // the list changes.
-            _alphabetSectionsIndexer = new AlphabetSectionsIndexer<T>(items, (i) => i.ToString());
+            // Sections use _itemConverter, as the rows do, and nothing rebuilds them after the list
+            // changes.
+            _alphabetSectionsIndexer = new AlphabetSectionsIndexer<T>(items, itemConverter);
         }
 
         public override View GetView(int position, View convertView, ViewGroup parent)

@@ -363,7 +363,7 @@ namespace CommonDroid.Utils
                     search.QueryTextChange += (sender, e) =>
                     {
                         string queryString = e.NewText;
-                        List<T> result = _objects.Where(item => item.ToString().ContainsIgnoreCase(queryString)).ToList();
+                        List<T> result = _objects.Where(item => (_toString != null ? _toString(item) : item.ToString()).ContainsIgnoreCase(queryString)).ToList();
                         _filteredObjects.Clear();
                         _filteredObjects.AddRange(result);
 
