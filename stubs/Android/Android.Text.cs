@@ -10,6 +10,7 @@ namespace Android.Text
     public enum InputTypes
     {
         Null = 0,
+        ClassText = 1,
         ClassPhone = 3,
         TextFlagCapSentences = 16384,
         TextVariationUri = 16,

@@ -78,12 +78,12 @@ namespace CommonDroid.Views
 
                     }
                     break;
-                // Skype gets a phone keyboard, as the mobile and landline cases do.
+                // Skype gets a text keyboard, since a Skype name holds letters.
                 case AddressType.Skype:
                     if (address != null)
                     {
                         Value = address.PhoneNumber;
-                        ValueInputType = InputTypes.ClassPhone;
+                        ValueInputType = InputTypes.ClassText;
 
                     }
                     break;
@@ -91,7 +91,7 @@ namespace CommonDroid.Views
                     if (address != null)
                     {
                         Value = address.PhoneNumber;
-                        ValueInputType = InputTypes.TextVariationShortMessage;
+                        ValueInputType = InputTypes.ClassPhone;
 
                     }
                     break;

@@ -171,7 +171,7 @@ namespace CommonDroid.Views
                 if (selectedItem == other)
                 {
                     editView.Text = string.Empty;
-                    editView.InputType = InputTypes.TextFlagCapSentences;
+                    editView.InputType = InputTypes.ClassText | InputTypes.TextFlagCapSentences;
                     var imm = (InputMethodManager)_context.GetSystemService(Context.InputMethodService);
                     imm.ShowSoftInput(editView, ShowFlags.Implicit);
                 }

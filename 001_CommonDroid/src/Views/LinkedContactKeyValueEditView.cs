@@ -72,7 +72,7 @@ namespace CommonDroid.Views
                     // Others unlocks free typing and opens the keyboard; any other choice fills in
                     // the text and locks it again.
                     editView.Text = string.Empty;
-                    editView.InputType = InputTypes.TextFlagCapSentences;
+                    editView.InputType = InputTypes.ClassText | InputTypes.TextFlagCapSentences;
                     
                     var inputMethodManager = (InputMethodManager)_context.GetSystemService(Context.InputMethodService);                    
                     inputMethodManager.ShowSoftInput(editView, ShowFlags.Implicit);
