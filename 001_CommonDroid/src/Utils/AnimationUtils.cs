@@ -47,10 +47,10 @@ namespace CommonDroid.Utils
         public static Animation Rotate(Context ctx, View v, int durationInMillis = 400)
         {        
             Animation anim = Android.Views.Animations.AnimationUtils.LoadAnimation(ctx, Resource.Animation.rotate);
-            v.StartAnimation(anim);
                         
             anim.Duration = durationInMillis;
             v.ClearAnimation();
+            v.StartAnimation(anim);
             return anim;
         }
 
