@@ -92,7 +92,7 @@ namespace CommonDroid.Utils
                 builder.SetNegativeButton(negativeButtonTextRes, (sender, e) => onNegativeButtonListener());
 
             var dialog = builder.Create();
-            dialog.SetCancelable(isModal);
+            dialog.SetCancelable(!isModal);
             dialog.Show();
 
             return dialog;
@@ -138,7 +138,7 @@ namespace CommonDroid.Utils
                 builder.SetNegativeButton(negativeButtonTextRes, (sender, e) => onNegativeButtonListener());
 
             var dialog = builder.Create();
-            dialog.SetCancelable(isModal);
+            dialog.SetCancelable(!isModal);
             dialog.Show();
         }
 
@@ -363,7 +363,7 @@ namespace CommonDroid.Utils
                     search.QueryTextChange += (sender, e) =>
                     {
                         string queryString = e.NewText;
-                        List<T> result = _objects.Where(item => item.ToString().ContainsIgnoreCase(queryString)).ToList();
+                        List<T> result = _objects.Where(item => (_toString != null ? _toString(item) : item.ToString()).ContainsIgnoreCase(queryString)).ToList();
                         _filteredObjects.Clear();
                         _filteredObjects.AddRange(result);
 
