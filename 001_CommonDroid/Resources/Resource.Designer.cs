@@ -589,7 +589,6 @@ namespace CommonDroid
 			public const int label_out_of_town = 2131493038;
 			public const int label_reserved = 2131493039;
 			public const int label_start_hour = 2131493040;
-			public const int lbl_judicial_expiration = 2131493041;
 			public const int lbl_judicial_info = 2131493042;
 			public const int lbl_judicial_judge = 2131493043;
 			public const int lbl_judicial_organization = 2131493044;

@@ -366,6 +366,7 @@ namespace CommonDroid.Adapters
                 _hearingBitmap.Dispose();
                 _hearingBitmap = null;
             }
+            base.Dispose();
         }
     }
 }

@@ -92,6 +92,7 @@ namespace CommonDroid.Adapters
             _itemConverter = null;
 
             _alphabetSectionsIndexer = null;
+            base.Dispose();
         }
 
         public Java.Lang.Object[] GetSections()

@@ -115,6 +115,8 @@ namespace CommonDroid.Fragments
 		{
 			var title = ApplicationUtils.Context.GetString(Resource.String.header_resources);
 			var resources = await RepoManager.ResourceRepo.FilterByPermission(true);
+			// The user may have left the screen meanwhile.
+			if (Activity == null) return;
 			// The "-" entry at index 0 with ServerId -1 means no person filter; picking it sets
 			// Responsible to null.
 			resources.Insert(0, new Domain.Resource { ServerId = -1, Name = "-" });
@@ -132,6 +134,7 @@ namespace CommonDroid.Fragments
 			try
 			{
 				var items = await Parent.CaseService.GetAvailableActivitiesCategoriesAsync();
+				if (Activity == null) return;
 				// The "-1" entry clears the category filter; a real category whose key is "-1"
 				// would also clear it.
 				items.Insert(0, new Pair<string, string> { First = "-1", Second = "-" });
@@ -146,7 +149,8 @@ namespace CommonDroid.Fragments
 			}
 			catch
 			{
-				Toast.MakeText(Activity, Resource.String.categories_not_found_error, ToastLength.Short).Show();
+				if (Activity != null)
+					Toast.MakeText(Activity, Resource.String.categories_not_found_error, ToastLength.Short).Show();
 			}
 
 		}
@@ -205,6 +209,7 @@ namespace CommonDroid.Fragments
 			// The list item is only a summary; the full appointment is fetched, and null means it
 			// could not be found.
 			appointment = await Parent.CaseService.GetAppointmentAsync(appointment);
+			if (Activity == null) return;
 			if (appointment == null)
 			{
 				Toast.MakeText(Activity, Resource.String.appointment_not_found_error, ToastLength.Short).Show();
