@@ -106,8 +106,8 @@ namespace CommonDroid.Utils
 
         public static void NetworkRequiredDialog(Activity activity)
         {
-            // A static flag stops several network dialogs from stacking. Every exit path
-            // (Settings, Cancel, cancel) resets it.
+            // A static flag stops several network dialogs from stacking. Both of the modal
+            // dialog's buttons (Settings, Cancel) reset it.
             if (displayingNetworkRequiredDialogDialog)
                 return;
 
