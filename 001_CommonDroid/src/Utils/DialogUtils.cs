@@ -323,7 +323,8 @@ namespace CommonDroid.Utils
                 _isModal = isModal;
                 _title = title;
                 _onOkPressed = onOkPressed;
-                _toString = toString;
+                // Without a toString delegate, items are shown and searched through their own ToString().
+                _toString = toString ?? (obj => obj.ToString());
                 _showFastScrool = showFastScroll;
                 _showSearchByText = showSearchByText;
 
@@ -363,7 +364,7 @@ namespace CommonDroid.Utils
                     search.QueryTextChange += (sender, e) =>
                     {
                         string queryString = e.NewText;
-                        List<T> result = _objects.Where(item => (_toString != null ? _toString(item) : item.ToString()).ContainsIgnoreCase(queryString)).ToList();
+                        List<T> result = _objects.Where(item => _toString(item).ContainsIgnoreCase(queryString)).ToList();
                         _filteredObjects.Clear();
                         _filteredObjects.AddRange(result);
 
@@ -382,8 +383,7 @@ namespace CommonDroid.Utils
                     Dispose();
                 };
 
-                // Without a toString delegate, items are shown through their own ToString().
-                _adapter = new ListViewDialogAdapter<T>(_context, _filteredObjects, _toString != null ? _toString : obj => obj.ToString());
+                _adapter = new ListViewDialogAdapter<T>(_context, _filteredObjects, _toString);
                 listView.Adapter = _adapter;
 
                 return view;
