@@ -8,7 +8,7 @@ namespace LanteRia.Droid
         /// Sets the month's first date and length, the first weekday of the grid and the number of
         /// leading cells before day 1.
         /// </summary>
-        private void ComputePostions()
+        private void ComputePositions()
         {
             _firstDateOfMonth = new DateTime( _date.Year, _date.Month, 1 );
             _daysInMonth = DateTime.DaysInMonth( _date.Year, _date.Month );

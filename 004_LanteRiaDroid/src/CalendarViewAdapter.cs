@@ -41,7 +41,7 @@ namespace LanteRia.Droid
             get { return _firstDayOfTheWeek; }
             set {
                 _firstDayOfTheWeek = value;
-                ComputePostions();
+                ComputePositions();
             }
         }
 
@@ -61,7 +61,7 @@ namespace LanteRia.Droid
                 // ApplyStyleToCellInCurrentMonth matches dates built from year, month and day.
                 _date = value.Date;
 
-                ComputePostions();
+                ComputePositions();
             }
         }
 
