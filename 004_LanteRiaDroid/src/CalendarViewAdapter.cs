@@ -237,7 +237,7 @@ namespace LanteRia.Droid
             int position = (int)textView.Tag;
             if ( IsCurrentMonthPosition( position ) ) {
                 // Must run before Date changes, because it restyles the old cell against the old
-                // Date. ignoreFocues keeps the clicked style off it. A null _focusedItem is
+                // Date. ignoreFocus keeps the clicked style off it. A null _focusedItem is
                 // ignored by CellStyle.Apply.
                 ApplyStyleToCellInCurrentMonth( _focusedItem, Date, true );
 
@@ -252,7 +252,7 @@ namespace LanteRia.Droid
             }
         }
 
-        private void ApplyStyleToCellInCurrentMonth( TextView textView, DateTime date, bool ignoreFocues = false )
+        private void ApplyStyleToCellInCurrentMonth( TextView textView, DateTime date, bool ignoreFocus = false )
         {
             // Order matters. Each style overwrites only its non-null parts, so later ones win: the
             // event background beats normal, weekend red beats black text, and event-and-clicked
@@ -272,7 +272,7 @@ namespace LanteRia.Droid
                 CellStyle.Apply( WeekendDateStyle, textView );
             }
 
-            if ( ignoreFocues ) return;
+            if ( ignoreFocus ) return;
 
             if ( date == Date ) {
                 // Also records the focused cell when a redraw reaches the selected day.
