@@ -235,7 +235,7 @@ namespace LanteRia.Droid
         /// </summary>
         public void Init(List<DayOfWeek> weekendDays,
                         FirstDayOfWeekMode firstDayOfWeek,
-                        bool hightLightWeekend,
+                        bool highlightWeekend,
                         CellStyle weekendDateStyle,
                         CellStyle headerLabelStyle,
                         CellStyle daysOfTheWeekNameStyle,
@@ -248,7 +248,7 @@ namespace LanteRia.Droid
         {
             WeekendDays = weekendDays;
             FirstDayOfWeek = firstDayOfWeek;
-            HighlightWeekend = hightLightWeekend;
+            HighlightWeekend = highlightWeekend;
             WeekendDateStyle = weekendDateStyle;
             HeaderLabelStyle = headerLabelStyle;
             CellStyle.Apply( HeaderLabelStyle, LblHeader );
