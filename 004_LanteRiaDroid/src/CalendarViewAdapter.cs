@@ -181,7 +181,7 @@ namespace LanteRia.Droid
 
                 var dayInNextMonth = new DateTime( Date.Year, Date.Month, posInNextMonth ).AddMonths( 1 );
                 textView.Text = dayInNextMonth.Day.ToString();
-                textView.Click += ( sender, param1 ) => OnNextMonthItemClick?.Invoke( dayInNextMonth );
+                textView.Click += ( sender, e ) => OnNextMonthItemClick?.Invoke( dayInNextMonth );
 
                 return textView;
             }
@@ -196,7 +196,7 @@ namespace LanteRia.Droid
 
                 var dayInPrevMonth = new DateTime( Date.Year, Date.Month, 1 ).AddDays( posInPrevMonth );
                 textView.Text = dayInPrevMonth.Day.ToString();
-                textView.Click += ( sender, param1 ) => OnPrevMonthItemClick?.Invoke( dayInPrevMonth );
+                textView.Click += ( sender, e ) => OnPrevMonthItemClick?.Invoke( dayInPrevMonth );
             }
 
             return textView;
