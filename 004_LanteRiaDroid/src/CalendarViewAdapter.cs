@@ -343,22 +343,22 @@ namespace LanteRia.Droid
             return firstDayInWeek;
         }
 
-        private string GetDayOfWeekName( int dateNumber  )
+        private string GetDayOfWeekName( int column  )
         {
             // AbbreviatedDayNames starts with Sunday, so the column index is used as it is.
             if ( _dayOfWeek == DayOfWeek.Sunday ) {
-                return DateTimeFormatInfo.CurrentInfo.AbbreviatedDayNames[dateNumber];
+                return DateTimeFormatInfo.CurrentInfo.AbbreviatedDayNames[column];
             }
 
             DayOfWeek firstDayOfWeek = GetFirstDayOfWeek( DateTime.Now ).DayOfWeek;
                 var length = DateTimeFormatInfo.CurrentInfo.AbbreviatedDayNames.Length;
             // Rotates by the culture's first day. Example: Monday (1) + column 6 = 7, which wraps
             // to index 0, Sunday.
-            if ( (int)firstDayOfWeek + dateNumber >= length ) {
-                return DateTimeFormatInfo.CurrentInfo.AbbreviatedDayNames[( (int)firstDayOfWeek + dateNumber - length )];
+            if ( (int)firstDayOfWeek + column >= length ) {
+                return DateTimeFormatInfo.CurrentInfo.AbbreviatedDayNames[( (int)firstDayOfWeek + column - length )];
             }
 
-            return DateTimeFormatInfo.CurrentInfo.AbbreviatedDayNames[( (int)firstDayOfWeek + dateNumber )];
+            return DateTimeFormatInfo.CurrentInfo.AbbreviatedDayNames[( (int)firstDayOfWeek + column )];
         }
 
         #endregion
