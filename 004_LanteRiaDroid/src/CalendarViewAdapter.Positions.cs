@@ -12,10 +12,10 @@ namespace LanteRia.Droid
         {
             _firstDateOfMonth = new DateTime( _date.Year, _date.Month, 1 );
             _daysInMonth = DateTime.DaysInMonth( _date.Year, _date.Month );
-            _dayOfWeek = _firstDayOfTheWeek == FirstDayOfWeekMode.Autodetect
+            _weekStartDay = _firstDayOfTheWeek == FirstDayOfWeekMode.Autodetect
                 ? GetFirstDayOfWeek( _firstDateOfMonth ).DayOfWeek
                 : (DayOfWeek)_firstDayOfTheWeek;
-            _firstDayOfWeekNumber = ( (int)_firstDateOfMonth.DayOfWeek - (int)_dayOfWeek + 7 ) % 7;
+            _firstDayOfWeekNumber = ( (int)_firstDateOfMonth.DayOfWeek - (int)_weekStartDay + 7 ) % 7;
         }
     }
 }

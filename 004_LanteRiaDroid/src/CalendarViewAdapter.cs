@@ -21,7 +21,7 @@ namespace LanteRia.Droid
         /// </summary>
         private readonly Context _context;
         private DateTime _date;
-        private DayOfWeek _dayOfWeek;
+        private DayOfWeek _weekStartDay;
         private DateTime _firstDateOfMonth;
         private int _firstDayOfWeekNumber;
         /// <summary>
@@ -346,7 +346,7 @@ namespace LanteRia.Droid
         private string GetDayOfWeekName( int column  )
         {
             // AbbreviatedDayNames starts with Sunday, so the column index is used as it is.
-            if ( _dayOfWeek == DayOfWeek.Sunday ) {
+            if ( _weekStartDay == DayOfWeek.Sunday ) {
                 return DateTimeFormatInfo.CurrentInfo.AbbreviatedDayNames[column];
             }
 
