@@ -301,9 +301,7 @@ namespace LanteRia.Droid
         private int PositionInPrevMonth( int position )
         {
             // Negative values are days before the 1st; -1 is the last day of the previous month.
-            var posInPrevMonth = GetDayInCurrentMonth( position ) - 1;
-
-            return posInPrevMonth;
+            return GetDayInCurrentMonth( position ) - 1;
         }
 
         private int PositionInNextMonth( int position )
