@@ -41,9 +41,8 @@ namespace LanteRia.Droid
                 int heightMeasureSpecNew = MeasureSpec.MakeMeasureSpec( int.MaxValue >> 7 , MeasureSpecMode.AtMost );
                 base.OnMeasure( widthMeasureSpec , heightMeasureSpecNew );
 
-                var l = LayoutParameters;
                 // When Expanded, LayoutParameters must already be set before the first measure.
-                l.Height = MeasuredHeight;
+                LayoutParameters.Height = MeasuredHeight;
             } else {
                 base.OnMeasure(widthMeasureSpec, heightMeasureSpec);
             }
