@@ -8,7 +8,7 @@ namespace Domain
     [Flags]
     public enum Permission
     {
-        All = 2147483647
+        All = int.MaxValue
         , Nothing  = 0
         , Access    = 0x00000002
         , Read      = 0x00000004
