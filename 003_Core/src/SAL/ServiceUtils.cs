@@ -48,13 +48,13 @@ namespace Core.SAL
 			T postResult = default(T);
 
             var httpClientHandler = new HttpClientHandler();
-		    using (var handler = new HttpClient(httpClientHandler))
+		    using (var httpClient = new HttpClient(httpClientHandler))
 		    {
 
 		        var cookieContainer = httpClientHandler.CookieContainer;
 		        var uri = new Uri(serverUrl);
 
-		        handler.Timeout = TimeSpan.FromSeconds(timeout);
+		        httpClient.Timeout = TimeSpan.FromSeconds(timeout);
 
 		        // Add session cookie
 		        if (SessionCookie != null)
@@ -62,12 +62,12 @@ namespace Core.SAL
 		            cookieContainer.Add(uri, SessionCookie);
 		        }
 
-		        AddLanguageHeader(handler);
+		        AddLanguageHeader(httpClient);
 		        var content = new FormUrlEncodedContent(parameters);
-		        var result = await handler.PostAsync(serverUrl, content);
+		        var result = await httpClient.PostAsync(serverUrl, content);
 		        if (result != null)
 		        {
-		            var tmpresult = await result.Content.ReadAsStringAsync();
+		            var responseBody = await result.Content.ReadAsStringAsync();
 
 		            // Save session cookie, if any
 		            if (SessionCookie == null)
@@ -76,15 +76,15 @@ namespace Core.SAL
 		                SessionCookie = cookieContainer.GetCookies(new Uri(serverUrl)).Cast<Cookie>().FirstOrDefault();
 		            }
 
-		            if (!string.IsNullOrEmpty(tmpresult))
+		            if (!string.IsNullOrEmpty(responseBody))
 		            {
 		                if (result.StatusCode == HttpStatusCode.OK)
 		                {
-		                    postResult = JsonConvert.DeserializeObject<T>(tmpresult);
+		                    postResult = JsonConvert.DeserializeObject<T>(responseBody);
 		                }
 		                else if (result.StatusCode == HttpStatusCode.BadRequest)
 		                {
-		                    var badRequest = JsonConvert.DeserializeObject<BadRequestResponseDto>(tmpresult);
+		                    var badRequest = JsonConvert.DeserializeObject<BadRequestResponseDto>(responseBody);
 		                    // Code 700 marks an expired session: remembered login is turned off
 		                    // and saved before listeners are told, and the exception is still
 		                    // thrown.
@@ -112,13 +112,13 @@ namespace Core.SAL
 			var postResult = false;
 
             var httpClientHandler = new HttpClientHandler();
-		    using (var handler = new HttpClient(httpClientHandler))
+		    using (var httpClient = new HttpClient(httpClientHandler))
 		    {
 
 		        var cookieContainer = httpClientHandler.CookieContainer;
 		        var uri = new Uri(serverUrl);
 
-		        handler.Timeout = TimeSpan.FromSeconds(20);
+		        httpClient.Timeout = TimeSpan.FromSeconds(20);
 
 		        // Add session cookie
 		        if (SessionCookie != null)
@@ -127,8 +127,8 @@ namespace Core.SAL
 		        }
 
 		        var content = new FormUrlEncodedContent(parameters);
-		        AddLanguageHeader(handler);
-		        await handler.PostAsync(serverUrl, content);
+		        AddLanguageHeader(httpClient);
+		        await httpClient.PostAsync(serverUrl, content);
 
 		        // Save session cookie, if any
 		        if (SessionCookie == null)
