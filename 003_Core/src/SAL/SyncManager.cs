@@ -202,8 +202,8 @@ namespace Core.SAL
             {
                 // The local database must be created before anything else touches it; a failure
                 // stops the whole sync.
-                var isSucceded = await DatabaseHelper.Initialize();
-                if (!isSucceded)
+                var isSucceeded = await DatabaseHelper.Initialize();
+                if (!isSucceeded)
                 {
                     return LoginResultEnum.DatabaseMigrationFailed;
                 }
