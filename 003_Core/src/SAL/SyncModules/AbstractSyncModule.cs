@@ -82,9 +82,9 @@ namespace Core.SAL.SyncModules
                         var entitiesList = new List<Entity>();
                         if (entitiesDtoResult.NewValues != null)
                         {
-                            foreach (var sol in entitiesDtoResult.NewValues)
+                            foreach (var entityDto in entitiesDtoResult.NewValues)
                             {
-                                entitiesList.Add (Mapper.Map<EntityDto, Entity> (sol));
+                                entitiesList.Add (Mapper.Map<EntityDto, Entity> (entityDto));
                             }
                         }
 
@@ -95,8 +95,8 @@ namespace Core.SAL.SyncModules
 
                         entitiesList = new List<Entity>();
                         if (entitiesDtoResult.ModifiedValues != null) {
-                            foreach (var sol in entitiesDtoResult.ModifiedValues) {
-                                entitiesList.Add (Mapper.Map<EntityDto, Entity> (sol));
+                            foreach (var entityDto in entitiesDtoResult.ModifiedValues) {
+                                entitiesList.Add (Mapper.Map<EntityDto, Entity> (entityDto));
                             }
                         }
                         if (entitiesList.Any ()) {
@@ -106,9 +106,9 @@ namespace Core.SAL.SyncModules
                         entitiesList = new List<Entity>();
                         if (entitiesDtoResult.DeletedValues != null)
                         {
-                            foreach (var sol in entitiesDtoResult.DeletedValues)
+                            foreach (var entityDto in entitiesDtoResult.DeletedValues)
                             {
-                                entitiesList.Add(Mapper.Map<EntityDto, Entity>(sol));
+                                entitiesList.Add(Mapper.Map<EntityDto, Entity>(entityDto));
                             }
                         }
 
