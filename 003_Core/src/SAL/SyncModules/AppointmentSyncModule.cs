@@ -134,7 +134,7 @@ namespace Core.SAL.SyncModules
             // Built after the insert so the dictionary picks up the local Ids assigned by the
             // repository. Two incoming appointments with the same ServerId make ToDictionary
             // throw.
-            var localAppoinmentIdDictionary = appointmentsToAdd.ToDictionary(app => app.ServerId, app => app.Id);
+            var localAppointmentIdDictionary = appointmentsToAdd.ToDictionary(app => app.ServerId, app => app.Id);
 
             // Set local Appointment Ids
             foreach (var resourceAppointment in resourceAppointmentsToAdd)
@@ -142,13 +142,13 @@ namespace Core.SAL.SyncModules
                 // Before this step AppointmentId holds the appointment's server id; it is swapped
                 // for the local Id that Add assigned. A ResourceAppointment whose server id is not
                 // among the added appointments throws KeyNotFoundException.
-                resourceAppointment.AppointmentId = localAppoinmentIdDictionary[resourceAppointment.AppointmentId];
+                resourceAppointment.AppointmentId = localAppointmentIdDictionary[resourceAppointment.AppointmentId];
             }
             RepoManager.ResourceAppointmentRepo.Add(connection, resourceAppointmentsToAdd, false);
 
             foreach (var ac in appointmentsCostsToAdd)
             {
-                ac.AppointmentId = localAppoinmentIdDictionary[ac.AppointmentServerId];
+                ac.AppointmentId = localAppointmentIdDictionary[ac.AppointmentServerId];
             }
             RepoManager.AppointmentCostRepo.Add(connection, appointmentsCostsToAdd, false);
 
@@ -169,7 +169,7 @@ namespace Core.SAL.SyncModules
             var resourceAppointmentsToDelete = new List<ResourceAppointment>();
 
             AppointmentCost localAppointmentCost = null;
-            List<AppointmentCost> localAppintmentCosts = null;
+            List<AppointmentCost> localAppointmentCosts = null;
             var appointmentsCostsToDelete = new List<AppointmentCost>();
             var appointmentsCostsToUpdate = new List<AppointmentCost>();
             var appointmentsCostsToAdd = new List<AppointmentCost>();
@@ -213,13 +213,13 @@ namespace Core.SAL.SyncModules
                 }
 
                 // Sync Appointment Costs
-                localAppintmentCosts = RepoManager.AppointmentCostRepo.Where(connection, ac => ac.AppointmentServerId
+                localAppointmentCosts = RepoManager.AppointmentCostRepo.Where(connection, ac => ac.AppointmentServerId
                                              == modifiedAppointment.ServerId, true);
 
                 if (modifiedAppointment.Costs.IsNullOrEmpty())
                 {
-                    if (!localAppintmentCosts.IsNullOrEmpty())
-                        appointmentsCostsToDelete.AddRange(localAppintmentCosts);
+                    if (!localAppointmentCosts.IsNullOrEmpty())
+                        appointmentsCostsToDelete.AddRange(localAppointmentCosts);
                 }
                 else
                 {
@@ -230,7 +230,7 @@ namespace Core.SAL.SyncModules
                         modifiedAc.AppointmentId = localAppointment.Id;
 
                         // SingleOrDefault throws if two local costs share this ServerId.
-                        localAppointmentCost = localAppintmentCosts?.SingleOrDefault(ac => ac.ServerId == modifiedAc.ServerId);
+                        localAppointmentCost = localAppointmentCosts?.SingleOrDefault(ac => ac.ServerId == modifiedAc.ServerId);
                         if (localAppointmentCost == null)
                         {
                             appointmentsCostsToAdd.Add(modifiedAc);
@@ -242,11 +242,11 @@ namespace Core.SAL.SyncModules
                         }
                     }
 
-                    if (!localAppintmentCosts.IsNullOrEmpty())
+                    if (!localAppointmentCosts.IsNullOrEmpty())
                     {
                         var modifiedAcIds = modifiedAppointment.Costs.Select(a => a.ServerId).ToList();
                         appointmentsCostsToDelete.AddRange(
-                            localAppintmentCosts.Where(ac => !modifiedAcIds.Contains(ac.ServerId)).ToList());
+                            localAppointmentCosts.Where(ac => !modifiedAcIds.Contains(ac.ServerId)).ToList());
                     }
                 }
 
@@ -292,7 +292,7 @@ namespace Core.SAL.SyncModules
 
         protected override Task PostSync(SQLiteConnection connection)
         {
-            // Runs after the download. Locally deleted rows are marked Synced; rows still New are
+            // Runs after the download. Locally deleted rows are marked Synced; rows still Created are
             // removed. Both are taken to be covered by the server's response by now.
             var syncedApps = RepoManager.AppointmentRepo.Where(connection, a => a.State == SyncState.Created || a.State == SyncState.Deleted);
 

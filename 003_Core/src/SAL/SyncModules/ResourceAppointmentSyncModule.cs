@@ -62,11 +62,11 @@ namespace Core.SAL.SyncModules
             // local appointment Id.
             var appointmentServerIds = deletedEntities.Select(ra => ra.AppointmentId).ToList();
             var homonymAppointments = RepoManager.AppointmentRepo.Where(connection, app => appointmentServerIds.Contains(app.ServerId), false);
-            var homonymApointmentsLocalIds = homonymAppointments.Select(ra => ra.Id);
+            var homonymAppointmentsLocalIds = homonymAppointments.Select(ra => ra.Id);
             // ToDictionary throws if two local appointments share a server id.
-            var homonymApointmentsIdMap = homonymAppointments.ToDictionary(app => app.ServerId, app => app.Id);
+            var homonymAppointmentsIdMap = homonymAppointments.ToDictionary(app => app.ServerId, app => app.Id);
 
-            var registeredResourceAppointments = RepoManager.ResourceAppointmentRepo.Where(connection, ra => homonymApointmentsLocalIds.Contains(ra.AppointmentId), false);
+            var registeredResourceAppointments = RepoManager.ResourceAppointmentRepo.Where(connection, ra => homonymAppointmentsLocalIds.Contains(ra.AppointmentId), false);
 
             if (registeredResourceAppointments?.Count == 0)
                 return Task.CompletedTask;
@@ -75,11 +75,11 @@ namespace Core.SAL.SyncModules
 
             foreach (var deletedResourceAppointment in deletedEntities)
             {
-                if (homonymApointmentsIdMap.ContainsKey(deletedResourceAppointment.AppointmentId))
+                if (homonymAppointmentsIdMap.ContainsKey(deletedResourceAppointment.AppointmentId))
                 {
                     // A link is deleted only when both the resolved local appointment id and the
                     // resource id match.
-                    var foundResourceAppointment = registeredResourceAppointments.Where(ra => ra.AppointmentId == homonymApointmentsIdMap[deletedResourceAppointment.AppointmentId] && ra.ResourceId == deletedResourceAppointment.ResourceId)?.ToList();
+                    var foundResourceAppointment = registeredResourceAppointments.Where(ra => ra.AppointmentId == homonymAppointmentsIdMap[deletedResourceAppointment.AppointmentId] && ra.ResourceId == deletedResourceAppointment.ResourceId)?.ToList();
                     if (foundResourceAppointment?.Count > 0)
                         resourceAppointmentsToDelete.AddRange(foundResourceAppointment);
                 }
