@@ -63,7 +63,7 @@ namespace Core.SAL.SyncModules
 
         protected override Task AddNewEntities(SQLiteConnection connection, List<Resource> newEntities)
         {
-            var listeToAdd = new List<Resource>();
+            var resourcesToAdd = new List<Resource>();
             foreach (var newEntity in newEntities)
             {
                 // Adding the server's copy of the signed-in resource would duplicate it and drop
@@ -78,10 +78,10 @@ namespace Core.SAL.SyncModules
                 }
                 else
                 {
-                    listeToAdd.Add(newEntity);
+                    resourcesToAdd.Add(newEntity);
                 }
             }
-            RepoManager.ResourceRepo.Add(connection, listeToAdd);
+            RepoManager.ResourceRepo.Add(connection, resourcesToAdd);
             // Runs once after the loop, even when the server did not return the signed-in
             // resource.
             if (LoggedResource != null)
