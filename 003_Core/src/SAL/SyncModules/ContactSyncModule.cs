@@ -53,33 +53,33 @@ namespace Core.SAL.SyncModules
                 var contactsToUpdate = new List<ContactDto>();
                 var contactsToDelete = new List<ContactDto>();
 
-                foreach (var p in pendingEntities)
+                foreach (var pendingContact in pendingEntities)
                 {
                     // Lazy init idMap
                     if (_idMap == null)
                         _idMap = RepoManager.ContactRepo.GetContactsIdMap(connection);
                     
-                    var dContact = await RepoManager.ContactRepo.FillContactInfos(p, false, false);
+                    var fullContact = await RepoManager.ContactRepo.FillContactInfos(pendingContact, false, false);
 
-                    // A contact marked Added that already has a server id is skipped rather than
+                    // A contact marked Created that already has a server id is skipped rather than
                     // sent again as new.
-                    if (dContact.State == SyncState.Created && dContact.ServerId != 0)
+                    if (fullContact.State == SyncState.Created && fullContact.ServerId != 0)
                         continue;
 
-                    foreach (var par in dContact.RelatedContacts)
+                    foreach (var relatedContact in fullContact.RelatedContacts)
                     {
                         // The server knows contacts only by server id, so local references are
                         // translated; a contact with no server id yet maps to 0.
-                        par.ParentId = LocalToServerId(par.ParentId);
-                        par.RelatedContactId = LocalToServerId(par.RelatedContactId);
+                        relatedContact.ParentId = LocalToServerId(relatedContact.ParentId);
+                        relatedContact.RelatedContactId = LocalToServerId(relatedContact.RelatedContactId);
                     }
-                    dContact.PreferentialContactId = LocalToServerId(dContact.PreferentialContactId);
+                    fullContact.PreferentialContactId = LocalToServerId(fullContact.PreferentialContactId);
 
-                    var contactDto = Mapper.Map<Contact, ContactDto>(dContact);
+                    var contactDto = Mapper.Map<Contact, ContactDto>(fullContact);
 
                     // The bucket follows the stored row's state; any other state leaves the
                     // contact out of all three lists.
-                    switch (p.State)
+                    switch (pendingContact.State)
                     {
                         case SyncState.Created:
                             contactsToAdd.Add(contactDto);
@@ -308,14 +308,14 @@ namespace Core.SAL.SyncModules
         /// <param name="connection">Db connection</param>
         protected override Task PostSync(SQLiteConnection connection)
         {
-            // Contacts still Added after the sync were never accepted by the server and are
+            // Contacts still Created after the sync were never accepted by the server and are
             // removed locally.
             var pendingEntities = RepoManager.ContactRepo.Where(connection, a => a.State == SyncState.Created, false);
             if (pendingEntities.Count > 0)
             {
-                foreach (var appointment in pendingEntities)
+                foreach (var contact in pendingEntities)
                 {
-                    RepoManager.ContactRepo.Delete(connection, appointment, false);
+                    RepoManager.ContactRepo.Delete(connection, contact, false);
                 }
             }
             pendingEntities.Clear();
