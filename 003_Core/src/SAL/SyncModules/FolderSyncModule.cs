@@ -29,7 +29,7 @@ namespace Core.SAL.SyncModules
         /// </summary>
         protected override Task DeleteExistingEntities(SQLiteConnection connection)
         {
-            (RepoManager.FolderRepo as IRepository<Folder>).DeleteAll(connection, true);
+            RepoManager.FolderRepo.DeleteAll(connection, true);
             RepoManager.JudicialDataRepo.DeleteAll(connection, true);
             return Task.CompletedTask;
         }
@@ -116,7 +116,7 @@ namespace Core.SAL.SyncModules
             // Looked up once in bulk so the loop does not query per item; either dictionary is
             // null when nothing matches.
             var existingFolders = GetExistingFoldersToSync(connection, syncEntities);
-            var existingJudicialData = GetExistingJudialDatasToSync(connection, syncEntities);
+            var existingJudicialData = GetExistingJudicialDataToSync(connection, syncEntities);
 
             var judicialDataToAdd = new List<JudicialData>();
             var judicialDataToUpdate = new List<JudicialData>();
@@ -168,7 +168,7 @@ namespace Core.SAL.SyncModules
             return existingEntities.ToDictionary(f => f.ServerId, f => f);
         }
 
-        static Dictionary<int, JudicialData> GetExistingJudialDatasToSync( SQLiteConnection connection,  List<Folder> modifiedEntities)
+        static Dictionary<int, JudicialData> GetExistingJudicialDataToSync( SQLiteConnection connection,  List<Folder> modifiedEntities)
         {
             if (CollectionsUtils.IsNullOrEmpty(modifiedEntities))
             {
@@ -176,8 +176,8 @@ namespace Core.SAL.SyncModules
             }
 
             // Cases without judicial data are skipped.
-            var modifiedJudialDatasServerIds = modifiedEntities.Where(f => f.JudicialData != null).Select(f => f.JudicialData.ServerId).Distinct().ToList();
-            var existingEntities = RepoManager.JudicialDataRepo.Query(connection, j => modifiedJudialDatasServerIds.Contains(j.ServerId), true);
+            var modifiedJudicialDataServerIds = modifiedEntities.Where(f => f.JudicialData != null).Select(f => f.JudicialData.ServerId).Distinct().ToList();
+            var existingEntities = RepoManager.JudicialDataRepo.Query(connection, j => modifiedJudicialDataServerIds.Contains(j.ServerId), true);
             return existingEntities.ToDictionary(f => f.ServerId, f => f);
         }
 
