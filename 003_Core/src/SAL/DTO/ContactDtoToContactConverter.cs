@@ -43,12 +43,12 @@ namespace Core.SAL.DTO
 
         private static List<Address> ConvertAddressesDto(ContactDto source)
         {
-            var listaTelefoni = new List<AddressDto>();
-            listaTelefoni.AddRange(source.ListaTelefoni);
-            listaTelefoni.AddRange(source.ListaRecapiti);
+            var addressDtos = new List<AddressDto>();
+            addressDtos.AddRange(source.ListaTelefoni);
+            addressDtos.AddRange(source.ListaRecapiti);
             // Only entries whose IdAnagrafica equals this contact's Id are kept; entries belonging
             // to other contacts are dropped.
-            return listaTelefoni.Where(dto => dto.IdAnagrafica == source.Id).Select(AutoMapper.Mapper.Map<AddressDto, Address>).ToList();
+            return addressDtos.Where(dto => dto.IdAnagrafica == source.Id).Select(AutoMapper.Mapper.Map<AddressDto, Address>).ToList();
         }
 
         private static ContactType ConvertContactType(ContactDto source)

@@ -100,15 +100,15 @@ namespace Core.SAL.DTO
 
         private List<LinkRelationDto> ConvertLinkedContacts(Contact source)
         {
-            var linkedAddresses = new List<LinkRelationDto>();
+            var linkedContacts = new List<LinkRelationDto>();
             if (source.RelatedContacts != null && source.RelatedContacts.Count > 0)
             {
                 foreach (var linked in source.RelatedContacts)
                 {
-                    linkedAddresses.Add(AutoMapper.Mapper.Map<RelatedContact, LinkRelationDto>(linked));
+                    linkedContacts.Add(AutoMapper.Mapper.Map<RelatedContact, LinkRelationDto>(linked));
                 }
             }
-            return linkedAddresses;
+            return linkedContacts;
         }
     }
 }
