@@ -85,9 +85,9 @@ namespace Core.SAL.DTO
         {
             // Joins type and position with " - " only when both are present, e.g. "Attore -
             // Primo"; with one missing, the result is just the other, trimmed.
-            var tipo = !string.IsNullOrWhiteSpace(referentDto.Tipo);
-            var position = !string.IsNullOrWhiteSpace(referentDto.Posizione);
-            var separator = tipo && position ? "-" : string.Empty;
+            var hasType = !string.IsNullOrWhiteSpace(referentDto.Tipo);
+            var hasPosition = !string.IsNullOrWhiteSpace(referentDto.Posizione);
+            var separator = hasType && hasPosition ? "-" : string.Empty;
 
             return $"{referentDto.Tipo} {separator} {referentDto.Posizione}".Trim();
         }
