@@ -27,7 +27,7 @@ namespace Core.SAL.DTO
             {
                 case SyncState.Created:
                     state = 1;
-                    // A record marked Inserted that already has a server id is sent as an update.
+                    // A record marked Created that already has a server id is sent as an update.
                     if (source.ServerId != 0)
                     {
                         state = 2;
