@@ -140,17 +140,17 @@ namespace Core
         {
             get
             {
-                string item = "Avvocato";
-                string item2 = "DEFAULT_PASSWORD";
+                string username = "Avvocato";
+                string password = "DEFAULT_PASSWORD";
                 AppSettings.Instance.ServerAddress = "cloud.example";
                 if (ApplicationType == ApplicationType.SegreteriaMobile)
                 {
                     AppSettings.Instance.DatabaseId = "115";
-                    item = "Segreteria";
-                    item2 = "DEFAULT_PASSWORD";
+                    username = "Segreteria";
+                    password = "DEFAULT_PASSWORD";
                 }
                 AppSettings.Instance.Save();
-                return new KeyValuePair<string, string>(item, item2);
+                return new KeyValuePair<string, string>(username, password);
             }
         }
         private void RegisterDependencies()
