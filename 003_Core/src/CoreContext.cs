@@ -278,9 +278,8 @@ namespace Core
                 }
                 return Task.CompletedTask;
             });
-            bool flag = false;
-            flag = (isNew ? (await RepoManager.ContactRepo.InstantAddAsync(contact)) : (await RepoManager.ContactRepo.InstantUpdateAsync(contact)));
-            if (!flag)
+            bool synced = (isNew ? (await RepoManager.ContactRepo.InstantAddAsync(contact)) : (await RepoManager.ContactRepo.InstantUpdateAsync(contact)));
+            if (!synced)
             {
                 throw new Core.Exceptions.InstantSyncException();
             }
