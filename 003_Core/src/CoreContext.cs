@@ -309,7 +309,7 @@ namespace Core
         }
         private static void UpdateContactAsync(SQLiteConnection connection, Contact contact, List<RelatedContact> newRelatedContacts, List<Address> newAddresses)
         {
-            List<Address> currentAddresse = contact.Addresses;
+            List<Address> currentAddresses = contact.Addresses;
             List<RelatedContact> currentRelatedContacts = contact.RelatedContacts;
             List<Address> addressesToCreate = new List<Address>();
             List<Address> addressesToUpdate = new List<Address>();
@@ -317,7 +317,7 @@ namespace Core
             List<RelatedContact> relatedContactsToCreate = new List<RelatedContact>();
             List<RelatedContact> relatedContactsToUpdate = new List<RelatedContact>();
             List<RelatedContact> relatedContactsToDelete = new List<RelatedContact>();
-            currentAddresse.ForEach(delegate (Address a)
+            currentAddresses.ForEach(delegate (Address a)
             {
                 if (newAddresses.Contains(a))
                 {
@@ -330,7 +330,7 @@ namespace Core
             });
             newAddresses.ForEach(delegate (Address aif)
             {
-                if (!currentAddresse.Contains(aif))
+                if (!currentAddresses.Contains(aif))
                 {
                     addressesToCreate.Add(aif);
                 }
