@@ -270,11 +270,11 @@ namespace Core
             {
                 if (contact.Id == 0)
                 {
-                    AddContactAsync(connection, contact, newRelatedContacts, newAddresses);
+                    AddContact(connection, contact, newRelatedContacts, newAddresses);
                 }
                 else
                 {
-                    UpdateContactAsync(connection, contact, newRelatedContacts, newAddresses);
+                    UpdateContact(connection, contact, newRelatedContacts, newAddresses);
                 }
                 return Task.CompletedTask;
             });
@@ -288,7 +288,7 @@ namespace Core
         {
             throw new NotSupportedException("Not supported by design");
         }
-        private static void AddContactAsync(SQLiteConnection connection, Contact contact, List<RelatedContact> newRelatedContacts, List<Address> newAddresses)
+        private static void AddContact(SQLiteConnection connection, Contact contact, List<RelatedContact> newRelatedContacts, List<Address> newAddresses)
         {
             if (!PermissionsHelper.CanCreateContacts())
             {
@@ -307,7 +307,7 @@ namespace Core
             RepoManager.AddressRepo.Add(connection, newAddresses, true);
             RepoManager.RelatedContactRepo.Add(connection, newRelatedContacts, true);
         }
-        private static void UpdateContactAsync(SQLiteConnection connection, Contact contact, List<RelatedContact> newRelatedContacts, List<Address> newAddresses)
+        private static void UpdateContact(SQLiteConnection connection, Contact contact, List<RelatedContact> newRelatedContacts, List<Address> newAddresses)
         {
             List<Address> currentAddresses = contact.Addresses;
             List<RelatedContact> currentRelatedContacts = contact.RelatedContacts;
