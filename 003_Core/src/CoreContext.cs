@@ -72,16 +72,16 @@ namespace Core
                 if (!string.IsNullOrWhiteSpace(AppSettings.Instance.ServerAddress))
                 {
                     _oldServerAddress = AppSettings.Instance.ServerAddress!;
-                    string text = AppSettings.Instance.ServerAddress!;
-                    if (text.EndsWith("/", StringComparison.CurrentCulture))
+                    string serverUrl = AppSettings.Instance.ServerAddress!;
+                    if (serverUrl.EndsWith("/", StringComparison.CurrentCulture))
                     {
-                        text = text.Remove(text.Length - 1);
+                        serverUrl = serverUrl.Remove(serverUrl.Length - 1);
                     }
-                    if (!text.ToLower().StartsWith("http://", StringComparison.CurrentCulture) && !text.ToLower().StartsWith("https://", StringComparison.CurrentCulture))
+                    if (!serverUrl.ToLower().StartsWith("http://", StringComparison.CurrentCulture) && !serverUrl.ToLower().StartsWith("https://", StringComparison.CurrentCulture))
                     {
-                        text = text.Insert(0, "https://");
+                        serverUrl = serverUrl.Insert(0, "https://");
                     }
-                    _completeServerUrl = text;
+                    _completeServerUrl = serverUrl;
                     if (!_completeServerUrl.ToLower().Contains("/WE/servlet/XamarinServlet".ToLower()))
                     {
                         _completeServerUrl = _completeServerUrl.Insert(_completeServerUrl.Length, "/WE/servlet/XamarinServlet");
