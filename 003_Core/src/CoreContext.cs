@@ -215,9 +215,9 @@ namespace Core
         {
             return Newtonsoft.Json.JsonConvert.SerializeObject(obj);
         }
-        public static T? Deserialize<T>(string obj)
+        public static T? Deserialize<T>(string json)
         {
-            return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(obj);
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(json);
         }
         public static string CreateResourceAppointmentString(List<Resource> list)
         {
@@ -229,12 +229,12 @@ namespace Core
                     stringBuilder.Append(item.Signature + ", ");
                 }
             }
-            string text = stringBuilder.ToString();
-            if (text.EndsWith(", ", StringComparison.Ordinal))
+            string signatures = stringBuilder.ToString();
+            if (signatures.EndsWith(", ", StringComparison.Ordinal))
             {
-                text = text.Substring(0, text.Length - ", ".Length);
+                signatures = signatures.Substring(0, signatures.Length - ", ".Length);
             }
-            return text;
+            return signatures;
         }
     }
     public class DocumentFilter
