@@ -40,12 +40,11 @@ namespace Core
             // The appointment is read before the transaction and rewritten inside it so its sync
             // state is set together with the cost change.
             Domain.Appointment appointmentInDb = await RepoManager.AppointmentRepo.FindAsync(app => app.Id == _appointmentId, true);
-            var appointmentInDb2 = appointmentInDb;
 
             await ConnectionManager.Current.RunInTransactionAsync(connection =>
             {
                 RepoManager.AppointmentCostRepo.Delete(connection, AppointmentCost, true);
-                RepoManager.AppointmentRepo.Update(connection, appointmentInDb2, true);
+                RepoManager.AppointmentRepo.Update(connection, appointmentInDb, true);
 
                 return Task.CompletedTask;
             });
@@ -64,12 +63,11 @@ namespace Core
             this.AppointmentCost.Editable = true;
 
             Domain.Appointment appointmentInDb = await RepoManager.AppointmentRepo.FindAsync(app => app.Id == _appointmentId, true);
-            var appointmentInDb2 = appointmentInDb;
             // The current user is recorded as the cost's resource, and both local and server
             // appointment ids are set so the cost links on either side.
             this.AppointmentCost.ResourceId = CoreContext.Current.CurrentUser.ServerId;
             this.AppointmentCost.AppointmentId = _appointmentId;
-            this.AppointmentCost.AppointmentServerId = appointmentInDb2.ServerId;
+            this.AppointmentCost.AppointmentServerId = appointmentInDb.ServerId;
 
             await ConnectionManager.Current.RunInTransactionAsync(connection =>
             {
@@ -82,7 +80,7 @@ namespace Core
                     RepoManager.AppointmentCostRepo.Add(connection, this.AppointmentCost, true);
                 }
 
-                RepoManager.AppointmentRepo.Update(connection, appointmentInDb2, true);
+                RepoManager.AppointmentRepo.Update(connection, appointmentInDb, true);
 
                 return Task.CompletedTask;
             });
