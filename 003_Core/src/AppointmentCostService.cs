@@ -94,12 +94,12 @@ namespace Core
         private async Task SyncParentAppointment() 
         {
             // Reloads the appointment with its related data so the server gets the current costs.
-            var filledAppoinmentInDb = await RepoManager.AppointmentRepo.FillAppointmentInfo(new Domain.Appointment { Id = _appointmentId }, false);
+            var filledAppointmentInDb = await RepoManager.AppointmentRepo.FillAppointmentInfo(new Domain.Appointment { Id = _appointmentId }, false);
             // A server id of 0 means the appointment has never reached the server, so it is added
             // rather than updated.
-            bool instantSyncSucceeded = filledAppoinmentInDb.ServerId == 0
-                ? await RepoManager.AppointmentRepo.InstantAddAsync(filledAppoinmentInDb)
-                : await RepoManager.AppointmentRepo.InstantUpdateAsync(filledAppoinmentInDb);
+            bool instantSyncSucceeded = filledAppointmentInDb.ServerId == 0
+                ? await RepoManager.AppointmentRepo.InstantAddAsync(filledAppointmentInDb)
+                : await RepoManager.AppointmentRepo.InstantUpdateAsync(filledAppointmentInDb);
 
             if (!instantSyncSucceeded)
             {
