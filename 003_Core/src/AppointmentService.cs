@@ -55,14 +55,14 @@ namespace Core
             }
             catch (Exception e)
             {
-                await ThrowIfNotNewtorkException(e, appointment);
+                await ThrowIfNotNetworkException(e, appointment);
             }
         }
 
         /// <summary>
         /// Network errors are swallowed and queued for a later retry; any other error is rethrown.
         /// </summary>
-        private async Task ThrowIfNotNewtorkException(Exception exception, Domain.Appointment appointment)
+        private async Task ThrowIfNotNetworkException(Exception exception, Domain.Appointment appointment)
         {
             if (!ExceptionUtils.IsNetworkRelatedException(exception))
             {
