@@ -17,11 +17,7 @@ namespace Core.Repository.CustomRepository
     public interface IAppointmentRepository : IRepository<Appointment>, IInstantSyncRepository<Appointment, AppointmentDto>
     {
         Task<Appointment> FillAppointmentInfo(Appointment appointment, bool localChanges = true);
-        /// <summary>
-        /// The spelling of inlcudeChildren is part of the signature, so named arguments must match
-        /// it.
-        /// </summary>
-        Task<List<Appointment>> GetAllListAppointments(DateTime @from, DateTime to, bool inlcudeChildren = true);
+        Task<List<Appointment>> GetAllListAppointments(DateTime @from, DateTime to, bool includeChildren = true);
         Task<List<DateTime>> MonthBusyDates(DateTime monthDate, bool includePrevNext = false);
 
         /// <summary>
