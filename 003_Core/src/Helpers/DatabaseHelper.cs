@@ -240,7 +240,7 @@ namespace Core.Helpers
                 bool columnsExist = false;
                 string columnName = "DocumentsPermissionFlags";
                 string tableName = "Resource";
-                columnsExist = await ColumExistsInTable(tableName, columnName);
+                columnsExist = await ColumnExistsInTable(tableName, columnName);
                 result = columnsExist;
 
                 if (!columnsExist)
@@ -299,7 +299,7 @@ namespace Core.Helpers
                 bool columnsExist = false;
                 string columnName = "Editable";
                 string tableName = "Contact";
-                columnsExist = await ColumExistsInTable(tableName, columnName);
+                columnsExist = await ColumnExistsInTable(tableName, columnName);
                 result = columnsExist;
 
                 if (!columnsExist)
@@ -353,7 +353,7 @@ namespace Core.Helpers
                 bool columnsExist = false;
                 string columnName = "FolderContactDescription";
                 string tableName = "Appointment";
-                columnsExist = await ColumExistsInTable(tableName, columnName);
+                columnsExist = await ColumnExistsInTable(tableName, columnName);
                 result = columnsExist;
 
                 if (!columnsExist)
@@ -410,7 +410,7 @@ namespace Core.Helpers
         /// Existence is tested by whether a select on the column throws. Any error, including a
         /// missing table, counts as absent.
         /// </summary>
-        static async Task<bool> ColumExistsInTable(string tableName, string columnName)
+        static async Task<bool> ColumnExistsInTable(string tableName, string columnName)
         {
             try
             {
