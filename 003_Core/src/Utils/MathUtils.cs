@@ -8,7 +8,7 @@ namespace Core.Utils
         /// <summary>
         /// Truncates toward zero, e.g. 2.349 gives 2.34 and -2.349 gives -2.34.
         /// </summary>
-        public static float TrunkateToSecondDecimal(float f)
+        public static float TruncateToSecondDecimal(float f)
         {
             return (float) (Math.Truncate(f*100)/100);
         }
