@@ -297,7 +297,7 @@ namespace CommonDroid.Activities
             }, date.Year, date.Month - 1, date.Day);
 
             // Dates later than today cannot be picked.
-            dialog.DatePicker.MaxDate = DateTimeUtils.GetMilliseconddsSince1970(DateTime.Now);
+            dialog.DatePicker.MaxDate = DateTimeUtils.GetMillisecondsSince1970(DateTime.Now);
             dialog.Show();
         }
 

@@ -599,7 +599,7 @@ namespace CommonDroid.Fragments {
             }, currentDate.Year, currentDate.Month - 1, currentDate.Day) {
                 // The reminder date cannot be later than the start date. The picker's limit is
                 // given in milliseconds since 1970.
-                DatePicker = { MaxDate = _startDate.GetMilliseconddsSince1970() }
+                DatePicker = { MaxDate = _startDate.GetMillisecondsSince1970() }
             };
             dlgDatePick.Show();
         }

@@ -18,7 +18,7 @@ namespace Core.Utils
 		/// Converts to UTC first, so local times of any zone map to the same instant; the Unix
 		/// epoch itself gives 0.
 		/// </summary>
-		public static long GetMilliseconddsSince1970(this DateTime dt)
+		public static long GetMillisecondsSince1970(this DateTime dt)
 		{
 			return (long)dt.ToUniversalTime().Subtract(new System.DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
 		}
