@@ -71,7 +71,6 @@ namespace Core
 
         public async Task<Contact> GetReferencedContactAsync(CaseReferent referent)
         {
-            int currentUserId = CoreContext.Current.CurrentUser.ServerId;
             // No route is given because the action names another module, set explicitly on the
             // next line.
             List<KeyValuePair<string, string>> parameters = BuildCommonParameters(action : null);
@@ -89,7 +88,6 @@ namespace Core
         /// </summary>
         public async Task<Domain.Appointment> GetAppointmentAsync(int appointmentServerId)
         {
-            int currentUserId = CoreContext.Current.CurrentUser.ServerId;
             List<KeyValuePair<string, string>> parameters = BuildCommonParameters(action : null);
             parameters.Add(new KeyValuePair<string, string>("action", "appointments/detail"));
             parameters.Add(new KeyValuePair<string, string>("appointmentid", appointmentServerId.ToString()));
