@@ -33,8 +33,7 @@ namespace Core
             parameters.Add(new KeyValuePair<string, string>("caseid", caseId.ToString()));
 
             var caseDto = await ServiceUtils.PostAsync<FolderDto>(CoreContext.Current.CompleteServerUrl, parameters);
-            var caseDomain = Mapper.Map<FolderDto, Folder>(caseDto);
-            return caseDomain;
+            return Mapper.Map<FolderDto, Folder>(caseDto);
         }
 
         /// <summary>
@@ -51,8 +50,7 @@ namespace Core
             var pagedDtoAppointments = await ServiceUtils.PostAsync<PagedListDto<AppointmentDto>>(CoreContext.Current.CompleteServerUrl, parameters);
             // The query is lazy: each DTO is mapped when the caller enumerates the result, and
             // paging info in NextPage is dropped.
-            var appointments = pagedDtoAppointments.Values.Select(appDto => Mapper.Map<AppointmentDto, Appointment>(appDto));
-            return appointments;
+            return pagedDtoAppointments.Values.Select(appDto => Mapper.Map<AppointmentDto, Appointment>(appDto));
         }
 
         /// <summary>
@@ -78,8 +76,7 @@ namespace Core
             parameters.Add(new KeyValuePair<string, string>("contactid", referent.ContactServerId.ToString()));
 
             var contactDto = await ServiceUtils.PostAsync<ContactDto>(CoreContext.Current.CompleteServerUrl, parameters);
-            var contactDomain = Mapper.Map<ContactDto, Domain.Contact>(contactDto);
-            return contactDomain;
+            return Mapper.Map<ContactDto, Domain.Contact>(contactDto);
         }
 
         /// <summary>
@@ -93,8 +90,7 @@ namespace Core
             parameters.Add(new KeyValuePair<string, string>("appointmentid", appointmentServerId.ToString()));
 
             var appDto = await ServiceUtils.PostAsync<AppointmentDto>(CoreContext.Current.CompleteServerUrl, parameters);
-            var appDomain = Mapper.Map<AppointmentDto, Domain.Appointment>(appDto);
-            return appDomain;
+            return Mapper.Map<AppointmentDto, Domain.Appointment>(appDto);
         }
 
         /// <summary>
@@ -109,8 +105,7 @@ namespace Core
             parameters.Add(new KeyValuePair<string, string>("casetoupdate", JsonConvert.SerializeObject(caseDto)));
 
             var updatedCaseDto = await ServiceUtils.PostAsync<FolderDto>(CoreContext.Current.CompleteServerUrl, parameters);
-            var updatedCase = Mapper.Map<FolderDto, Folder>(updatedCaseDto);
-            return updatedCase;
+            return Mapper.Map<FolderDto, Folder>(updatedCaseDto);
         }
     }
 }

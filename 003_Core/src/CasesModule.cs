@@ -33,8 +33,7 @@ namespace Core
             parameters.Add(new KeyValuePair<string, string>("casesfilter", JsonConvert.SerializeObject(casesFilter)));
 
             var pagedDtoCases = await ServiceUtils.PostAsync<PagedListDto<FolderDto>>(CoreContext.Current.CompleteServerUrl, parameters);
-            var cases = pagedDtoCases.Values.Select(caseDto => Mapper.Map<FolderDto, Folder>(caseDto));
-            return cases;
+            return pagedDtoCases.Values.Select(caseDto => Mapper.Map<FolderDto, Folder>(caseDto));
         }
     }
 }

@@ -45,8 +45,7 @@ namespace Core
 
             // The second argument asks SQLite-net to store DateTime values as ticks; every
             // connection to this file must use the same setting or dates read back wrong.
-            var connection = new SQLiteAsyncConnection(dbPath, true);
-            return connection;
+            return new SQLiteAsyncConnection(dbPath, true);
         }
 
         /// <summary>
