@@ -104,7 +104,7 @@ namespace Core
         {
             var resourceIds = Current.ReadResource();
 
-            var resources = await ((IRepository<Resource>)RepoManager.ResourceRepo).GetAllAsync(true);
+            var resources = await RepoManager.ResourceRepo.GetAllAsync(true);
 
             if (resources != null)
             {
