@@ -208,14 +208,10 @@ namespace Core
                 hasToAddMissingDays = true;
                 //this block forces the use of the database
                 queryableList = await RepoManager.AppointmentRepo.GetAllListAppointments(From, To, true);
-#pragma warning disable 4014
                 // _from and _to must be updated before missing days are added, since
                 // IsAppointmentInRange reads them.
                 _from = From;
-#pragma warning restore 4014
-#pragma warning disable 4014
                 _to = To;
-#pragma warning restore 4014
                 _appointments = queryableList.ToList();
             }
             //otherwise, the appointments variable will have the list that need to be filtered
