@@ -355,7 +355,7 @@ namespace Core
         public static List<Appointment> Order(List<Appointment> appointmentsList)
         {
             appointmentsList = appointmentsList.OrderBy(a => a.AppointmentDate).ToList();
-            var ordenedList = new List<Appointment>();
+            var orderedList = new List<Appointment>();
             var subList = new List<Appointment>();
 
             foreach (var appointmentGroup in appointmentsList.GroupBy(a => a.AppointmentDate))
@@ -368,15 +368,15 @@ namespace Core
                         subList.AddRange(typeGroup.OrderBy(a => a.StartHour.TimeToString()).ToList());
                 }
 
-                ordenedList.AddRange(subList
+                orderedList.AddRange(subList
                     .Where(app => app.Type == AppointmentType.Hearing || app.Type == AppointmentType.Absence).ToList());
-                ordenedList.AddRange(subList.Where(app => app.Type == AppointmentType.Canceled).ToList());
-                ordenedList.AddRange(subList.Where(app => app.Type == AppointmentType.Appointment).ToList());
-                ordenedList.AddRange(subList.Where(app => app.Type == AppointmentType.Todo).ToList());
+                orderedList.AddRange(subList.Where(app => app.Type == AppointmentType.Canceled).ToList());
+                orderedList.AddRange(subList.Where(app => app.Type == AppointmentType.Appointment).ToList());
+                orderedList.AddRange(subList.Where(app => app.Type == AppointmentType.Todo).ToList());
 
                 subList.Clear();
             }
-            return ordenedList;
+            return orderedList;
         }
 
         /// <summary>
