@@ -16,12 +16,12 @@ namespace Core
         public CasesFilter CasesFilter { get; private set; }
 		public bool OnlineSearch { get; private set; }
         private const int CasesPerPage = 50;
-        private CasesModule _caseModule;
+        private CasesModule _casesModule;
 
         public CasesPagedEnumerable() : base(CasesPerPage)
 	    {            
             CasesFilter = new CasesFilter();
-	        _caseModule = Injector.Resolve<CasesModule>();
+	        _casesModule = Injector.Resolve<CasesModule>();
 	    }
 
         public override Task<IEnumerable<Domain.Folder>> RetrievePageAsync(int requestedPage)
@@ -38,7 +38,7 @@ namespace Core
 
         private Task<IEnumerable<Folder>> GetOnlineCasesAsync(int requestedPage)
 		{
-            return _caseModule.GetPage(requestedPage, CasesFilter);
+            return _casesModule.GetPage(requestedPage, CasesFilter);
         }
 
 		private async Task<IEnumerable<Folder>> GetLocalCasesAsync(int requestedPage)
