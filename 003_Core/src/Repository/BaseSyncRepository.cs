@@ -106,10 +106,10 @@ namespace Core.Repository
         {
             if (localChanges)
             {
-                var exp = connection.Table<TEntity>();
+                var table = connection.Table<TEntity>();
                 // The cast through ISyncEntity and int keeps the filter translatable to SQL by
                 // SQLite-net, so deleted rows are excluded in the query and not in memory.
-                return exp.Where(entity => (int)(((ISyncEntity)entity).State) != (int)SyncState.Deleted).ToList();
+                return table.Where(entity => (int)(((ISyncEntity)entity).State) != (int)SyncState.Deleted).ToList();
             }
 
             return base.GetAll(connection, localChanges);
@@ -123,8 +123,8 @@ namespace Core.Repository
         {
             if (localChanges)
             {
-                var exp = ReadConnection.Table<TEntity>();
-                return await exp.Where(entity => (int)(((ISyncEntity)entity).State) != (int)SyncState.Deleted).ToListAsync();
+                var table = ReadConnection.Table<TEntity>();
+                return await table.Where(entity => (int)(((ISyncEntity)entity).State) != (int)SyncState.Deleted).ToListAsync();
             }
 
             return await base.GetAllAsync(localChanges);
