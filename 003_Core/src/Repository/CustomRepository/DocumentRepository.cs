@@ -66,11 +66,11 @@ namespace Core.Repository.CustomRepository
 
             if (Filter.AvailableResources == null)
             {
-                var rss = await RepoManager.ResourceRepo.GetAllAsync();
+                var resources = await RepoManager.ResourceRepo.GetAllAsync();
                 Filter.AvailableResources = new List<KeyValuePair<Resource, bool>>();
-                foreach (var rs in rss)
+                foreach (var resource in resources)
                 {
-                    Filter.AvailableResources.Add(new KeyValuePair<Resource,bool>(rs, true));
+                    Filter.AvailableResources.Add(new KeyValuePair<Resource,bool>(resource, true));
                 }
             }
         }
