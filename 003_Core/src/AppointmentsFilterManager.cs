@@ -104,7 +104,7 @@ namespace Core
         {
             var resourceIds = Current.ReadResource();
 
-            var resources = await ((IRepository<Resource>)RepoManager.ResourceRepo).GetAllAsync(true);
+            var resources = await RepoManager.ResourceRepo.GetAllAsync(true);
 
             if (resources != null)
             {
@@ -208,14 +208,10 @@ namespace Core
                 hasToAddMissingDays = true;
                 //this block forces the use of the database
                 queryableList = await RepoManager.AppointmentRepo.GetAllListAppointments(From, To, true);
-#pragma warning disable 4014
                 // _from and _to must be updated before missing days are added, since
                 // IsAppointmentInRange reads them.
                 _from = From;
-#pragma warning restore 4014
-#pragma warning disable 4014
                 _to = To;
-#pragma warning restore 4014
                 _appointments = queryableList.ToList();
             }
             //otherwise, the appointments variable will have the list that need to be filtered
@@ -359,7 +355,7 @@ namespace Core
         public static List<Appointment> Order(List<Appointment> appointmentsList)
         {
             appointmentsList = appointmentsList.OrderBy(a => a.AppointmentDate).ToList();
-            var ordenedList = new List<Appointment>();
+            var orderedList = new List<Appointment>();
             var subList = new List<Appointment>();
 
             foreach (var appointmentGroup in appointmentsList.GroupBy(a => a.AppointmentDate))
@@ -372,15 +368,15 @@ namespace Core
                         subList.AddRange(typeGroup.OrderBy(a => a.StartHour.TimeToString()).ToList());
                 }
 
-                ordenedList.AddRange(subList
+                orderedList.AddRange(subList
                     .Where(app => app.Type == AppointmentType.Hearing || app.Type == AppointmentType.Absence).ToList());
-                ordenedList.AddRange(subList.Where(app => app.Type == AppointmentType.Canceled).ToList());
-                ordenedList.AddRange(subList.Where(app => app.Type == AppointmentType.Appointment).ToList());
-                ordenedList.AddRange(subList.Where(app => app.Type == AppointmentType.Todo).ToList());
+                orderedList.AddRange(subList.Where(app => app.Type == AppointmentType.Canceled).ToList());
+                orderedList.AddRange(subList.Where(app => app.Type == AppointmentType.Appointment).ToList());
+                orderedList.AddRange(subList.Where(app => app.Type == AppointmentType.Todo).ToList());
 
                 subList.Clear();
             }
-            return ordenedList;
+            return orderedList;
         }
 
         /// <summary>

@@ -72,16 +72,16 @@ namespace Core
                 if (!string.IsNullOrWhiteSpace(AppSettings.Instance.ServerAddress))
                 {
                     _oldServerAddress = AppSettings.Instance.ServerAddress!;
-                    string text = AppSettings.Instance.ServerAddress!;
-                    if (text.EndsWith("/", StringComparison.CurrentCulture))
+                    string serverUrl = AppSettings.Instance.ServerAddress!;
+                    if (serverUrl.EndsWith("/", StringComparison.CurrentCulture))
                     {
-                        text = text.Remove(text.Length - 1);
+                        serverUrl = serverUrl.Remove(serverUrl.Length - 1);
                     }
-                    if (!text.ToLower().StartsWith("http://", StringComparison.CurrentCulture) && !text.ToLower().StartsWith("https://", StringComparison.CurrentCulture))
+                    if (!serverUrl.ToLower().StartsWith("http://", StringComparison.CurrentCulture) && !serverUrl.ToLower().StartsWith("https://", StringComparison.CurrentCulture))
                     {
-                        text = text.Insert(0, "https://");
+                        serverUrl = serverUrl.Insert(0, "https://");
                     }
-                    _completeServerUrl = text;
+                    _completeServerUrl = serverUrl;
                     if (!_completeServerUrl.ToLower().Contains("/WE/servlet/XamarinServlet".ToLower()))
                     {
                         _completeServerUrl = _completeServerUrl.Insert(_completeServerUrl.Length, "/WE/servlet/XamarinServlet");
@@ -140,17 +140,17 @@ namespace Core
         {
             get
             {
-                string item = "Avvocato";
-                string item2 = "DEFAULT_PASSWORD";
+                string username = "Avvocato";
+                string password = "DEFAULT_PASSWORD";
                 AppSettings.Instance.ServerAddress = "cloud.example";
                 if (ApplicationType == ApplicationType.SegreteriaMobile)
                 {
                     AppSettings.Instance.DatabaseId = "115";
-                    item = "Segreteria";
-                    item2 = "DEFAULT_PASSWORD";
+                    username = "Segreteria";
+                    password = "DEFAULT_PASSWORD";
                 }
                 AppSettings.Instance.Save();
-                return new KeyValuePair<string, string>(item, item2);
+                return new KeyValuePair<string, string>(username, password);
             }
         }
         private void RegisterDependencies()
@@ -215,9 +215,9 @@ namespace Core
         {
             return Newtonsoft.Json.JsonConvert.SerializeObject(obj);
         }
-        public static T? Deserialize<T>(string obj)
+        public static T? Deserialize<T>(string json)
         {
-            return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(obj);
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(json);
         }
         public static string CreateResourceAppointmentString(List<Resource> list)
         {
@@ -229,12 +229,12 @@ namespace Core
                     stringBuilder.Append(item.Signature + ", ");
                 }
             }
-            string text = stringBuilder.ToString();
-            if (text.EndsWith(", ", StringComparison.Ordinal))
+            string signatures = stringBuilder.ToString();
+            if (signatures.EndsWith(", ", StringComparison.Ordinal))
             {
-                text = text.Substring(0, text.Length - ", ".Length);
+                signatures = signatures.Substring(0, signatures.Length - ", ".Length);
             }
-            return text;
+            return signatures;
         }
     }
     public class DocumentFilter
@@ -270,17 +270,16 @@ namespace Core
             {
                 if (contact.Id == 0)
                 {
-                    AddContactAsync(connection, contact, newRelatedContacts, newAddresses);
+                    AddContact(connection, contact, newRelatedContacts, newAddresses);
                 }
                 else
                 {
-                    UpdateContactAsync(connection, contact, newRelatedContacts, newAddresses);
+                    UpdateContact(connection, contact, newRelatedContacts, newAddresses);
                 }
                 return Task.CompletedTask;
             });
-            bool flag = false;
-            flag = (isNew ? (await RepoManager.ContactRepo.InstantAddAsync(contact)) : (await RepoManager.ContactRepo.InstantUpdateAsync(contact)));
-            if (!flag)
+            bool synced = (isNew ? (await RepoManager.ContactRepo.InstantAddAsync(contact)) : (await RepoManager.ContactRepo.InstantUpdateAsync(contact)));
+            if (!synced)
             {
                 throw new Core.Exceptions.InstantSyncException();
             }
@@ -289,7 +288,7 @@ namespace Core
         {
             throw new NotSupportedException("Not supported by design");
         }
-        private static void AddContactAsync(SQLiteConnection connection, Contact contact, List<RelatedContact> newRelatedContacts, List<Address> newAddresses)
+        private static void AddContact(SQLiteConnection connection, Contact contact, List<RelatedContact> newRelatedContacts, List<Address> newAddresses)
         {
             if (!PermissionsHelper.CanCreateContacts())
             {
@@ -308,9 +307,9 @@ namespace Core
             RepoManager.AddressRepo.Add(connection, newAddresses, true);
             RepoManager.RelatedContactRepo.Add(connection, newRelatedContacts, true);
         }
-        private static void UpdateContactAsync(SQLiteConnection connection, Contact contact, List<RelatedContact> newRelatedContacts, List<Address> newAddresses)
+        private static void UpdateContact(SQLiteConnection connection, Contact contact, List<RelatedContact> newRelatedContacts, List<Address> newAddresses)
         {
-            List<Address> currentAddresse = contact.Addresses;
+            List<Address> currentAddresses = contact.Addresses;
             List<RelatedContact> currentRelatedContacts = contact.RelatedContacts;
             List<Address> addressesToCreate = new List<Address>();
             List<Address> addressesToUpdate = new List<Address>();
@@ -318,7 +317,7 @@ namespace Core
             List<RelatedContact> relatedContactsToCreate = new List<RelatedContact>();
             List<RelatedContact> relatedContactsToUpdate = new List<RelatedContact>();
             List<RelatedContact> relatedContactsToDelete = new List<RelatedContact>();
-            currentAddresse.ForEach(delegate (Address a)
+            currentAddresses.ForEach(delegate (Address a)
             {
                 if (newAddresses.Contains(a))
                 {
@@ -331,7 +330,7 @@ namespace Core
             });
             newAddresses.ForEach(delegate (Address aif)
             {
-                if (!currentAddresse.Contains(aif))
+                if (!currentAddresses.Contains(aif))
                 {
                     addressesToCreate.Add(aif);
                 }
