@@ -27,14 +27,14 @@ namespace CommonDroid.Fragments
 		private TimesheetService _service;
 
 		public static CostsListFragment NewInstance(
-			int appontmentId, 
+			int appointmentId, 
 			bool canEdit,
 			bool showNavIcon, 
 			bool loadDataFromTimesheetService, 
 			DateTime? timesheetDate = null)
 		{
 			var args = new Bundle();
-			args.PutInt("aid", appontmentId);
+			args.PutInt("aid", appointmentId);
 			args.PutBoolean("ced", canEdit);
 			args.PutBoolean("sni", showNavIcon);
 			args.PutBoolean("ldf", loadDataFromTimesheetService);
