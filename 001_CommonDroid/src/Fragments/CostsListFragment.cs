@@ -71,9 +71,9 @@ namespace CommonDroid.Fragments
 			}
 			var swRefreshCostZone = view.FindViewById<SwipeRefreshLayout>(Resource.Id.swCostsZone);
 			swRefreshCostZone.SetColorSchemeColors(
-				(int)Android.Graphics.Color.DarkGreen,
-				(int)Android.Graphics.Color.DarkRed,
-				(int)Android.Graphics.Color.DarkBlue);
+				Android.Graphics.Color.DarkGreen,
+				Android.Graphics.Color.DarkRed,
+				Android.Graphics.Color.DarkBlue);
 
 
 			// A pull to refresh syncs the costs module first, then reloads without the loading
@@ -85,8 +85,8 @@ namespace CommonDroid.Fragments
 
 
 			var swRefreshEmpty = view.FindViewById<SwipeRefreshLayout>(Resource.Id.uc_empty);
-			swRefreshEmpty.SetColorSchemeColors((int)Android.Graphics.Color.DarkGreen,
-				(int)Android.Graphics.Color.DarkRed, (int)Android.Graphics.Color.DarkBlue);
+			swRefreshEmpty.SetColorSchemeColors(Android.Graphics.Color.DarkGreen,
+				Android.Graphics.Color.DarkRed, Android.Graphics.Color.DarkBlue);
 			swRefreshEmpty.Refresh += (sender, e) => UIUtils.Swipe_RefreshListener(sender, SyncModuleEnum.CostsWS, async () =>
 			{
 				await ReloadCosts(false);
