@@ -100,10 +100,10 @@ namespace CommonDroid.Fragments
             _service.Initialize(_appointmentId, _cost);
 
             // Runs only after _cost is assigned, including after the awaited repository lookup.
-            FillUiFileds();
+            FillUiFields();
         }
 
-        private void FillUiFileds()
+        private void FillUiFields()
         {
             _btnDateChooser.ValueText = DateTimeUtils.DateToString(_cost.Date);
             _edtHours.Text = _cost.Qty.ToString();
