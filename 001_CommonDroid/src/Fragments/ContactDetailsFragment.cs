@@ -201,7 +201,7 @@ namespace CommonDroid.Fragments
 		    if(_contact.Addresses != null && _contact.Addresses.Count>0 && Activity!=null)
             {
                 _lyDetailsContent.AddView(new SectionHeaderView(Activity,GetString(Resource.String.addresses)));
-                FillAddressess(_contact);
+                FillAddresses(_contact);
             }
 
             if(!string.IsNullOrEmpty(_contact.Note) && Activity !=null)
@@ -255,7 +255,7 @@ namespace CommonDroid.Fragments
         /// Sorts the addresses by type, fills in empty descriptions with a localised label, then
         /// adds one tappable row per address.
         /// </summary>
-        void FillAddressess(Contact contact)
+        void FillAddresses(Contact contact)
         {
             // The sorted list replaces contact.Addresses itself, so the caller's contact object is
             // reordered too.
