@@ -34,7 +34,7 @@ namespace CommonDroid.Fragments
         public static CaseDetailsFragment NewInstance(Folder @case, bool setNavigationIcon) 
         {
             Bundle bundle = new Bundle();
-            bundle.PutInt(CaseIdBoundleId, @case.Id);
+            bundle.PutInt(CaseIdBundleKey, @case.Id);
 
             CaseDetailsFragment fragment = new CaseDetailsFragment
             {
@@ -47,7 +47,7 @@ namespace CommonDroid.Fragments
         }
 
         // Keys of the Fragment Arguments
-        private const string CaseIdBoundleId = "ci";
+        private const string CaseIdBundleKey = "ci";
 
         #endregion Fields
 
@@ -113,7 +113,7 @@ namespace CommonDroid.Fragments
             // service is initialized with it.
             if (_case == null) 
             {
-                var caseId = Arguments.GetInt(CaseIdBoundleId);
+                var caseId = Arguments.GetInt(CaseIdBundleKey);
                 var aCase = await RepoManager.FolderRepo.FindAsync(i => i.Id == caseId, true);
 
                 _case = aCase;
