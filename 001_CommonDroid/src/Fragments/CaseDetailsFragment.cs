@@ -114,9 +114,7 @@ namespace CommonDroid.Fragments
             if (_case == null) 
             {
                 var caseId = Arguments.GetInt(CaseIdBundleKey);
-                var aCase = await RepoManager.FolderRepo.FindAsync(i => i.Id == caseId, true);
-
-                _case = aCase;
+                _case = await RepoManager.FolderRepo.FindAsync(i => i.Id == caseId, true);
             }
             _caseService.InitializeFromCase(_case);
 
@@ -174,9 +172,9 @@ namespace CommonDroid.Fragments
         #region Methods
 
         /// <summary>
-        /// Loads the aCase specified - Used in searches
+        /// Loads the case specified - Used in searches
         /// </summary>
-        /// <param name="aCase"></param>
+        /// <param name="case"></param>
         public async Task LoadCase(Folder @case = null) 
         {
             if (@case != null) 
