@@ -28,10 +28,10 @@ namespace CommonDroid.Fragments
     {
         public interface IParent
         {
-            void OnAppointmentSelected(Appointment cost, DateTime date);
+            void OnAppointmentSelected(Appointment appointment, DateTime date);
             void OnNoAppointmentsInList();
             void OnDrawerButtonClicked();
-            void FirstLoadFinished(Appointment cost, DateTime date);
+            void FirstLoadFinished(Appointment appointment, DateTime date);
         }
 
         private ListView _lvCases;
