@@ -34,7 +34,7 @@ namespace CommonDroid.Fragments
             void FirstLoadFinished(Appointment appointment, DateTime date);
         }
 
-        private ListView _lvCases;
+        private ListView _lvTimesheets;
         private TextView _lblTotalHours;
         private DateChooserButtonView _btnDateChooser;
         private TimesheetItemAdapter _timesheetAdapter;
@@ -78,11 +78,11 @@ namespace CommonDroid.Fragments
             // The reload button shows the full loading panel, as the first load does.
             view.FindViewById(Resource.Id.btnReload).Click += async (sender, e) => await ReloadCosts(true);
 
-            _lvCases = view.FindViewById<ListView>(Resource.Id.lvTimesheets);
-            _lvCases.HideKeyboardOnScroll(Activity);
-            _lvCases.ItemClick += OnCaseItemClick;
+            _lvTimesheets = view.FindViewById<ListView>(Resource.Id.lvTimesheets);
+            _lvTimesheets.HideKeyboardOnScroll(Activity);
+            _lvTimesheets.ItemClick += OnTimesheetItemClick;
             _timesheetAdapter = new TimesheetItemAdapter(Activity);
-            _lvCases.Adapter = _timesheetAdapter;
+            _lvTimesheets.Adapter = _timesheetAdapter;
 
             _btnDateChooser = view.FindViewById<DateChooserButtonView>(Resource.Id.btnDateChooser);
             _btnDateChooser.Click += BtnDateChooser_Click;
@@ -131,7 +131,7 @@ namespace CommonDroid.Fragments
             }
         }
 
-        private void OnCaseItemClick(object sender, AdapterView.ItemClickEventArgs e)
+        private void OnTimesheetItemClick(object sender, AdapterView.ItemClickEventArgs e)
         {
             ApplicationUtils.HideKeyboard(Activity);
             // Position indexes the service's list directly, relying on the adapter holding that
