@@ -69,14 +69,14 @@ namespace CommonDroid.Fragments
             swpRefreshHidden.SetColorSchemeColors(Color.DarkGreen, Color.DarkRed, Color.DarkBlue);
             // Swipe reloads pass false, so no loading panel covers the list while the swipe
             // indicator is shown.
-            swpRefreshHidden.Refresh += (sender, e) => UIUtils.Swipe_RefreshListener(sender, SyncModuleEnum.Invoicing, async () => await ReloadCosts(false), () => UiState = UiState.Failure);
+            swpRefreshHidden.Refresh += (sender, e) => UIUtils.Swipe_RefreshListener(sender, SyncModuleEnum.Invoicing, async () => await ReloadTimesheets(false), () => UiState = UiState.Failure);
 
             var swpRefresh = view.FindViewById<SwipeRefreshLayout>(Resource.Id.Timesheets_Refresh);
             swpRefresh.SetColorSchemeColors(Color.DarkGreen, Color.DarkRed, Color.DarkBlue);
-            swpRefresh.Refresh += (sender, e) => UIUtils.Swipe_RefreshListener(sender, SyncModuleEnum.Invoicing, async () => await ReloadCosts(false), () => UiState = UiState.Failure);
+            swpRefresh.Refresh += (sender, e) => UIUtils.Swipe_RefreshListener(sender, SyncModuleEnum.Invoicing, async () => await ReloadTimesheets(false), () => UiState = UiState.Failure);
 
             // The reload button shows the full loading panel, as the first load does.
-            view.FindViewById(Resource.Id.btnReload).Click += async (sender, e) => await ReloadCosts(true);
+            view.FindViewById(Resource.Id.btnReload).Click += async (sender, e) => await ReloadTimesheets(true);
 
             _lvTimesheets = view.FindViewById<ListView>(Resource.Id.lvTimesheets);
             _lvTimesheets.HideKeyboardOnScroll(Activity);
@@ -98,7 +98,7 @@ namespace CommonDroid.Fragments
 
             _service = Injector.Resolve<TimesheetService>();
             _service.Initialize();
-            await ReloadCosts(true);
+            await ReloadTimesheets(true);
             // The parent is offered the first appointment only when the list is non-empty.
             if (_service.Appointments.Count > 0)
             {
@@ -106,7 +106,7 @@ namespace CommonDroid.Fragments
             }
         }
 
-        public async Task ReloadCosts(bool showLoadingPanel)
+        public async Task ReloadTimesheets(bool showLoadingPanel)
         {
             // Cleared first so a failed load never leaves the previous day's total on screen.
             _lblTotalHours.Text = string.Empty;
@@ -148,7 +148,7 @@ namespace CommonDroid.Fragments
                 _date = evt.Date;
                 _btnDateChooser.ValueText = DateTimeUtils.DateToString(_date);
                 // The new date is kept even if this reload fails.
-                await ReloadCosts(true);
+                await ReloadTimesheets(true);
 
             }, date.Year, date.Month - 1, date.Day).Show();
         }
