@@ -455,25 +455,25 @@ namespace CommonDroid.Fragments
             {
                 // The code is looked up as a description in the system table. The row shows the
                 // code in brackets first, for example "(X) description".
-                var acronym = await RepoManager.SystemTableRepo.AcronymToDescription(SystemTableEntityType.Place, _appointment.Place);
+                var description = await RepoManager.SystemTableRepo.AcronymToDescription(SystemTableEntityType.Place, _appointment.Place);
                 // The user may have left the screen during the lookup.
                 if (Activity == null)
                 {
                     return;
                 }
-                var placeStr = $"({_appointment.Place}) {acronym}";
+                var placeStr = $"({_appointment.Place}) {description}";
                 _lyDynamicContent.AddView(new DetailsItemSectionView(Activity, Activity.GetString(Resource.String.Placeviews), placeStr));
                 _lyDynamicContent.AddView(new SeparatorView(Activity));
             }
 
             if(!string.IsNullOrEmpty(_appointment.Category))
             {
-                var acronym = await RepoManager.SystemTableRepo.AcronymToDescription(SystemTableEntityType.Category, _appointment.Category);
+                var description = await RepoManager.SystemTableRepo.AcronymToDescription(SystemTableEntityType.Category, _appointment.Category);
                 if (Activity == null)
                 {
                     return;
                 }
-                var categoryStr = $"({_appointment.Category}) {acronym}";
+                var categoryStr = $"({_appointment.Category}) {description}";
                 _lyDynamicContent.AddView(new DetailsItemSectionView(Activity, GetString(Resource.String.Category), categoryStr));
                 _lyDynamicContent.AddView(new SeparatorView(Activity));
             }
