@@ -229,10 +229,10 @@ namespace CommonDroid.Fragments {
 
             if (selectedAppointment != null)
             {
-                var number = this._filteredAppointments.IndexOf(selectedAppointment);
+                var index = this._filteredAppointments.IndexOf(selectedAppointment);
                 // Checking the item highlights it, and SetSelection scrolls it into view.
-                _lvAppointments.SetItemChecked(number, true);
-                _lvAppointments.SetSelection(number);
+                _lvAppointments.SetItemChecked(index, true);
+                _lvAppointments.SetSelection(index);
             }
         }        
 

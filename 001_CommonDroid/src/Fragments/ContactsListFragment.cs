@@ -185,9 +185,9 @@ namespace CommonDroid.Fragments
 
             if (newSelectedContact != null)
             {
-                var number = this._filteredContacts.IndexOf(newSelectedContact);
-                _lvContacts.SetItemChecked(number, true);
-                _lvContacts.SetSelection(number);
+                var index = this._filteredContacts.IndexOf(newSelectedContact);
+                _lvContacts.SetItemChecked(index, true);
+                _lvContacts.SetSelection(index);
             }
         }
 
@@ -213,8 +213,8 @@ namespace CommonDroid.Fragments
 
                     if(contactToRefresh != null)
                     {
-                        var number = this._filteredContacts.IndexOf(contactToRefresh);
-                        _filteredContacts[number] = contact;
+                        var index = this._filteredContacts.IndexOf(contactToRefresh);
+                        _filteredContacts[index] = contact;
                     }
 
                     break;   

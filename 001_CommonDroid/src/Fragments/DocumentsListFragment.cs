@@ -275,16 +275,16 @@ namespace CommonDroid.Fragments
             if (document == null)
                 return;
 
-            var docu = _documentsList.FirstOrDefault(a => a.Id == document.Id);
+            var foundDocument = _documentsList.FirstOrDefault(a => a.Id == document.Id);
 
-            if (docu != null)
+            if (foundDocument != null)
             {
                 // IndexOf uses the instance found by Id, so the position matches even if the
                 // passed object is a different copy.
-                var indx = _documentsList.IndexOf(docu);
+                var index = _documentsList.IndexOf(foundDocument);
 
-                _listView.SetItemChecked(indx, true);
-                _listView.SetSelection(indx);
+                _listView.SetItemChecked(index, true);
+                _listView.SetSelection(index);
             }
         }
 
