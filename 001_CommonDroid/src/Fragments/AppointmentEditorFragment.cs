@@ -80,13 +80,11 @@ namespace CommonDroid.Fragments {
                                                             DateTime initialDate) {
             // A new entry always starts from a blank Appointment; the appointment that was passed
             // in is ignored.
-            var fragment = new AppointmentEditorFragment {
+            return new AppointmentEditorFragment {
                 _createNewAppointment = createNewAppointment,
                 _appointment = createNewAppointment ? new Appointment() : appointment,
                 _initialDateValue = initialDate
             };
-
-            return fragment;
         }
         #endregion
 

@@ -36,8 +36,7 @@ namespace CommonDroid.Fragments
 		public static CaseDetailsActivitiesFragment NewInstance()
 		{
 			var args = new Bundle();
-			var fragment = new CaseDetailsActivitiesFragment {Arguments = args};
-			return fragment;
+			return new CaseDetailsActivitiesFragment {Arguments = args};
 		}
 
 		public override View OnCreateView(

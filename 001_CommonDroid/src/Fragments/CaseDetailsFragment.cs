@@ -36,14 +36,12 @@ namespace CommonDroid.Fragments
             Bundle bundle = new Bundle();
             bundle.PutInt(CaseIdBundleKey, @case.Id);
 
-            CaseDetailsFragment fragment = new CaseDetailsFragment
+            return new CaseDetailsFragment
             {
                 _case = @case,
                 _setNavigationicon = setNavigationIcon,
                 Arguments = bundle
             };
-
-            return fragment;
         }
 
         // Keys of the Fragment Arguments

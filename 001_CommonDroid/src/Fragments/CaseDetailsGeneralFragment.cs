@@ -29,11 +29,10 @@ namespace CommonDroid.Fragments
         public static CaseDetailsGeneralFragment NewInstance()
         {
             Bundle arguments = new Bundle();
-            var caseDetailsFragment = new CaseDetailsGeneralFragment
+            return new CaseDetailsGeneralFragment
             {
                 Arguments = arguments
             };
-            return caseDetailsFragment;
         }
         
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)

@@ -20,8 +20,7 @@ namespace CommonDroid.Fragments
 		public static CaseDetailsJudicialFragment NewInstance()
 		{
 			var args = new Bundle();
-			var fragment = new CaseDetailsJudicialFragment {Arguments = args};
-			return fragment;
+			return new CaseDetailsJudicialFragment {Arguments = args};
 		}
 
 		public override View OnCreateView(

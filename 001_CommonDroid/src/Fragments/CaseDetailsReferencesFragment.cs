@@ -19,8 +19,7 @@ namespace CommonDroid.Fragments
 		public static CaseDetailsReferencesFragment NewInstance()
 		{
 			var args = new Bundle();
-			var fragment = new CaseDetailsReferencesFragment { Arguments = args };
-			return fragment;
+			return new CaseDetailsReferencesFragment { Arguments = args };
 		}
 
 		public override View OnCreateView(

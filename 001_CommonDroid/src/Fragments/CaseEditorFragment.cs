@@ -27,11 +27,10 @@ namespace CommonDroid.Fragments
 
 		public static CaseEditorFragment NewInstance(Folder @case)
 		{
-			var fragment = new CaseEditorFragment()
+			return new CaseEditorFragment()
 			{
 				_case = @case,
 			};
-			return fragment;
 		}
 		public override void OnCreate(Bundle savedInstanceState)
 		{

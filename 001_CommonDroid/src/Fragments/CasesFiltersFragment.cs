@@ -26,8 +26,7 @@ namespace CommonDroid.Fragments
 
         public static CasesFiltersFragment NewInstance()
         {
-            var instance = new CasesFiltersFragment();
-            return instance;
+            return new CasesFiltersFragment();
         }
 
         //Proxy property to current filter

@@ -40,8 +40,7 @@ namespace CommonDroid.Fragments
 			args.PutBoolean("ldf", loadDataFromTimesheetService);
 			if (timesheetDate.HasValue)
 				args.PutString("tsd", timesheetDate.ToString());
-			var fragment = new CostsListFragment { Arguments = args };
-			return fragment;
+			return new CostsListFragment { Arguments = args };
 		}
 
 		public override void OnCreate(Bundle savedInstanceState)

@@ -45,13 +45,11 @@ namespace CommonDroid.Fragments
         /// </summary>
         public static DocumentDetailsFragment NewInstance(Domain.Document document, bool setNavigationIcon)
         {
-            var fragment = new DocumentDetailsFragment
+            return new DocumentDetailsFragment
             {
                 _document = document,
                 _setNavigationIcon = setNavigationIcon
             };
-
-            return fragment;
         }
 
         #endregion

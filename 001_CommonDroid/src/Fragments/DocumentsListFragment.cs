@@ -69,12 +69,10 @@ namespace CommonDroid.Fragments
             bundle.PutBoolean("sni", showNavigationIcon);
             bundle.PutBoolean("ifa", isFromAppointment);
 
-            var fragment = new DocumentsListFragment
+            return new DocumentsListFragment
             {
                 Arguments = bundle
             };
-
-            return fragment;
         }
 
         #endregion
