@@ -154,7 +154,7 @@ namespace CommonDroid.Fragments
         /// <summary>
         /// Parent is set here, so it is null until attach.
         /// </summary>
-        [TargetApi(Value = 17)]
+        [TargetApi(Value = (int)BuildVersionCodes.JellyBeanMr1)]
         [Obsolete("deprecation")]
         public override void OnAttach(Activity activity)
         {
