@@ -158,10 +158,10 @@ namespace CommonDroid.Fragments
 		/// Only the button just changed is marked invalid when From is after To, but a valid range
 		/// clears both, so a stale mark on the other button goes away.
 		/// </summary>
-		private void CheckIfDateRangeIsConsistent(DateChooserButtonView tv)
+		private void CheckIfDateRangeIsConsistent(DateChooserButtonView changedButton)
 		{
 			if (Filter.FromDate.CompareTo(Filter.ToDate) > 0)
-				tv.Invalidate = true;
+				changedButton.Invalidate = true;
 			else
 			{
 				_btnFromDate.Invalidate = false;

@@ -118,10 +118,10 @@ namespace CommonDroid.Fragments
         /// valid again both buttons are cleared, because the other one may still carry an earlier
         /// mark.
         /// </summary>
-        private void CheckIfDateRangeIsConsistent(DateChooserButtonView tv)
+        private void CheckIfDateRangeIsConsistent(DateChooserButtonView changedButton)
         {
             if (Filter.FromDate.CompareTo(Filter.ToDate) > 0)
-                tv.Invalidate = true;
+                changedButton.Invalidate = true;
             else
             {
                 _btnFromDate.Invalidate = false;
