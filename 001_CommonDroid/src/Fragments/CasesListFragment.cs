@@ -70,8 +70,8 @@ namespace CommonDroid.Fragments
 			toolbar.SetNavigationIcon(Resource.Drawable.ic_menu);
 			toolbar.SetNavigationOnClickListener(new NavigationOnClickListener(Parent.OnDrawerButtonClicked));
 
-			var actionBarSearchView = toolbar.Menu.FindItem(Resource.Id.menu_search);
-			var searchView = actionBarSearchView.ActionView.JavaCast<Android.Support.V7.Widget.SearchView>();
+			var searchMenuItem = toolbar.Menu.FindItem(Resource.Id.menu_search);
+			var searchView = searchMenuItem.ActionView.JavaCast<Android.Support.V7.Widget.SearchView>();
 			searchView.QueryTextChange += ActionBarSearchView_QueryTextChange;
 
 			// Both refreshable states need their own colors and refresh handler. A pull from
