@@ -36,8 +36,7 @@ namespace CommonDroid.Fragments
 		public static CaseDetailsActivitiesFragment NewInstance()
 		{
 			var args = new Bundle();
-			var fragment = new CaseDetailsActivitiesFragment {Arguments = args};
-			return fragment;
+			return new CaseDetailsActivitiesFragment {Arguments = args};
 		}
 
 		public override View OnCreateView(
@@ -159,10 +158,10 @@ namespace CommonDroid.Fragments
 		/// Only the button just changed is marked invalid when From is after To, but a valid range
 		/// clears both, so a stale mark on the other button goes away.
 		/// </summary>
-		private void CheckIfDateRangeIsConsistent(DateChooserButtonView tv)
+		private void CheckIfDateRangeIsConsistent(DateChooserButtonView changedButton)
 		{
 			if (Filter.FromDate.CompareTo(Filter.ToDate) > 0)
-				tv.Invalidate = true;
+				changedButton.Invalidate = true;
 			else
 			{
 				_btnFromDate.Invalidate = false;

@@ -34,20 +34,18 @@ namespace CommonDroid.Fragments
         public static CaseDetailsFragment NewInstance(Folder @case, bool setNavigationIcon) 
         {
             Bundle bundle = new Bundle();
-            bundle.PutInt(CaseIdBoundleId, @case.Id);
+            bundle.PutInt(CaseIdBundleKey, @case.Id);
 
-            CaseDetailsFragment fragment = new CaseDetailsFragment
+            return new CaseDetailsFragment
             {
                 _case = @case,
                 _setNavigationicon = setNavigationIcon,
                 Arguments = bundle
             };
-
-            return fragment;
         }
 
         // Keys of the Fragment Arguments
-        private const string CaseIdBoundleId = "ci";
+        private const string CaseIdBundleKey = "ci";
 
         #endregion Fields
 
@@ -113,10 +111,8 @@ namespace CommonDroid.Fragments
             // service is initialized with it.
             if (_case == null) 
             {
-                var caseId = Arguments.GetInt(CaseIdBoundleId);
-                var aCase = await RepoManager.FolderRepo.FindAsync(i => i.Id == caseId, true);
-
-                _case = aCase;
+                var caseId = Arguments.GetInt(CaseIdBundleKey);
+                _case = await RepoManager.FolderRepo.FindAsync(i => i.Id == caseId, true);
             }
             _caseService.InitializeFromCase(_case);
 
@@ -174,9 +170,9 @@ namespace CommonDroid.Fragments
         #region Methods
 
         /// <summary>
-        /// Loads the aCase specified - Used in searches
+        /// Loads the case specified - Used in searches
         /// </summary>
-        /// <param name="aCase"></param>
+        /// <param name="case"></param>
         public async Task LoadCase(Folder @case = null) 
         {
             if (@case != null) 

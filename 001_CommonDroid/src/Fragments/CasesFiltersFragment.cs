@@ -26,8 +26,7 @@ namespace CommonDroid.Fragments
 
         public static CasesFiltersFragment NewInstance()
         {
-            var instance = new CasesFiltersFragment();
-            return instance;
+            return new CasesFiltersFragment();
         }
 
         //Proxy property to current filter
@@ -119,10 +118,10 @@ namespace CommonDroid.Fragments
         /// valid again both buttons are cleared, because the other one may still carry an earlier
         /// mark.
         /// </summary>
-        private void CheckIfDateRangeIsConsistent(DateChooserButtonView tv)
+        private void CheckIfDateRangeIsConsistent(DateChooserButtonView changedButton)
         {
             if (Filter.FromDate.CompareTo(Filter.ToDate) > 0)
-                tv.Invalidate = true;
+                changedButton.Invalidate = true;
             else
             {
                 _btnFromDate.Invalidate = false;

@@ -27,21 +27,20 @@ namespace CommonDroid.Fragments
 		private TimesheetService _service;
 
 		public static CostsListFragment NewInstance(
-			int appontmentId, 
+			int appointmentId, 
 			bool canEdit,
 			bool showNavIcon, 
 			bool loadDataFromTimesheetService, 
 			DateTime? timesheetDate = null)
 		{
 			var args = new Bundle();
-			args.PutInt("aid", appontmentId);
+			args.PutInt("aid", appointmentId);
 			args.PutBoolean("ced", canEdit);
 			args.PutBoolean("sni", showNavIcon);
 			args.PutBoolean("ldf", loadDataFromTimesheetService);
 			if (timesheetDate.HasValue)
 				args.PutString("tsd", timesheetDate.ToString());
-			var fragment = new CostsListFragment { Arguments = args };
-			return fragment;
+			return new CostsListFragment { Arguments = args };
 		}
 
 		public override void OnCreate(Bundle savedInstanceState)
@@ -71,9 +70,9 @@ namespace CommonDroid.Fragments
 			}
 			var swRefreshCostZone = view.FindViewById<SwipeRefreshLayout>(Resource.Id.swCostsZone);
 			swRefreshCostZone.SetColorSchemeColors(
-				(int)Android.Graphics.Color.DarkGreen,
-				(int)Android.Graphics.Color.DarkRed,
-				(int)Android.Graphics.Color.DarkBlue);
+				Android.Graphics.Color.DarkGreen,
+				Android.Graphics.Color.DarkRed,
+				Android.Graphics.Color.DarkBlue);
 
 
 			// A pull to refresh syncs the costs module first, then reloads without the loading
@@ -85,8 +84,8 @@ namespace CommonDroid.Fragments
 
 
 			var swRefreshEmpty = view.FindViewById<SwipeRefreshLayout>(Resource.Id.uc_empty);
-			swRefreshEmpty.SetColorSchemeColors((int)Android.Graphics.Color.DarkGreen,
-				(int)Android.Graphics.Color.DarkRed, (int)Android.Graphics.Color.DarkBlue);
+			swRefreshEmpty.SetColorSchemeColors(Android.Graphics.Color.DarkGreen,
+				Android.Graphics.Color.DarkRed, Android.Graphics.Color.DarkBlue);
 			swRefreshEmpty.Refresh += (sender, e) => UIUtils.Swipe_RefreshListener(sender, SyncModuleEnum.CostsWS, async () =>
 			{
 				await ReloadCosts(false);

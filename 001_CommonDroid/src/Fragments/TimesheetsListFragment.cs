@@ -28,13 +28,13 @@ namespace CommonDroid.Fragments
     {
         public interface IParent
         {
-            void OnAppointmentSelected(Appointment cost, DateTime date);
+            void OnAppointmentSelected(Appointment appointment, DateTime date);
             void OnNoAppointmentsInList();
             void OnDrawerButtonClicked();
-            void FirstLoadFinished(Appointment cost, DateTime date);
+            void FirstLoadFinished(Appointment appointment, DateTime date);
         }
 
-        private ListView _lvCases;
+        private ListView _lvTimesheets;
         private TextView _lblTotalHours;
         private DateChooserButtonView _btnDateChooser;
         private TimesheetItemAdapter _timesheetAdapter;
@@ -69,20 +69,20 @@ namespace CommonDroid.Fragments
             swpRefreshHidden.SetColorSchemeColors(Color.DarkGreen, Color.DarkRed, Color.DarkBlue);
             // Swipe reloads pass false, so no loading panel covers the list while the swipe
             // indicator is shown.
-            swpRefreshHidden.Refresh += (sender, e) => UIUtils.Swipe_RefreshListener(sender, SyncModuleEnum.Invoicing, async () => await ReloadCosts(false), () => UiState = UiState.Failure);
+            swpRefreshHidden.Refresh += (sender, e) => UIUtils.Swipe_RefreshListener(sender, SyncModuleEnum.Invoicing, async () => await ReloadTimesheets(false), () => UiState = UiState.Failure);
 
             var swpRefresh = view.FindViewById<SwipeRefreshLayout>(Resource.Id.Timesheets_Refresh);
             swpRefresh.SetColorSchemeColors(Color.DarkGreen, Color.DarkRed, Color.DarkBlue);
-            swpRefresh.Refresh += (sender, e) => UIUtils.Swipe_RefreshListener(sender, SyncModuleEnum.Invoicing, async () => await ReloadCosts(false), () => UiState = UiState.Failure);
+            swpRefresh.Refresh += (sender, e) => UIUtils.Swipe_RefreshListener(sender, SyncModuleEnum.Invoicing, async () => await ReloadTimesheets(false), () => UiState = UiState.Failure);
 
             // The reload button shows the full loading panel, as the first load does.
-            view.FindViewById(Resource.Id.btnReload).Click += async (sender, e) => await ReloadCosts(true);
+            view.FindViewById(Resource.Id.btnReload).Click += async (sender, e) => await ReloadTimesheets(true);
 
-            _lvCases = view.FindViewById<ListView>(Resource.Id.lvTimesheets);
-            _lvCases.HideKeyboardOnScroll(Activity);
-            _lvCases.ItemClick += OnCaseItemClick;
+            _lvTimesheets = view.FindViewById<ListView>(Resource.Id.lvTimesheets);
+            _lvTimesheets.HideKeyboardOnScroll(Activity);
+            _lvTimesheets.ItemClick += OnTimesheetItemClick;
             _timesheetAdapter = new TimesheetItemAdapter(Activity);
-            _lvCases.Adapter = _timesheetAdapter;
+            _lvTimesheets.Adapter = _timesheetAdapter;
 
             _btnDateChooser = view.FindViewById<DateChooserButtonView>(Resource.Id.btnDateChooser);
             _btnDateChooser.Click += BtnDateChooser_Click;
@@ -98,7 +98,7 @@ namespace CommonDroid.Fragments
 
             _service = Injector.Resolve<TimesheetService>();
             _service.Initialize();
-            await ReloadCosts(true);
+            await ReloadTimesheets(true);
             // The parent is offered the first appointment only when the list is non-empty.
             if (_service.Appointments.Count > 0)
             {
@@ -106,7 +106,7 @@ namespace CommonDroid.Fragments
             }
         }
 
-        public async Task ReloadCosts(bool showLoadingPanel)
+        public async Task ReloadTimesheets(bool showLoadingPanel)
         {
             // Cleared first so a failed load never leaves the previous day's total on screen.
             _lblTotalHours.Text = string.Empty;
@@ -131,7 +131,7 @@ namespace CommonDroid.Fragments
             }
         }
 
-        private void OnCaseItemClick(object sender, AdapterView.ItemClickEventArgs e)
+        private void OnTimesheetItemClick(object sender, AdapterView.ItemClickEventArgs e)
         {
             ApplicationUtils.HideKeyboard(Activity);
             // Position indexes the service's list directly, relying on the adapter holding that
@@ -148,7 +148,7 @@ namespace CommonDroid.Fragments
                 _date = evt.Date;
                 _btnDateChooser.ValueText = DateTimeUtils.DateToString(_date);
                 // The new date is kept even if this reload fails.
-                await ReloadCosts(true);
+                await ReloadTimesheets(true);
 
             }, date.Year, date.Month - 1, date.Day).Show();
         }
