@@ -236,7 +236,7 @@ namespace CommonDroid.Activities
             if (CurrentFragment is DocumentsContainerFragment && !forceShow)
 				return;
 
-			var fragment = DocumentsContainerFragment.NewInstance(false, false, true, 2131361870);
+			var fragment = DocumentsContainerFragment.NewInstance(false, false, true, Resource.Layout.full_screen_document_container);
 			SwitchScreen(fragment, "documentsContainer", true, false, false);
 		}
 		private void ShowCasesFragment(bool forceShow = false)
