@@ -35,9 +35,9 @@ namespace CommonDroid.Source.Activities
         }
         public override bool OnOptionsItemSelected(IMenuItem item)
         {
-            // This is the numeric value of Android's android.R.id.home, the up/home button id;
+            // This is Android's android.R.id.home, the up/home button id;
             // tapping it closes the screen instead of navigating to a parent activity.
-            if (item.ItemId == 16908332)
+            if (item.ItemId == Android.Resource.Id.Home)
             {
                 Finish();
                 return true;
