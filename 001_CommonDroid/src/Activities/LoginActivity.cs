@@ -147,8 +147,8 @@ namespace CommonDroid.Activities
 			{
 				// Credentials passed by the launching intent are used only when no remembered user
 				// was found.
-				_txtUsername.Text = Intent.GetStringExtra("username_bundle_key");
-				_txtPassord.Text = Intent.GetStringExtra("password_bundle_key");
+				_txtUsername.Text = Intent.GetStringExtra(UIUtils.UsernameBundleKey);
+				_txtPassord.Text = Intent.GetStringExtra(UIUtils.PasswordBundleKey);
 			}
 
 			_loginButton.Click += (s, e) =>
