@@ -328,7 +328,7 @@ namespace CommonDroid.Activities
 
         private void OpenSystemSettings()
         {
-            StartActivityForResult(new Android.Content.Intent("android.settings.SETTINGS"), 0);
+            StartActivityForResult(new Android.Content.Intent(Android.Provider.Settings.ActionSettings), 0);
         }
 
         private void OpenSettings()

@@ -176,7 +176,7 @@ namespace CommonDroid.Utils
             {
                 // On completion this opens the downloads list and posts a notification. Id 0
                 // replaces any earlier one.
-                Intent viewIntent = new Intent("android.intent.action.VIEW_DOWNLOADS");
+                Intent viewIntent = new Intent(DownloadManager.ActionViewDownloads);
                 context.StartActivity(viewIntent);
 
                 var notificationManager = (NotificationManager)context.GetSystemService(Context.NotificationService);
