@@ -90,7 +90,7 @@ namespace CommonDroid.Adapters
 
             _context = ctx;
             _appointments = items;
-            _inflater = _context.GetSystemService("layout_inflater") as LayoutInflater;
+            _inflater = _context.GetSystemService(Context.LayoutInflaterService) as LayoutInflater;
 
             _doneBitmap = BitmapFactory.DecodeResource(_context.Resources, Resource.Drawable.checkDone);
             _reservedBitmap = BitmapFactory.DecodeResource(_context.Resources, Resource.Drawable.reserved);

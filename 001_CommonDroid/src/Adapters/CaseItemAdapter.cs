@@ -60,7 +60,7 @@ namespace CommonDroid.Adapters
 
             _context = ctx;
             _cases = items;
-            _inflater = _context.GetSystemService("layout_inflater") as LayoutInflater;
+            _inflater = _context.GetSystemService(Context.LayoutInflaterService) as LayoutInflater;
         }
 
         public override Android.Views.View GetView(int position, Android.Views.View convertView, Android.Views.ViewGroup parent)

@@ -54,7 +54,7 @@ namespace CommonDroid.Adapters
             _context = ctx;
             _items = items;
             _itemConverter = itemConverter;
-            _inflater = (LayoutInflater)_context.GetSystemService("layout_inflater");
+            _inflater = (LayoutInflater)_context.GetSystemService(Context.LayoutInflaterService);
 
             // The index is keyed on the item's ToString(), while the rows show _itemConverter's
             // text. If the two differ, the sections will not match the visible letters.

@@ -57,7 +57,7 @@ namespace CommonDroid.Adapters
         {
             _context = ctx;
             _contacts = items;
-            _inflater = (LayoutInflater)_context.GetSystemService("layout_inflater");
+            _inflater = (LayoutInflater)_context.GetSystemService(Context.LayoutInflaterService);
             _alphabetSectionsIndexer = new AlphabetSectionsIndexer<Contact>(_contacts, (c) => c.ToAlphabetIndexerString());
         }
 

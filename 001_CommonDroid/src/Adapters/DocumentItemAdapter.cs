@@ -56,7 +56,7 @@ namespace CommonDroid.Adapters
         {
             _context = ctx;
             _documents = items;
-            _inflater = (LayoutInflater)_context.GetSystemService("layout_inflater");
+            _inflater = (LayoutInflater)_context.GetSystemService(Context.LayoutInflaterService);
         }
 
         public override View GetView(int position, View convertView, ViewGroup parent)

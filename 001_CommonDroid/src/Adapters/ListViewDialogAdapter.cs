@@ -50,7 +50,7 @@ namespace CommonDroid.Adapters
             _context = ctx;
             _items = items;
             _itemConverter = itemConverter;
-            _inflater = (LayoutInflater)_context.GetSystemService("layout_inflater");
+            _inflater = (LayoutInflater)_context.GetSystemService(Context.LayoutInflaterService);
 
             // Sections use _itemConverter, as the rows do, and nothing rebuilds them after the list
             // changes.
