@@ -13,7 +13,6 @@ using Domain;
 using Java.Lang;
 using CommonDroid.Extensions;
 using Android.Support.V4.Content;
-using Contacts = Domain.AppointmentType;
 
 namespace CommonDroid.Adapters
 {
@@ -193,9 +192,9 @@ namespace CommonDroid.Adapters
 
             switch (item.Type)
             {
-                case Contacts.Appointment:
-                case Contacts.Absence:
-                case Contacts.Canceled:
+                case AppointmentType.Appointment:
+                case AppointmentType.Absence:
+                case AppointmentType.Canceled:
                     // Items owned by someone else are shown as "(owner) description", e.g. "(AB)
                     // Call client".
                     ret.LblFirstLine.Text = item.Responsible == _currentUser
@@ -211,7 +210,7 @@ namespace CommonDroid.Adapters
 
                     ret.ImgType.SetImageBitmap(_appointmentBitmap);
 
-                    if (item.Type == Contacts.Canceled)
+                    if (item.Type == AppointmentType.Canceled)
                     {
                         ret.LblFirstLine.SetTextColor(_secondaryTextColor);
                     }
@@ -221,7 +220,7 @@ namespace CommonDroid.Adapters
                     }
 
                     break;
-                case Contacts.Hearing:
+                case AppointmentType.Hearing:
                     ret.LblFirstLine.Text = item.Responsible == _currentUser
                                                 ? item.Description
                                                 : string.Format("({0}) {1}", item.Responsible, item.Description);
@@ -237,7 +236,7 @@ namespace CommonDroid.Adapters
 
                     ret.ImgType.SetImageBitmap(_hearingBitmap);
                     break;
-                case Contacts.Todo:
+                case AppointmentType.Todo:
                     ret.LblFirstLine.Text = item.Responsible == _currentUser
                                                 ? item.Description
                                                 : string.Format("({0}) {1}", item.Responsible, item.Description);
