@@ -39,7 +39,7 @@ namespace CommonDroid.Adapters
         private string _reservedString;
         private string _currentUser;
 
-        private int _littleImagesMargins;
+        private int _littleImagesSize;
 
         public override Java.Lang.Object GetItem(int position)
         {
@@ -110,7 +110,7 @@ namespace CommonDroid.Adapters
 
             // Size in pixels for the 12dp status icons, e.g. 12 px at density 1.0 and 36 px at
             // density 3.0.
-            _littleImagesMargins =
+            _littleImagesSize =
                 (int)
                 TypedValue.ApplyDimension(ComplexUnitType.Dip, 12, ctx.Resources.DisplayMetrics);
         }
@@ -305,7 +305,7 @@ namespace CommonDroid.Adapters
         }
 
         /// <summary>
-        /// Adds a square icon of _littleImagesMargins pixels to the given container. The image view
+        /// Adds a square icon of _littleImagesSize pixels to the given container. The image view
         /// is returned, but callers here ignore it.
         /// </summary>
         private ImageView CreateImage(Bitmap bitmap, Android.Views.IViewManager lyImages)
@@ -313,7 +313,7 @@ namespace CommonDroid.Adapters
             var img = new ImageView(_context);
             img.SetImageBitmap(bitmap);
 
-            lyImages.AddView(img, new ViewGroup.LayoutParams(_littleImagesMargins, _littleImagesMargins));
+            lyImages.AddView(img, new ViewGroup.LayoutParams(_littleImagesSize, _littleImagesSize));
             return img;
         }
 
