@@ -115,16 +115,16 @@ namespace CommonDroid.Adapters
 
             // Once true, this means the company is already in LblCompany. The first phone number
             // then moves into the email label; with no company, the phone takes the company slot.
-            bool firstEmpty = false;
+            bool hasCompany = false;
             if (!string.IsNullOrEmpty(contact.Company))
             {
                 ret.LblCompany.Text = contact.Company;
-                firstEmpty = true;
+                hasCompany = true;
             }
 
             if (contact.Addresses != null && contact.Addresses.Count > 0)
             {
-                if (!firstEmpty)
+                if (!hasCompany)
                 {
                     ret.LblCompany.Text = contact.Addresses[0].PhoneNumber;
                 }
