@@ -27,7 +27,7 @@ namespace CommonDroid.Adapters
             public TextView LblName;
             public TextView LblLastName;
             public TextView LblEmail;
-            public TextView lblTitle;
+            public TextView LblPhone;
             public TextView LblCompany;
             public TextView LblHeader;
         }
@@ -75,7 +75,7 @@ namespace CommonDroid.Adapters
                     LblName = convertView.FindViewById<TextView>(Resource.Id.txt_second_line),
                     LblLastName = convertView.FindViewById<TextView>(Resource.Id.txt_l_n),
                     LblEmail = convertView.FindViewById<TextView>(Resource.Id.txt_email),
-                    lblTitle = convertView.FindViewById<TextView>(Resource.Id.txt_phone),
+                    LblPhone = convertView.FindViewById<TextView>(Resource.Id.txt_phone),
                     LblCompany = convertView.FindViewById<TextView>(Resource.Id.txt_company),
                     LblHeader = convertView.FindViewById<TextView>(Resource.Id.lbl_header)
                 };
@@ -109,7 +109,7 @@ namespace CommonDroid.Adapters
             ret.LblName.SetTextIfExists(contact.Name, null);
             ret.LblLastName.SetTextIfExists(contact.LastName, null);
 
-            ret.lblTitle.Text = string.Empty;
+            ret.LblPhone.Text = string.Empty;
             ret.LblCompany.Text = string.Empty;
             ret.LblEmail.Text = string.Empty;
 
