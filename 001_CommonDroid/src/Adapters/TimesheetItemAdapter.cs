@@ -81,9 +81,9 @@ namespace CommonDroid.Adapters
         /// <summary>
         /// Keeps the given list by reference and redraws the list view.
         /// </summary>
-        public void SetItemsAndRefresh(IList<Appointment> costs)
+        public void SetItemsAndRefresh(IList<Appointment> appointments)
         {
-            _appointments = costs;
+            _appointments = appointments;
             NotifyDataSetChanged();
         }
 
