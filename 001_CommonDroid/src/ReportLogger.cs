@@ -47,9 +47,8 @@ namespace CommonDroid
                     userName = RepoManager.ResourceRepo.GetUserAsync().Result?.Username;
                 // Attachments are sent with an empty content type, so the text is the only
                 // payload; a missing user shows as "-".
-                var list = new[] { ErrorAttachmentLog.AttachmentWithText("UDID: " + udid, string.Empty),
+                return new[] { ErrorAttachmentLog.AttachmentWithText("UDID: " + udid, string.Empty),
                     ErrorAttachmentLog.AttachmentWithText("User: " + (userName ?? "-"), string.Empty) };
-                return list;
             };
         }
     }
