@@ -51,7 +51,7 @@ namespace CommonDroid
             Injector.Register<AbstractRegistry, global::CommonDroid.Utils.Registry>(() => new global::CommonDroid.Utils.Registry(Android.App.Application.Context, null), LifeStyles.Singleton);
             AppSettings.LegacySettings = AndroidSettings.GetInstance();
             
-            HttpUtils.AcceptAnyCertificates();
+            HttpUtils.AcceptValidCertificatesOnly();
            
             
             // Subscribed last, once the core context is initialised; the handler runs for the life

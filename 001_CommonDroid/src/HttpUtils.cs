@@ -22,15 +22,15 @@ namespace CommonDroid
 		/// Replaces the global ServicePointManager callback, which affects every System.Net request
 		/// in the process.
 		/// </summary>
-		public static void AcceptAnyCertificates()
+		public static void AcceptValidCertificatesOnly()
 		{
-            System.Net.ServicePointManager.ServerCertificateValidationCallback = ValidateAnyServerCertficate;
+            System.Net.ServicePointManager.ServerCertificateValidationCallback = ValidateServerCertificate;
 		}
 
         /// <summary>
         /// A certificate passes only when there are no SSL policy errors.
         /// </summary>
-        private static Boolean ValidateAnyServerCertficate(object sender, X509Certificate cert, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
+        private static Boolean ValidateServerCertificate(object sender, X509Certificate cert, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
         {
           return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
         }
