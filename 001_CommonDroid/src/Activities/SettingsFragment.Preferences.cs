@@ -39,9 +39,9 @@ namespace CommonDroid.Activities
             contactsIndexes.Summary = _appSettings.ContactIndexKeys;
             contactsIndexes.PreferenceClick += ContactsIndexesPreference_PreferenceClick;
 
-            ToogleAppointmentsSubPreferences(_appSettings.AppointmentSyncEnabled);
-            ToogleContactsSubPreferences(_appSettings.ContactSyncEnabled);
-            ToogleContactsIndexesPreferences(_appSettings.ContactSyncType == ContactSyncType.Native);
+            ToggleAppointmentsSubPreferences(_appSettings.AppointmentSyncEnabled);
+            ToggleContactsSubPreferences(_appSettings.ContactSyncEnabled);
+            ToggleContactsIndexesPreferences(_appSettings.ContactSyncType == ContactSyncType.Native);
         }
 
         /// <summary>

@@ -116,7 +116,7 @@ namespace CommonDroid.Activities
             if (preference.Key == GetString(Resource.String.appointmentSyncEnabled_preference_key))
             {
                 _appSettings.AppointmentSyncEnabled = (bool)newValue;
-                ToogleAppointmentsSubPreferences(_appSettings.AppointmentSyncEnabled);
+                ToggleAppointmentsSubPreferences(_appSettings.AppointmentSyncEnabled);
                 return true;
             }
 
@@ -129,7 +129,7 @@ namespace CommonDroid.Activities
             if (preference.Key == GetString(Resource.String.contactsEnabled_preference_key))
             {
                 _appSettings.ContactSyncEnabled = (bool)newValue;
-                ToogleContactsSubPreferences(_appSettings.ContactSyncEnabled);
+                ToggleContactsSubPreferences(_appSettings.ContactSyncEnabled);
                 return true;
             }
 
@@ -234,7 +234,7 @@ namespace CommonDroid.Activities
 
                     e.Preference.Summary = result;
                     // Index keys can be edited only when the Native source (position 2) is chosen.
-                    ToogleContactsIndexesPreferences(position == 2);
+                    ToggleContactsIndexesPreferences(position == 2);
                 }
             ).Show(((FragmentActivity)this.Activity).SupportFragmentManager, null);
         }
@@ -261,19 +261,19 @@ namespace CommonDroid.Activities
                 });
         }
 
-        private void ToogleAppointmentsSubPreferences(bool enable)
+        private void ToggleAppointmentsSubPreferences(bool enable)
         {
             var appointmentsSyncDirectionPreference = FindPreference(GetString(Resource.String.appointmentsSyncDirection_preference_key));
             appointmentsSyncDirectionPreference.Enabled = enable;
         }
 
-        private void ToogleContactsSubPreferences(bool enable)
+        private void ToggleContactsSubPreferences(bool enable)
         {
             var contactSyncTypePreference = FindPreference(GetString(Resource.String.contactsSyncType_preference_key));
             contactSyncTypePreference.Enabled = enable;
         }
 
-        private void ToogleContactsIndexesPreferences(bool enable)
+        private void ToggleContactsIndexesPreferences(bool enable)
         {
             var contactSyncTypePreference = FindPreference(GetString(Resource.String.contactsIndexesSeparator_preference_key));
             contactSyncTypePreference.Enabled = enable;
