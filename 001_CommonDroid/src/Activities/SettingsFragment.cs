@@ -243,13 +243,13 @@ namespace CommonDroid.Activities
         {
             // A null value is turned into an empty string so the input dialog always starts with
             // text.
-            string selecteItems = string.IsNullOrEmpty(_appSettings.ContactIndexKeys) ? string.Empty : _appSettings.ContactIndexKeys;
+            string currentIndexKeys = string.IsNullOrEmpty(_appSettings.ContactIndexKeys) ? string.Empty : _appSettings.ContactIndexKeys;
 
             DialogUtils.ShowTextInputDialog(
                 this.Activity,
                 GetString(Resource.String.contactIndexesTitle),
                 GetString(Resource.String.contactIndexesTitle),
-                selecteItems,
+                currentIndexKeys,
                 false,
                 GetString(Resource.String.dialogOk),
                 GetString(Resource.String.dialogCancel),
@@ -275,8 +275,8 @@ namespace CommonDroid.Activities
 
         private void ToggleContactsIndexesPreferences(bool enable)
         {
-            var contactSyncTypePreference = FindPreference(GetString(Resource.String.contactsIndexesSeparator_preference_key));
-            contactSyncTypePreference.Enabled = enable;
+            var contactsIndexesPreference = FindPreference(GetString(Resource.String.contactsIndexesSeparator_preference_key));
+            contactsIndexesPreference.Enabled = enable;
         }
 
         private void FromSyncDatePreference_PreferenceClick(object sender, PreferenceClickEventArgs e)
