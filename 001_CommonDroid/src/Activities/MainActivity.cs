@@ -27,7 +27,7 @@ namespace CommonDroid.Activities
 		/// Navigation is deferred until the drawer has closed so the fragment swap does not run
 		/// during the closing animation.
 		/// </summary>
-		Action ChangePandingFragment;
+		Action ChangePendingFragment;
         private DrawerLayout _drawerLayout;
         private BaseFragment CurrentFragment;
         private const int ContentFrameId = Resource.Id.Content_Frame;
@@ -137,23 +137,23 @@ namespace CommonDroid.Activities
 				case Resource.Id.nav_appointments:
                     // The last selection before the drawer closes wins; the action is kept and can
                     // run again on a later close.
-                    ChangePandingFragment = () => ShowAppointmentsFragment(false);
+                    ChangePendingFragment = () => ShowAppointmentsFragment(false);
 					item.SetChecked(true);
 					break;
 				case Resource.Id.nav_contacts:
-                    ChangePandingFragment = () => ShowContactsFragment(false);
+                    ChangePendingFragment = () => ShowContactsFragment(false);
 					item.SetChecked(true);
 					break;
 				case Resource.Id.nav_documents:
-                    ChangePandingFragment = () => ShowDocumentsFragment(false);
+                    ChangePendingFragment = () => ShowDocumentsFragment(false);
 					item.SetChecked(true);
 					break;
 				case Resource.Id.nav_cases:
-                    ChangePandingFragment = () => ShowCasesFragment(false);
+                    ChangePendingFragment = () => ShowCasesFragment(false);
 					item.SetChecked(true);
 					break;
                 case Resource.Id.nav_timesheet:
-                    ChangePandingFragment = () => ShowTimesheetsFragment(false);
+                    ChangePendingFragment = () => ShowTimesheetsFragment(false);
                     item.SetChecked(true);
 					break;
 				case Resource.Id.nav_settings:
@@ -168,9 +168,9 @@ namespace CommonDroid.Activities
       
         private void HandleDrawerClosed(object sender, DrawerLayout.DrawerClosedEventArgs e)
         {
-            if (ChangePandingFragment != null)
+            if (ChangePendingFragment != null)
             {
-                ChangePandingFragment();
+                ChangePendingFragment();
             }
         }
 
