@@ -28,7 +28,7 @@ namespace Tests
             CoreTestContext.Start();
             // As in a new process, no network dialog of an app started by an earlier test is still marked shown,
             // and Core may configure AutoMapper again.
-            typeof(CommonDroid.Utils.UIUtils).GetField("displayingNetworkRequiredDialogDialog", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            typeof(CommonDroid.Utils.UIUtils).GetField("displayingNetworkRequiredDialog", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
             AutoMapper.Mapper.Reset();
             Phone = Phone.Start(_dataFolder, typeof(aldaVik.DallaTecApp).Assembly);
             if (login)

@@ -31,7 +31,7 @@ namespace CommonDroid.Utils
 
         #region Members
 
-        private static bool displayingNetworkRequiredDialogDialog = false;
+        private static bool displayingNetworkRequiredDialog = false;
 
         #endregion
         #region Methods
@@ -108,15 +108,15 @@ namespace CommonDroid.Utils
         {
             // A static flag stops several network dialogs from stacking. Both of the modal
             // dialog's buttons (Settings, Cancel) reset it.
-            if (displayingNetworkRequiredDialogDialog)
+            if (displayingNetworkRequiredDialog)
                 return;
 
-            displayingNetworkRequiredDialogDialog = true;
+            displayingNetworkRequiredDialog = true;
             DialogUtils.ShowDialog(activity, Resource.String.networkRequired, Resource.String.noNetwork
                 , true, Resource.String.settings, Resource.String.cancel,
-                () => { displayingNetworkRequiredDialogDialog = false; activity.StartActivityForResult(new Intent(Settings.ActionSettings), 0); },
-                () => displayingNetworkRequiredDialogDialog = false,
-                () => displayingNetworkRequiredDialogDialog = false);
+                () => { displayingNetworkRequiredDialog = false; activity.StartActivityForResult(new Intent(Settings.ActionSettings), 0); },
+                () => displayingNetworkRequiredDialog = false,
+                () => displayingNetworkRequiredDialog = false);
         }
 
         public static void ShowResourcesSelector(FragmentActivity ctx, List<KeyValuePair<Domain.Resource, bool>> resources, Action<IList<KeyValuePair<Domain.Resource, bool>>> onResourcesSelected)
