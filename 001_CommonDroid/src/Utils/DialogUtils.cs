@@ -178,7 +178,7 @@ namespace CommonDroid.Utils
             private readonly Func<T, string> _itemConverter;
             private readonly Action<IList<KeyValuePair<T, bool>>> _onOkPressed;
 
-            private readonly bool _showfastScrool;
+            private readonly bool _showFastScroll;
             private readonly bool _showSearchByText;
 
             public CheckBoxListViewDialogFragment(Context ctx, IList<KeyValuePair<T, bool>> list, bool isModal,
@@ -188,7 +188,7 @@ namespace CommonDroid.Utils
                 _isModal = isModal;
                 _title = title;
                 _onOkPressed = onOkPressed;
-                _showfastScrool = showFastScroll;
+                _showFastScroll = showFastScroll;
                 _showSearchByText = showSearchByText;
                 _itemConverter = itemConverter;
 
@@ -248,7 +248,7 @@ namespace CommonDroid.Utils
                         Dialog.SetTitle(_title);
                 }
 
-                if (_showfastScrool)
+                if (_showFastScroll)
                 {
                     listView.ScrollBarStyle = ScrollbarStyles.OutsideOverlay;
                     listView.FastScrollAlwaysVisible = true;
@@ -312,7 +312,7 @@ namespace CommonDroid.Utils
             private Action<T, int> _onOkPressed;
             private Func<T, string> _toString;
             private ListViewDialogAdapter<T> _adapter;
-            private bool _showFastScrool;
+            private bool _showFastScroll;
             private bool _showSearchByText;
 
             public ListViewDialogFragment(Context ctx, IList<T> list, bool isModal, bool showFastScroll,
@@ -325,7 +325,7 @@ namespace CommonDroid.Utils
                 _onOkPressed = onOkPressed;
                 // Without a toString delegate, items are shown and searched through their own ToString().
                 _toString = toString ?? (obj => obj.ToString());
-                _showFastScrool = showFastScroll;
+                _showFastScroll = showFastScroll;
                 _showSearchByText = showSearchByText;
 
                 _filteredObjects = new List<T>();
@@ -351,7 +351,7 @@ namespace CommonDroid.Utils
                 if (_title != null)
                     Dialog.SetTitle(_title);
 
-                if (_showFastScrool)
+                if (_showFastScroll)
                 {
                     listView.ScrollBarStyle = ScrollbarStyles.OutsideOverlay;
                     listView.FastScrollAlwaysVisible = true;
