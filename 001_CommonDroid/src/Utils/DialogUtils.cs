@@ -224,14 +224,14 @@ namespace CommonDroid.Utils
 
                     // Copies the pairs into new KeyValuePairs, so the callback gets a snapshot.
                     // Later toggles do not reach it.
-                    var tmp = new List<KeyValuePair<T, bool>>();
+                    var itemStates = new List<KeyValuePair<T, bool>>();
 
                     _objects.ForEach(o =>
                     {
-                        tmp.Add(new KeyValuePair<T, bool>(o.First, o.Second));
+                        itemStates.Add(new KeyValuePair<T, bool>(o.First, o.Second));
                     });
 
-                    _onOkPressed(tmp);
+                    _onOkPressed(itemStates);
 
                     this.TryDismiss();
                 };
