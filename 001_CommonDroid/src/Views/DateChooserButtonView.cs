@@ -19,7 +19,7 @@ namespace CommonDroid.Views
         private ColorStateList _datesLabelsColor;
         private PaintFlags _datesLabelsPaintFlags;
 
-        public string DesctiptionText
+        public string DescriptionText
         {
             get { return _lblDescription.Text; }
             set { _lblDescription.Text = value; }
