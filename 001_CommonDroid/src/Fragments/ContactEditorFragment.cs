@@ -251,7 +251,7 @@ namespace CommonDroid.Fragments
         EditorBoxView CreateEditorBoxView(int title, AddressType type)
         {
             var box = new EditorBoxView(Activity, GetString(title));
-            box.OnAddButtonCliked += () =>
+            box.OnAddButtonClicked += () =>
             {
                 View view;
                 // Postal addresses always go into _addressesBox with the full address view; every
@@ -279,7 +279,7 @@ namespace CommonDroid.Fragments
         EditorBoxView CreateLinkedContactsBoxView(int title)
         {
             var box = new EditorBoxView(Activity, GetString(title));
-            box.OnAddButtonCliked += ShowContactsListSelector;
+            box.OnAddButtonClicked += ShowContactsListSelector;
             _lyDynamicContent.AddView(box);
             _lyDynamicContent.AddView(new SeparatorView(Activity));
 

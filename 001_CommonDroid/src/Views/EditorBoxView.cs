@@ -16,7 +16,7 @@ namespace CommonDroid.Views
     /// </summary>
     public sealed class EditorBoxView : LinearLayout
     {
-        public event Action OnAddButtonCliked; 
+        public event Action OnAddButtonClicked; 
         private string _title;
         private LinearLayout _contentLayout;
 
@@ -49,7 +49,7 @@ namespace CommonDroid.Views
             var btnAdd = FindViewById(Resource.Id.addButton);
             btnAdd.Click += (sender, e) =>
             {
-                OnAddButtonCliked?.Invoke();
+                OnAddButtonClicked?.Invoke();
             };
             
             _contentLayout = FindViewById<LinearLayout>(Resource.Id.expandableLayout);
@@ -67,7 +67,7 @@ namespace CommonDroid.Views
                 _contentLayout = null;
             }
 
-            OnAddButtonCliked = null;
+            OnAddButtonClicked = null;
             _title = null;
             base.Dispose();
         }
