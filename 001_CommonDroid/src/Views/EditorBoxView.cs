@@ -76,17 +76,17 @@ namespace CommonDroid.Views
         {
             AnimationUtils.Expand(item, Resources.GetInteger(Resource.Integer.animation_duration));
             
-            if (item is KeyValueEditView casted)
+            if (item is KeyValueEditView keyValueEditView)
             {
                 // Clearing every row before setting this one keeps at most one favourite among the
                 // KeyValueEditView rows.
-                casted.ImgFavourite.Click += (sender, e) =>
+                keyValueEditView.ImgFavourite.Click += (sender, e) =>
                 {
                     GetAllItems().ForEach(i =>
                     {
                        if (i is KeyValueEditView view) view.IsFavourite = false;
                     });
-                    casted.IsFavourite = true;
+                    keyValueEditView.IsFavourite = true;
                 };
             }
             
