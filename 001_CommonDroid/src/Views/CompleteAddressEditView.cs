@@ -122,7 +122,7 @@ namespace CommonDroid.Views
             Address = address;
         }
 
-        public CompleteAddressEditView(Context ctx, IAttributeSet attributeSet, int id, Address address) : base(ctx, attributeSet, id)
+        public CompleteAddressEditView(Context ctx, IAttributeSet attributeSet, int defStyle, Address address) : base(ctx, attributeSet, defStyle)
         {
             _context = ctx;
             InflateView(ctx);

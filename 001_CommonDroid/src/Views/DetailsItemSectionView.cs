@@ -37,8 +37,8 @@ namespace CommonDroid.Views
             InflateView(ctx, action);
         }
 
-        public DetailsItemSectionView(Context ctx, IAttributeSet attributeSet, int id, string description, string value, bool showAsFavorite, DallaTecIntentActions action)
-            : base(ctx, attributeSet, id)
+        public DetailsItemSectionView(Context ctx, IAttributeSet attributeSet, int defStyle, string description, string value, bool showAsFavorite, DallaTecIntentActions action)
+            : base(ctx, attributeSet, defStyle)
         {
             _showAsFavorite = showAsFavorite;
             _description = description;

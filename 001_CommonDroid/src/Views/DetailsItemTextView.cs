@@ -34,7 +34,7 @@ namespace CommonDroid.Views
             Text = text;
         }
 
-        public DetailsItemTextView(Context ctx, IAttributeSet attributeSet, int id, string text) : base(ctx, attributeSet, id)
+        public DetailsItemTextView(Context ctx, IAttributeSet attributeSet, int defStyle, string text) : base(ctx, attributeSet, defStyle)
         {
             inflateView(ctx);
             Text = text;

@@ -32,7 +32,7 @@ namespace CommonDroid.Views
             InflateView(ctx);
         }
 
-        public EditorBoxView(Context ctx, IAttributeSet attributeSet, int id, string title) : base(ctx, attributeSet, id)
+        public EditorBoxView(Context ctx, IAttributeSet attributeSet, int defStyle, string title) : base(ctx, attributeSet, defStyle)
         {
             _title = title;
             InflateView(ctx);  

@@ -159,7 +159,7 @@ namespace CommonDroid.Views
             Value = value;
         }
 
-        public KeyValueEditView(Context ctx,  IAttributeSet attributeSet, int id, string description, string value, bool showFavorite) : base(ctx, attributeSet, id)
+        public KeyValueEditView(Context ctx,  IAttributeSet attributeSet, int defStyle, string description, string value, bool showFavorite) : base(ctx, attributeSet, defStyle)
         {            
             _context = ctx;
             _showFavorite = showFavorite;

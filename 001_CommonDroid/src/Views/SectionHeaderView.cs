@@ -49,7 +49,7 @@ namespace CommonDroid.Views
             Init(attributeSet);
         }
 
-        public SectionHeaderView(Context ctx, IAttributeSet attributeSet, int id, string text) : base(ctx, attributeSet, id)
+        public SectionHeaderView(Context ctx, IAttributeSet attributeSet, int defStyle, string text) : base(ctx, attributeSet, defStyle)
         {
             InflateView(ctx);
             Text = text;

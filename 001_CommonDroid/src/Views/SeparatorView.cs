@@ -27,7 +27,7 @@ namespace CommonDroid.Views
             inflateView(ctx);
         }
 
-        public SeparatorView(Context ctx, IAttributeSet attributeSet, int id) : base(ctx, attributeSet, id)
+        public SeparatorView(Context ctx, IAttributeSet attributeSet, int defStyle) : base(ctx, attributeSet, defStyle)
         {
             inflateView(ctx);
         }
