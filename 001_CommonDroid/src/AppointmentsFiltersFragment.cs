@@ -366,11 +366,11 @@ namespace CommonDroid
         /// Marks only the button just edited when From is after To. Once the range is valid again,
         /// both buttons are cleared, because the other button may have been marked earlier.
         /// </summary>
-        void CheckIfDateRangeIsConsistent(global::CommonDroid.Views.DateChooserButtonView tv)
+        void CheckIfDateRangeIsConsistent(global::CommonDroid.Views.DateChooserButtonView editedButton)
         {
             if (AppointmentsFilterManager.Current.From.CompareTo(AppointmentsFilterManager.Current.To) > 0)
             {
-                tv.Invalidate = true;
+                editedButton.Invalidate = true;
             }
             else
             {

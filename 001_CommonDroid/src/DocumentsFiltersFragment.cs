@@ -172,11 +172,11 @@ namespace CommonDroid
         /// Flags the edited button when From is after To and clears both once the range is valid
         /// again.
         /// </summary>
-        void CheckIfDateRangeIsConsistent(DateChooserButtonView tv)
+        void CheckIfDateRangeIsConsistent(DateChooserButtonView editedButton)
         {
             if (RepoManager.DocumentRepo.Filter.From.CompareTo(RepoManager.DocumentRepo.Filter.To) > 0)
             {
-                tv.Invalidate = true;
+                editedButton.Invalidate = true;
             }
             else
             {
