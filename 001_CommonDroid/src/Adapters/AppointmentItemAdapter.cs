@@ -13,7 +13,6 @@ using Domain;
 using Java.Lang;
 using CommonDroid.Extensions;
 using Android.Support.V4.Content;
-using Contacts = Domain.AppointmentType;
 
 namespace CommonDroid.Adapters
 {
@@ -40,7 +39,7 @@ namespace CommonDroid.Adapters
         private string _reservedString;
         private string _currentUser;
 
-        private int _littleImagesMargins;
+        private int _littleImagesSize;
 
         public override Java.Lang.Object GetItem(int position)
         {
@@ -90,7 +89,7 @@ namespace CommonDroid.Adapters
 
             _context = ctx;
             _appointments = items;
-            _inflater = _context.GetSystemService("layout_inflater") as LayoutInflater;
+            _inflater = _context.GetSystemService(Context.LayoutInflaterService) as LayoutInflater;
 
             _doneBitmap = BitmapFactory.DecodeResource(_context.Resources, Resource.Drawable.checkDone);
             _reservedBitmap = BitmapFactory.DecodeResource(_context.Resources, Resource.Drawable.reserved);
@@ -111,7 +110,7 @@ namespace CommonDroid.Adapters
 
             // Size in pixels for the 12dp status icons, e.g. 12 px at density 1.0 and 36 px at
             // density 3.0.
-            _littleImagesMargins =
+            _littleImagesSize =
                 (int)
                 TypedValue.ApplyDimension(ComplexUnitType.Dip, 12, ctx.Resources.DisplayMetrics);
         }
@@ -193,9 +192,9 @@ namespace CommonDroid.Adapters
 
             switch (item.Type)
             {
-                case Contacts.Appointment:
-                case Contacts.Absence:
-                case Contacts.Canceled:
+                case AppointmentType.Appointment:
+                case AppointmentType.Absence:
+                case AppointmentType.Canceled:
                     // Items owned by someone else are shown as "(owner) description", e.g. "(AB)
                     // Call client".
                     ret.LblFirstLine.Text = item.Responsible == _currentUser
@@ -211,7 +210,7 @@ namespace CommonDroid.Adapters
 
                     ret.ImgType.SetImageBitmap(_appointmentBitmap);
 
-                    if (item.Type == Contacts.Canceled)
+                    if (item.Type == AppointmentType.Canceled)
                     {
                         ret.LblFirstLine.SetTextColor(_secondaryTextColor);
                     }
@@ -221,7 +220,7 @@ namespace CommonDroid.Adapters
                     }
 
                     break;
-                case Contacts.Hearing:
+                case AppointmentType.Hearing:
                     ret.LblFirstLine.Text = item.Responsible == _currentUser
                                                 ? item.Description
                                                 : string.Format("({0}) {1}", item.Responsible, item.Description);
@@ -237,7 +236,7 @@ namespace CommonDroid.Adapters
 
                     ret.ImgType.SetImageBitmap(_hearingBitmap);
                     break;
-                case Contacts.Todo:
+                case AppointmentType.Todo:
                     ret.LblFirstLine.Text = item.Responsible == _currentUser
                                                 ? item.Description
                                                 : string.Format("({0}) {1}", item.Responsible, item.Description);
@@ -306,7 +305,7 @@ namespace CommonDroid.Adapters
         }
 
         /// <summary>
-        /// Adds a square icon of _littleImagesMargins pixels to the given container. The image view
+        /// Adds a square icon of _littleImagesSize pixels to the given container. The image view
         /// is returned, but callers here ignore it.
         /// </summary>
         private ImageView CreateImage(Bitmap bitmap, Android.Views.IViewManager lyImages)
@@ -314,7 +313,7 @@ namespace CommonDroid.Adapters
             var img = new ImageView(_context);
             img.SetImageBitmap(bitmap);
 
-            lyImages.AddView(img, new ViewGroup.LayoutParams(_littleImagesMargins, _littleImagesMargins));
+            lyImages.AddView(img, new ViewGroup.LayoutParams(_littleImagesSize, _littleImagesSize));
             return img;
         }
 

@@ -27,7 +27,7 @@ namespace CommonDroid.Adapters
             public TextView LblName;
             public TextView LblLastName;
             public TextView LblEmail;
-            public TextView lblTitle;
+            public TextView LblPhone;
             public TextView LblCompany;
             public TextView LblHeader;
         }
@@ -57,7 +57,7 @@ namespace CommonDroid.Adapters
         {
             _context = ctx;
             _contacts = items;
-            _inflater = (LayoutInflater)_context.GetSystemService("layout_inflater");
+            _inflater = (LayoutInflater)_context.GetSystemService(Context.LayoutInflaterService);
             _alphabetSectionsIndexer = new AlphabetSectionsIndexer<Contact>(_contacts, (c) => c.ToAlphabetIndexerString());
         }
 
@@ -75,7 +75,7 @@ namespace CommonDroid.Adapters
                     LblName = convertView.FindViewById<TextView>(Resource.Id.txt_second_line),
                     LblLastName = convertView.FindViewById<TextView>(Resource.Id.txt_l_n),
                     LblEmail = convertView.FindViewById<TextView>(Resource.Id.txt_email),
-                    lblTitle = convertView.FindViewById<TextView>(Resource.Id.txt_phone),
+                    LblPhone = convertView.FindViewById<TextView>(Resource.Id.txt_phone),
                     LblCompany = convertView.FindViewById<TextView>(Resource.Id.txt_company),
                     LblHeader = convertView.FindViewById<TextView>(Resource.Id.lbl_header)
                 };
@@ -109,22 +109,22 @@ namespace CommonDroid.Adapters
             ret.LblName.SetTextIfExists(contact.Name, null);
             ret.LblLastName.SetTextIfExists(contact.LastName, null);
 
-            ret.lblTitle.Text = string.Empty;
+            ret.LblPhone.Text = string.Empty;
             ret.LblCompany.Text = string.Empty;
             ret.LblEmail.Text = string.Empty;
 
             // Once true, this means the company is already in LblCompany. The first phone number
             // then moves into the email label; with no company, the phone takes the company slot.
-            bool firstEmpty = false;
+            bool hasCompany = false;
             if (!string.IsNullOrEmpty(contact.Company))
             {
                 ret.LblCompany.Text = contact.Company;
-                firstEmpty = true;
+                hasCompany = true;
             }
 
             if (contact.Addresses != null && contact.Addresses.Count > 0)
             {
-                if (!firstEmpty)
+                if (!hasCompany)
                 {
                     ret.LblCompany.Text = contact.Addresses[0].PhoneNumber;
                 }

@@ -16,7 +16,7 @@ namespace CommonDroid.Views
     /// </summary>
     public sealed class EditorBoxView : LinearLayout
     {
-        public event Action OnAddButtonCliked; 
+        public event Action OnAddButtonClicked; 
         private string _title;
         private LinearLayout _contentLayout;
 
@@ -32,7 +32,7 @@ namespace CommonDroid.Views
             InflateView(ctx);
         }
 
-        public EditorBoxView(Context ctx, IAttributeSet attributeSet, int id, string title) : base(ctx, attributeSet, id)
+        public EditorBoxView(Context ctx, IAttributeSet attributeSet, int defStyle, string title) : base(ctx, attributeSet, defStyle)
         {
             _title = title;
             InflateView(ctx);  
@@ -49,7 +49,7 @@ namespace CommonDroid.Views
             var btnAdd = FindViewById(Resource.Id.addButton);
             btnAdd.Click += (sender, e) =>
             {
-                OnAddButtonCliked?.Invoke();
+                OnAddButtonClicked?.Invoke();
             };
             
             _contentLayout = FindViewById<LinearLayout>(Resource.Id.expandableLayout);
@@ -67,7 +67,7 @@ namespace CommonDroid.Views
                 _contentLayout = null;
             }
 
-            OnAddButtonCliked = null;
+            OnAddButtonClicked = null;
             _title = null;
             base.Dispose();
         }
@@ -76,17 +76,17 @@ namespace CommonDroid.Views
         {
             AnimationUtils.Expand(item, Resources.GetInteger(Resource.Integer.animation_duration));
             
-            if (item is KeyValueEditView casted)
+            if (item is KeyValueEditView keyValueEditView)
             {
                 // Clearing every row before setting this one keeps at most one favourite among the
                 // KeyValueEditView rows.
-                casted.ImgFavourite.Click += (sender, e) =>
+                keyValueEditView.ImgFavourite.Click += (sender, e) =>
                 {
                     GetAllItems().ForEach(i =>
                     {
                        if (i is KeyValueEditView view) view.IsFavourite = false;
                     });
-                    casted.IsFavourite = true;
+                    keyValueEditView.IsFavourite = true;
                 };
             }
             
