@@ -232,7 +232,7 @@ namespace CommonDroid.Fragments {
 
         #endregion
 
-        #region MÃ©todos UtilitÃ¡rios
+        #region Métodos Utilitários
 
         private void HandleCheckedChange(object sender, RadioGroup.CheckedChangeEventArgs e) {
             // The reminder date button is shown only while the to-do type is selected.
@@ -500,7 +500,7 @@ namespace CommonDroid.Fragments {
 
         #endregion
 
-        #region Evento dos BotÃµes
+        #region Evento dos Botões
 
         private void OnStartDateButtonClick(object sender, System.EventArgs evnt) {
             // DatePickerDialog takes a zero-based month while DateTime.Month is one-based.
