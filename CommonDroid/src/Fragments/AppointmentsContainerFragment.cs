@@ -421,7 +421,7 @@ namespace CommonDroid.Fragments
             var transaction = ChildFragmentManager.BeginTransaction();
             if (_detailsContainer != null)
             {
-                transaction.AddDefaultAniamtionTablet()
+                transaction.AddDefaultAnimationTablet()
                        .Add(_mainContainer.Id, editorFragment);
             }
             else

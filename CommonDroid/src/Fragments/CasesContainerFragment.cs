@@ -311,7 +311,7 @@ namespace CommonDroid.Fragments
             // differs by form factor.
             if (_detailsContainer != null)
             {
-                editorTransaction.AddDefaultAniamtionTablet().Add(_mainContainer.Id, editorFragment);
+                editorTransaction.AddDefaultAnimationTablet().Add(_mainContainer.Id, editorFragment);
             }
 			else
 			{

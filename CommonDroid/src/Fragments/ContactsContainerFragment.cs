@@ -204,7 +204,7 @@ namespace CommonDroid.Fragments
             var editorFragment = ContactEditorFragment.NewInstance(contact, createNew);
             if (_detailsContainer != null)
             {
-                transaction.AddDefaultAniamtionTablet()
+                transaction.AddDefaultAnimationTablet()
                        .Add(Resource.Id.mainContainer, editorFragment, EditorKey);
             }
             else

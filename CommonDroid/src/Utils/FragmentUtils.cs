@@ -40,7 +40,7 @@ namespace CommonDroid.Utils
         /// For the editor that covers both panes on tablets: it slides in over them and out on
         /// Back, leaving the panes where they are.
         /// </summary>
-        public static FragmentTransaction AddDefaultAniamtionTablet(this FragmentTransaction transaction)
+        public static FragmentTransaction AddDefaultAnimationTablet(this FragmentTransaction transaction)
         {
             return transaction.SetCustomAnimations(Resource.Animation.accordion_up_enter, 0, 0, Resource.Animation.accordion_down_exit);
         }
